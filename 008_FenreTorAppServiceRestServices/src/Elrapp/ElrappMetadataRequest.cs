@@ -1,0 +1,9 @@
+namespace FenreTor.AppService.RestServices.Elrapp
+{
+    /// <summary>
+    /// Carries only TimeStamp.
+    /// </summary>
+    public class ElrappMetadataRequest : Request
+    {
+    }
+}

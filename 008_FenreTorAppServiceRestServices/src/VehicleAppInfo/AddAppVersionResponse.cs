@@ -1,0 +1,9 @@
+namespace FenreTor.AppService.RestServices.VehicleAppInfo
+{
+    /// <summary>
+    /// Carries only Code and Message.
+    /// </summary>
+    public class AddAppVersionResponse : AppServiceResponse
+    {
+    }
+}
