@@ -28,7 +28,7 @@ namespace CytaRix.GIS
 
             // Bytes from the current position to the end of the buffer are still unread; they are
             // copied to the front so the next file read appends after them.
-            var bytesLimit = _binaryReader.BaseStream.Position > 0 ? _memoryBytes.Skip((int)_binaryReader.BaseStream.Position) : Enumerable.Empty<byte>();
+            var bytesLimit = _binaryReader.BaseStream.Position > 0 ? _memoryBytes.Skip((int)_binaryReader.BaseStream.Position).ToArray() : Enumerable.Empty<byte>();
 
             var i = -1;
             foreach (var b in bytesLimit)

@@ -26,6 +26,8 @@ namespace CytaRix.GIS.GPS
 
         private IList<Coordinate> positions;
 
+        private volatile Thread simulationThread;
+
 		#region Constructor
         /// <summary>
         /// Initializes the simulator.
@@ -96,6 +98,7 @@ namespace CytaRix.GIS.GPS
                 Thread SimulationThread = new Thread(this.SimulationThread);
                 SimulationThread.Name = "GPSReceiver.SimulationThread";
                 SimulationThread.IsBackground = true;
+                simulationThread = SimulationThread;
                 SimulationThread.Start();
             }
         }
@@ -107,8 +110,8 @@ namespace CytaRix.GIS.GPS
             if (IsOpen) {
                 Logger.Info("GPSReceiver: Closing.");
 
-                // The simulation thread keeps running after Close; it just stops sending readings
-                // while disconnected.
+                // The simulation thread ends at its next step once it is no longer the current one.
+                simulationThread = null;
                 IsConnected = false;
                 IsOpen = false;
 
@@ -126,6 +129,8 @@ namespace CytaRix.GIS.GPS
                 // The loop includes steps, so a line or circle repeats its start or end point. For
                 // a circle, i = steps lands on the same point as i = 0.
                 for (int i = 0; i <= steps; i++) {
+                    if (simulationThread != Thread.CurrentThread)
+                        return;
                     if (IsConnected) {
                         Coordinate newPosition = null;
                         double? heading = null;
@@ -135,9 +140,9 @@ namespace CytaRix.GIS.GPS
                             trksegType currentGpxSegment = gpxFile.trk[gpxTrack].trkseg[gpxSegment];
                             // Once i runs past the current segment, the points used so far become
                             // the offset, and the next segment or track is chosen.
-                            if (i > currentGpxSegment.trkpt.Count() - 1)
+                            if (i - prevGpxPosition > currentGpxSegment.trkpt.Count() - 1)
                             {
-                                prevGpxPosition = prevGpxPosition + i;
+                                prevGpxPosition = i;
                                 if (gpxSegment + 1 < gpxFile.trk[gpxTrack].trkseg.Count())
                                     gpxSegment++;
                                 else
@@ -180,7 +185,7 @@ namespace CytaRix.GIS.GPS
 
 
                         GPSReading gpsReading = new GPSReading(newPosition, GPSReading.GPSFixQuality.GPSFix,
-                            DateTime.UtcNow, heading, (prevPosition != null ? prevPosition.SimpleDistanceTo(newPosition) / secondsBetweenPositions * 3.6 : (double?)null));
+                            DateTime.UtcNow, heading, (prevPosition != null ? prevPosition.SimpleDistanceTo(newPosition) / secondsBetweenPositions * 3.6 : (double?)null), null);
                         NotifyGPSDataReceived(gpsReading);
 
                         prevPosition = newPosition;

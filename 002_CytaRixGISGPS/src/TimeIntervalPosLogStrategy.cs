@@ -67,7 +67,7 @@ namespace CytaRix.GIS.GPS {
                 if (SpeedStationaryThreshold != null) {
                     if (gpsReading.SpeedKmHNullable == null ||
                         gpsReading.SpeedKmHNullable.Value < SpeedStationaryThreshold.Value ||
-                        gpsReading.FixQuality == FixQuality.INVALID) {
+                        gpsReading.FixQuality == GPSReading.GPSFixQuality.NoFix) {
 
                         // The flags make each state change log once rather than on every reading.
                         if (!HasLoggedSpeedDip) {
@@ -83,7 +83,7 @@ namespace CytaRix.GIS.GPS {
                         if (timeReceivedUTC.AddSeconds(-StationaryTimeout) > LastPositionOverSpeedTHTimeUtc) {
                             if (!HasLoggedTimeout) {
                                 LogInfo(
-                                    string.Format("Speed has been below threshold for ({0}) ms",
+                                    string.Format("Speed has been below threshold for ({0}) s",
                                                   StationaryTimeout)
                                        );
                                 HasLoggedTimeout = true;

@@ -140,12 +140,12 @@ namespace CytaRix.Serialization
             return BitConverter.ToDouble(GetBytes(8), 0);
         }
 
-        public void SerializeBool(bool bValue)
+        public void SerializeBoolean(bool bValue)
         {
             SerializeInt(bValue ? 1 : 0);
         }
 
-        public bool DeserializeBool()
+        public bool DeserializeBoolean()
         {
             // Any value other than 1, including -1 or garbage, reads back as false.
             return DeserializeInt() == 1;
@@ -187,6 +187,22 @@ namespace CytaRix.Serialization
         {
             ArchiveMFC.DateTimeStatus dummy;
             return DeserializeDateTime(out dummy);
+        }
+        public DateTime DeserializeDateTime(out DateTimeStatus dtsStatus)
+        {
+            dtsStatus = DateTimeStatus.error;
+
+            try
+            {
+                dtsStatus = (DateTimeStatus)DeserializeInt();
+            }
+            catch
+            {
+            }
+
+            double dfResult = DeserializeDouble();
+
+            return (dtsStatus == DateTimeStatus.valid) ? DateTimeMinValue.AddDays(dfResult) : DateTimeMinValue;
         }
         public void SerializeDateTimeSpan(TimeSpan tsTime)
         {
@@ -233,9 +249,9 @@ namespace CytaRix.Serialization
         {
             if (strString == null) strString = "";
 
-            // The prefix holds the character count, but the reader uses it as a byte count, so the
-            // two only match for single-byte encodings.
-            int iLength = strString.Length;
+            // The prefix holds the byte count of the encoded string, which the reader reads back.
+            byte[] abyString = StringEncoding.GetBytes(strString);
+            int iLength = abyString.Length;
 
             // The length prefix escalates in steps: one byte below 255; 255 then a ushort below
             // 65535; 255, 65535, then a uint. A length of 300 is written as FF 2C 01.
@@ -258,7 +274,7 @@ namespace CytaRix.Serialization
                 }
             }
 
-            AddRange(StringEncoding.GetBytes(strString));
+            AddRange(abyString);
         }
 
         public string DeserializeString()

@@ -36,7 +36,7 @@ namespace FenreTor.AppService.RestServices.Clients
             // SetServiceUrl must be called before any upload, otherwise apiUrl is null and the
             // request URI starts with "/api/...", which makes the Uri constructor throw inside the
             // try.
-            apiUrl = $@"{serviceBaseUrl}/api/ActionPointsService";
+            apiUrl = $@"{serviceBaseUrl}api/ActionPointsService";
         }
 
         public async Task<AddActionPointImageResponse> UploadActionPointImage(AddActionPointImageRequest addImageRequest, byte[] image)

@@ -212,14 +212,12 @@ namespace FenreTor.AppService.RestServices.Clients
                 }
                 else
                 {
-                    // The log texts here and below name the start operation, so a failure to
-                    // cancel shows up in the log as a start failure.
-                    logger.LogMessage(LogSeverity.Error, $"Could not send / start inspection: {response.ReasonPhrase}. {response.Content.ReadAsStringAsync().Result}");
+                    logger.LogMessage(LogSeverity.Error, $"Could not set inspection as cancelled: {response.ReasonPhrase}. {response.Content.ReadAsStringAsync().Result}");
                 }
             }
             catch (Exception ex)
             {
-                logger.LogException("Error in SendInspection_Start", ex);
+                logger.LogException("Error in SendInspectionAsCancelled", ex);
             }
 
             return serviceResponse;
@@ -412,7 +410,7 @@ namespace FenreTor.AppService.RestServices.Clients
 
             // A response that deserialized but has a non-success Code counts as a failure, the
             // same as a null response.
-            if (serviceResponse != null && serviceResponse.Code == AppServiceCode.Success)
+            if (serviceResponse != null && serviceResponse.Code == AppServiceCode.Ok)
             {
                 // The event fires before the callback, and both fire on every call, so subscribers
                 // receive null on failure rather than no call at all.

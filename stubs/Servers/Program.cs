@@ -141,6 +141,11 @@ namespace Servers
 		{
 			var server = new StandInServer(port, dataFile);
 			// Services register here: server.Services.Add(new XxxService(server));
+			server.Services.Add(new PortalService(server));
+			server.Services.Add(new CalloutService(server));
+			server.Services.Add(new PushRelay());
+			server.Services.Add(new LoggingServiceStandIn(server));
+			server.Services.Add(new RestAppService(server));
 			return server;
 		}
 	}

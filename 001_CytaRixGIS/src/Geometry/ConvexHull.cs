@@ -100,8 +100,8 @@ namespace CytaRix.GIS.Geometry
 
         public static void SimplifySegment(List<Point> points, int start, int end, double tolerance, List<Point> result)
         {
-            // Adjacent indices have no interior points, and their end point is never added here.
-            // Because of this, splits at index add end points only through the else branch.
+            // Every call appends its end point (and any kept interior points before it); the
+            // start point is left to the caller. Adjacent indices have no interior points.
             if (start + 1 < end)
             {
                 var maxDistance = 0.0;
@@ -127,6 +127,10 @@ namespace CytaRix.GIS.Geometry
                 {
                     result.Add(points[end]);
                 }
+            }
+            else
+            {
+                result.Add(points[end]);
             }
         }
         /// <summary>

@@ -6,7 +6,7 @@ namespace CytaRix.GIS.Geometry
     /// <summary>
     /// Parentclass for LineString and Point
     /// </summary>
-    public abstract class Geometry
+    public abstract class Geometry : IArchiveMFCSerializable
     {
         /// <summary>
         /// Gets the NS maximum
