@@ -151,8 +151,6 @@ namespace FenreTor.Apps.LoggingServiceConsumer
                         }
                     }
                     catch (Exception) { }
-
-                    eventStopThread.Reset();
                 }
             }
             catch (Exception)
@@ -180,7 +178,7 @@ namespace FenreTor.Apps.LoggingServiceConsumer
             {
                 foreach (var crashFile in Directory.EnumerateFiles(crashFilesPath, "*.log"))
                 {
-                    var stackTrace = new StreamReader(crashFile).ReadToEnd();
+                    var stackTrace = File.ReadAllText(crashFile);
 
                     var crashReport = new CrashReportSubmission()
                     {
@@ -214,16 +212,22 @@ namespace FenreTor.Apps.LoggingServiceConsumer
             var maxDate = this.latestLogSendLocal;
             var today = DateTime.Now.Date;
             var hasSentLogs = false;
-            foreach (var fileName in Directory.EnumerateFiles(logFilesPath, "*.log"))
+            // Oldest first, stopping at the first failure, so the mark never passes a log that
+            // was not sent.
+            foreach (var fileName in Directory.EnumerateFiles(logFilesPath, "*.log").OrderBy(File.GetCreationTime))
             {
                 var fileDate = File.GetCreationTime(fileName);
                 if (fileDate > latestLogSendLocal && fileDate < today)
                 {
-                    hasSentLogs = SendLogFile(fileName, out maxDate);
+                    DateTime sentDate;
+                    hasSentLogs = SendLogFile(fileName, out sentDate);
+                    if (!hasSentLogs) break;
+                    maxDate = sentDate;
                 }
             }
 
-            /// If we have sent logs succesfully the latest log date should change
+            /// If we have sent all logs succesfully the latest log date moves to today; after a
+            /// failure it stays at the last log sent before it, so the failed one is sent again
             if (hasSentLogs) maxDate = today;
 
             this.latestLogSendLocal = maxDate;
