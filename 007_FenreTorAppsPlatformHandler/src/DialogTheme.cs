@@ -7,5 +7,6 @@ namespace FenreTor.Apps.PlatformHandler
     {
         Default,
         Elevated,
+        KnownSituation,
     }
 }

@@ -7,6 +7,7 @@ namespace FenreTor.Apps.PlatformHandler
 	{
 		NONE,
 		ALERT,
-		INFO
+		INFO,
+		QUESTION
 	}
 }

@@ -112,7 +112,7 @@ namespace FenreTor.Apps.PlatformHandler
             return null;
         }
 
-        public bool CompressBitmapToJpegStream(Bitmap bitmap, Stream stream, int iJpegCompression)
+        public bool CompressBitmapToJpegStream(Bitmap bitmap, System.IO.Stream stream, int iJpegCompression)
         {
             try
             { 
@@ -123,7 +123,7 @@ namespace FenreTor.Apps.PlatformHandler
                 if (iJpegCompression < 1)
                     iJpegCompression = 1;
 
-                bitmap.Compress(Bitmap.CompressFormat.Jpeg, iJpegCompression, (Stream)stream);
+                bitmap.Compress(Bitmap.CompressFormat.Jpeg, iJpegCompression, (System.IO.Stream)stream);
                 return true;
             }
             catch (Exception eException)
@@ -152,12 +152,12 @@ namespace FenreTor.Apps.PlatformHandler
             return null;
         }
 
-        public bool CompressBitmapToPngStream(Bitmap bitmap, Stream stream)
+        public bool CompressBitmapToPngStream(Bitmap bitmap, System.IO.Stream stream)
         {
             try
             {
                 // PNG is lossless, so the quality argument of 100 has no effect.
-                bitmap.Compress(Bitmap.CompressFormat.Png, 100, (Stream)stream);
+                bitmap.Compress(Bitmap.CompressFormat.Png, 100, (System.IO.Stream)stream);
                 return true;
             }
             catch (Exception eException)
@@ -558,10 +558,9 @@ namespace FenreTor.Apps.PlatformHandler
                 {
                     if (strDateTime != null)
                     {
-                        // The date written back here is the formatted display string, not the EXIF
-                        // layout that was read.
+                        // The displayed date is written back in the EXIF layout that GetImageDate reads.
                         var outputExif = new ExifInterface(filepathDestination);
-                        outputExif.SetAttribute(ExifInterface.TagDateTime, strDateTime);
+                        outputExif.SetAttribute(ExifInterface.TagDateTime, DateTime.Parse(strDateTime).ToString("yyyy:MM:dd HH:mm:ss", CultureInfo.InvariantCulture));
                         // A failure to save the EXIF is only logged; the JPEG is already written,
                         // so the method still returns true.
                         try
@@ -602,7 +601,7 @@ namespace FenreTor.Apps.PlatformHandler
 
             return orientation;
         }
-        public int GetExifOrientation(Stream stream)
+        public int GetExifOrientation(System.IO.Stream stream)
         {
             int orientation = 0;
             try
@@ -632,7 +631,7 @@ namespace FenreTor.Apps.PlatformHandler
             return null;
         }
 
-        public ExifInterface GetExifInterface(Stream stream)
+        public ExifInterface GetExifInterface(System.IO.Stream stream)
         {
             try
             {
@@ -668,7 +667,7 @@ namespace FenreTor.Apps.PlatformHandler
             return rotation;
         }
 
-        public int GetBitmapRotation(Stream stream)
+        public int GetBitmapRotation(System.IO.Stream stream)
         {
             int rotation = 0; //normal
 

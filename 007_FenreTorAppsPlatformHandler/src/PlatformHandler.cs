@@ -264,10 +264,10 @@ namespace FenreTor.Apps.PlatformHandler
         {
             try
             {
-                // allowNetworkPosition true selects the Native receiver and false selects the
-                // Serial receiver. The cast assumes the factory returns an AndroidGPSReceiver. If
-                // it does not, the exception is caught and null is returned.
-                CytaRix.GIS.GPS.GPSReceiver result = GPSReceiverFactory.CreateGPSReceiver(allowNetworkPosition ? GPSType.Native : GPSType.Serial, AppContext);
+                // allowNetworkPosition true selects GPS plus network positions and false GPS alone.
+                // The cast assumes the factory returns an AndroidGPSReceiver. If it does not, the
+                // exception is caught and null is returned.
+                CytaRix.GIS.GPS.GPSReceiver result = GPSReceiverFactory.CreateGPSReceiver(allowNetworkPosition ? GPSType.ANDROID_GPS_AND_NETWORK : GPSType.ANDROID_GPS, AppContext);
 
                 ((AndroidGPSReceiver)result).MaxAccuracyMeters = 50;
 
@@ -278,6 +278,12 @@ namespace FenreTor.Apps.PlatformHandler
                 Logger.LogException(LogSeverity.Error, "Failed to create GPS receiver.", ex);
                 return null;
             }
+        }
+
+        public CytaRix.GIS.GPS.GPSReceiver CreateGPSReceiverFromGPX(gpxType file)
+        {
+            // Plays the GPX track back at one position a second, a GPS receiver's usual rate.
+            return new SimulatedGPSReceiver(file, 1);
         }
 
         /// <summary>
