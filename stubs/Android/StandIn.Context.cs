@@ -8,6 +8,9 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
 using System.Xml;
 using Android.Content;
 using Android.Content.PM;
@@ -430,6 +433,77 @@ namespace StandIn
                 lock (registered)
                     if (registered.Add(key))
                         WebRequest.RegisterPrefix(key, new Mapper());
+            lock (registered)
+                if (forwarder == null)
+                    StartForwarder();
+        }
+
+        static TcpListener forwarder;
+
+        static string Map(string s)
+        {
+            foreach (var kv in Settings().OrderByDescending(kv => kv.Key.Length))
+                if (s.StartsWith(kv.Key, StringComparison.OrdinalIgnoreCase))
+                    return kv.Value + s.Substring(kv.Key.Length);
+            return s;
+        }
+
+        /// <summary>HttpClient goes by the http_proxy setting, not by WebRequest's prefixes: a local
+        /// forwarder takes its requests, maps their address and hands them on.</summary>
+        static void StartForwarder()
+        {
+            forwarder = new TcpListener(IPAddress.Loopback, 0);
+            forwarder.Start();
+            System.Environment.SetEnvironmentVariable("http_proxy", "http://127.0.0.1:" + ((IPEndPoint)forwarder.LocalEndpoint).Port);
+            System.Environment.SetEnvironmentVariable("no_proxy", "127.0.0.1,localhost");
+            new Thread(() =>
+            {
+                while (true)
+                {
+                    var client = forwarder.AcceptTcpClient();
+                    ThreadPool.QueueUserWorkItem(_ => Forward(client));
+                }
+            }) { IsBackground = true, Name = "http forwarder" }.Start();
+        }
+
+        static void Forward(TcpClient client)
+        {
+            using (client)
+            {
+                try
+                {
+                    var fromApp = client.GetStream();
+                    var head = new StringBuilder();
+                    while (!head.ToString().EndsWith("\r\n\r\n"))
+                    {
+                        int b = fromApp.ReadByte();
+                        if (b < 0)
+                            return;
+                        head.Append((char)b);
+                    }
+                    var lines = head.ToString().Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries).ToList();
+                    var request = lines[0].Split(' ');
+                    var uri = new Uri(Map(request[1]));
+                    var outHead = new StringBuilder(request[0] + " " + uri.PathAndQuery + " " + request[2] + "\r\n");
+                    foreach (var line in lines.Skip(1))
+                        if (!line.StartsWith("Host:", StringComparison.OrdinalIgnoreCase) && !line.StartsWith("Connection:", StringComparison.OrdinalIgnoreCase)
+                            && !line.StartsWith("Proxy-Connection:", StringComparison.OrdinalIgnoreCase))
+                            outHead.Append(line + "\r\n");
+                    outHead.Append("Host: " + uri.Authority + "\r\nConnection: close\r\n\r\n");
+                    using (var server = new TcpClient(uri.Host, uri.Port))
+                    {
+                        var toServer = server.GetStream();
+                        var bytes = Encoding.ASCII.GetBytes(outHead.ToString());
+                        toServer.Write(bytes, 0, bytes.Length);
+                        new Thread(() => { try { fromApp.CopyTo(toServer); } catch (Exception) { } }) { IsBackground = true }.Start();
+                        toServer.CopyTo(fromApp);
+                    }
+                }
+                catch (Exception e)
+                {
+                    Device.Log('W', "StandIn", "forwarder: " + e.Message);
+                }
+            }
         }
 
         static Dictionary<string, string> Settings()
@@ -441,14 +515,7 @@ namespace StandIn
         {
             public WebRequest Create(Uri uri)
             {
-                string s = uri.AbsoluteUri;
-                foreach (var kv in Settings().OrderByDescending(kv => kv.Key.Length))
-                    if (s.StartsWith(kv.Key, StringComparison.OrdinalIgnoreCase))
-                    {
-                        s = kv.Value + s.Substring(kv.Key.Length);
-                        break;
-                    }
-                return WebRequest.CreateDefault(new Uri(s));
+                return WebRequest.CreateDefault(new Uri(Map(uri.AbsoluteUri)));
             }
         }
     }
