@@ -3,7 +3,7 @@ using System.Text;
 
 using Android.App;
 
-using PelmeRia.Data.Assignment;
+using static PelmeRia.Data.Assignment;
 
 
 namespace PelmeRia

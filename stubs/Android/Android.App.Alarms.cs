@@ -205,6 +205,7 @@ namespace StandIn
 		static readonly List<Alarm> alarms = new List<Alarm>();
 		static Thread thread;
 		static int generation;
+		static int firing;
 
 		static long Now { get { return SystemClock.ElapsedRealtime(); } }
 
@@ -264,19 +265,42 @@ namespace StandIn
 					else {
 						alarms.Remove(next);
 					}
+					firing++;
 				}
-				if (next.Operation.Cancelled) {
-					Device.Log('W', "AlarmManager", "dropping alarm of a cancelled " + next.Operation);
-					lock (sync)
-						alarms.Remove(next);
-					continue;
-				}
-				Device.Log('V', "AlarmManager", "firing " + next.Operation);
 				try {
+					if (next.Operation.Cancelled) {
+						Device.Log('W', "AlarmManager", "dropping alarm of a cancelled " + next.Operation);
+						lock (sync)
+							alarms.Remove(next);
+						continue;
+					}
+					Device.Log('V', "AlarmManager", "firing " + next.Operation);
 					next.Operation.Send();
 				}
 				catch (Exception e) {
 					Device.Log('W', "AlarmManager", "sending " + next.Operation + " failed: " + e.Message);
+				}
+				finally {
+					lock (sync) {
+						firing--;
+						Monitor.PulseAll(sync);
+					}
+				}
+			}
+		}
+
+		/// <summary>Waits until the alarms due now have been sent (after the device's clock jumped ahead).</summary>
+		internal static void Settle(int timeoutMilliseconds = 5000)
+		{
+			long now = Now;
+			var watch = System.Diagnostics.Stopwatch.StartNew();
+			lock (sync) {
+				Monitor.PulseAll(sync);
+				while (thread != null && (firing > 0 || alarms.Any(a => a.Due <= now))) {
+					int left = timeoutMilliseconds - (int)watch.ElapsedMilliseconds;
+					if (left <= 0)
+						return;
+					Monitor.Wait(sync, left);
 				}
 			}
 		}

@@ -54,6 +54,11 @@ namespace Android.App
 		{
 		}
 
+		/// <summary>The app's process is gone: whatever the service runs stops with it.</summary>
+		internal virtual void ProcessDied()
+		{
+		}
+
 		public void StopSelf()
 		{
 			StandIn.Services.StopSelf(this, -1);
@@ -100,6 +105,16 @@ namespace Android.App
 		}
 
 		public override void OnDestroy()
+		{
+			OnDestroyWorker();
+		}
+
+		internal override void ProcessDied()
+		{
+			OnDestroyWorker();
+		}
+
+		void OnDestroyWorker()
 		{
 			lock (pending) {
 				quit = true;
@@ -302,8 +317,13 @@ namespace StandIn
 		/// <summary>Services go with the app's process, without their OnDestroy.</summary>
 		internal static void Forget()
 		{
-			lock (sync)
+			List<Record> gone;
+			lock (sync) {
+				gone = running.Values.ToList();
 				running.Clear();
+			}
+			foreach (var record in gone)
+				record.Instance?.ProcessDied();
 		}
 	}
 

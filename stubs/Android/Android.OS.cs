@@ -132,7 +132,7 @@ namespace Android.OS
     {
         public static long ElapsedRealtime()
         {
-            return StandIn.Device.Uptime.ElapsedMilliseconds;
+            return StandIn.Device.Uptime.ElapsedMilliseconds + StandIn.Device.TimePassed;
         }
     }
 }

@@ -38,6 +38,7 @@ namespace Android.Preferences
 		internal LinearLayout row;
 		TextView titleView;
 		TextView summaryView;
+		TextView stateView;
 		string summary;
 		bool enabled = true;
 
@@ -98,8 +99,10 @@ namespace Android.Preferences
 			row = new LinearLayout(rowContext);
 			titleView = new TextView(rowContext);
 			summaryView = new TextView(rowContext);
+			stateView = new TextView(rowContext);
 			row.AddView(titleView);
 			row.AddView(summaryView);
+			row.AddView(stateView);
 			if (Children.Count == 0)
 				row.Click += (s, e) => PerformClick();
 			foreach (var child in Children)
@@ -112,9 +115,11 @@ namespace Android.Preferences
 		{
 			if (row == null)
 				return;
-			titleView.Text = State == null ? Title : Title + " [" + State + "]";
+			titleView.Text = Title;
 			summaryView.Text = summary;
 			summaryView.Visibility = string.IsNullOrEmpty(summary) ? ViewStates.Gone : ViewStates.Visible;
+			stateView.Text = State;
+			stateView.Visibility = State == null ? ViewStates.Gone : ViewStates.Visible;
 			row.Enabled = enabled;
 		}
 
@@ -200,9 +205,16 @@ namespace Android.Preferences
 		}
 	}
 
-	/// <summary>The device's sounds to choose from: "Silent", then the device setting "ringtones" (name=uri;name=uri).</summary>
+	/// <summary>
+	/// The device's ringtone picker: the default sound of the ringtone type (android:showDefault), silence
+	/// (android:showSilent), then the device's sounds (device setting "ringtones": name=uri;name=uri).
+	/// </summary>
 	public partial class RingtonePreference : Preference
 	{
+		internal string RingtoneType = "ringtone";
+		internal bool ShowDefault = true;
+		internal bool ShowSilent = true;
+
 		internal RingtonePreference()
 		{
 		}
@@ -223,10 +235,16 @@ namespace Android.Preferences
 			}
 		}
 
-		static List<KeyValuePair<string, string>> Ringtones()
+		List<KeyValuePair<string, string>> Ringtones()
 		{
-			var list = new List<KeyValuePair<string, string>> { new KeyValuePair<string, string>("Silent", "") };
-			foreach (var entry in StandIn.Device.Setting("ringtones", "Default notification sound=content://settings/system/notification_sound").Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries)) {
+			var list = new List<KeyValuePair<string, string>>();
+			if (ShowDefault) {
+				string sound = RingtoneType == "notification" ? "notification_sound" : RingtoneType == "alarm" ? "alarm_alert" : "ringtone";
+				list.Add(new KeyValuePair<string, string>("Default " + RingtoneType + " sound", "content://settings/system/" + sound));
+			}
+			if (ShowSilent)
+				list.Add(new KeyValuePair<string, string>("Silent", ""));
+			foreach (var entry in StandIn.Device.Setting("ringtones", "Bell=content://media/internal/audio/media/1;Chime=content://media/internal/audio/media/2").Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries)) {
 				int eq = entry.IndexOf('=');
 				if (eq > 0)
 					list.Add(new KeyValuePair<string, string>(entry.Substring(0, eq).Trim(), entry.Substring(eq + 1).Trim()));
@@ -287,7 +305,11 @@ namespace Android.Preferences
 					p = new SwitchPreference();
 					break;
 				case "RingtonePreference":
-					p = new RingtonePreference();
+					p = new RingtonePreference {
+						RingtoneType = Attribute(e, "ringtoneType") ?? "ringtone",
+						ShowDefault = Attribute(e, "showDefault") != "false",
+						ShowSilent = Attribute(e, "showSilent") != "false",
+					};
 					break;
 				default:
 					p = new Preference();

@@ -189,15 +189,19 @@ namespace StandIn
 
 		static void Poll(string token, int mine)
 		{
+			string lastError = null;
 			while (Current(mine)) {
 				string relay = Device.Setting("push.url", "");
 				if (relay.Length > 0) {
 					try {
 						foreach (var data in FetchMessages(relay, token))
 							Deliver(data);
+						lastError = null;
 					}
 					catch (Exception ex) {
-						Device.Log('I', "Firebase", "push relay not reached: " + ex.Message);
+						if (ex.Message != lastError)
+							Device.Log('W', "Firebase", "push relay not reached: " + ex.Message);
+						lastError = ex.Message;
 					}
 				}
 				int interval;
@@ -213,7 +217,7 @@ namespace StandIn
 			if (!relay.EndsWith("/"))
 				relay += "/";
 			var request = (HttpWebRequest)WebRequest.Create(relay + "push/" + Uri.EscapeDataString(token));
-			request.Timeout = 10000;
+			request.Timeout = 3000;
 			request.Proxy = null;
 			using (var response = (HttpWebResponse)request.GetResponse())
 			using (var reader = new StreamReader(response.GetResponseStream(), Encoding.UTF8))

@@ -1,11 +1,12 @@
 // Stand-in for the Android device's user: the actions a person at the phone takes beyond single taps and
 // typing (rows of lists, spinner items, views found by their text, the home key and the app's icon, the
-// answer on a settings screen the device opened for the app). The device host (stubs/Device) and the
-// app's tests act through these.
+// answer on a settings screen the device opened for the app) and time passing at once on the device's
+// clock. The device host (stubs/Device) and the app's tests act through these.
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using Android.App;
 using Android.Views;
 using Android.Widget;
@@ -152,6 +153,27 @@ namespace StandIn
                         break;
                 }
             ReturnFromOpened(allow ? Result.Ok : Result.Canceled);
+        }
+
+        /// <summary>Time let pass at once on the device's elapsed-time clock, in milliseconds.</summary>
+        internal static long TimePassed;
+
+        /// <summary>Lets time pass at once on the device's elapsed-time clock (as while it sleeps): the alarms due
+        /// by then fire.</summary>
+        public static void PassTime(TimeSpan time)
+        {
+            Interlocked.Add(ref TimePassed, (long)time.TotalMilliseconds);
+            Alarms.Wake();
+            WaitIdle();
+        }
+    }
+
+    public static partial class Alarms
+    {
+        internal static void Wake()
+        {
+            lock (sync)
+                Monitor.PulseAll(sync);
         }
     }
 }

@@ -52,10 +52,10 @@ namespace PelmeRia.GUI
       PelmeRia.Data.Vehicle vehicle = vehiclesOnCall[e.Position];
       string message = string.Format ( Resources.GetString ( Resource.String.lblYouAreLoggingInOnVehicleMessage ), vehicle.ToString() );
 
-      PelmeRia.General.Session.PlatformHandler.ShowMessageNonBlocking ( Resources.GetString ( Resource.String.lblYouAreLoggingInOnVehicle ), message, Resources.GetString ( Resource.String.btnYes ), Resources.GetString ( Resource.String.btnNo ), null, true, eDialogIcons.Information, ( res ) =>
+      PelmeRia.General.Session.PlatformHandler.ShowMessageNonBlocking ( Resources.GetString ( Resource.String.lblYouAreLoggingInOnVehicle ), message, Resources.GetString ( Resource.String.btnYes ), Resources.GetString ( Resource.String.btnNo ), null, true, eDialogIcons.INFO, ( res ) =>
         {
           // Yes button clicked.
-          if ( res == eDialogResponse.Positive )
+          if ( res == eDialogResponse.POSITIVE )
           {
             bool vehicleExists;
             // The first attempt passes false. A retry with true is offered only when the call
@@ -70,10 +70,10 @@ namespace PelmeRia.GUI
                   // The follow-up question is raised from a separate thread, outside the first
                   // dialog's callback.
                   PelmeRia.General.Session.PlatformHandler.ShowMessageNonBlocking( string.Empty, this.Resources.GetString( Resource.String.TestVehicleNotFoundAsk ),
-                                                                                       this.Resources.GetString( Resource.String.btnYes ), this.Resources.GetString( Resource.String.btnNo ), null, false, eDialogIcons.Question, response =>
+                                                                                       this.Resources.GetString( Resource.String.btnYes ), this.Resources.GetString( Resource.String.btnNo ), null, false, eDialogIcons.QUESTION, response =>
                                                                                     {
                                                                                       // Log in anyway!
-                                                                                      if ( response == eDialogResponse.Positive )
+                                                                                      if ( response == eDialogResponse.POSITIVE )
                                                                                       {
                                                                                         bool exists;
                                                                                         // If the retry with true also fails, the same

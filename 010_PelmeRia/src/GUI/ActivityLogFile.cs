@@ -91,7 +91,7 @@ namespace PelmeRia.GUI
 					
 					Intent emailIntent = new Intent (Intent.ActionSend);
 					emailIntent.SetType ("text/html");
-					emailIntent.PutExtra (Intent.ExtraEmail, "support@vendor.example");
+					emailIntent.PutExtra (Intent.ExtraEmail, new string[] { "support@vendor.example" });
 					// The subject includes the driver's name and phone number so support can tell
 					// which device sent the log.
 					emailIntent.PutExtra (Intent.ExtraSubject, "Loggfil för " + Session.Driver.DriverName + " " + Session.Driver.MobilePhoneNo);

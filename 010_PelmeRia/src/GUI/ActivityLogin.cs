@@ -13,6 +13,7 @@ using PelmeRia.General;
 using PelmeRia.Data;
 using PelmeRia.cytarix.webservices.portalservice;
 using FenreTor.Apps;
+using PlatformHandler = FenreTor.Apps.PlatformHandler;
 
 namespace PelmeRia.GUI
 {
@@ -113,7 +114,7 @@ namespace PelmeRia.GUI
             // screen unchanged.
             Session.PlatformHandler.ShowMessageNonBlocking(Resources.GetString(Resource.String.driverLoginConfirmation), message, GetString(Resource.String.log_in), Resources.GetString(Resource.String.Accept), null, true, PlatformHandler.eDialogIcons.QUESTION, (PlatformHandler.eDialogResponse res) =>
             {
-                if (res == PlatformHandler.eDialogResponse.YES)
+                if (res == PlatformHandler.eDialogResponse.POSITIVE)
                 {
                     // Hiding the button while the call runs prevents a second login;
                     // Session_DriverLoginCompleted shows it again on failure.
@@ -234,11 +235,11 @@ namespace PelmeRia.GUI
                 if (driverGroupsCollection == null)
                 {
                     // call failed
-                    Session.PlatformHandler.ShowMessageNonBlocking(string.Empty, Resources!.GetString(Resource.String.loadDriverGroupsErrorOffline), "OK", null, null, true, PlatformHandler.eDialogIcons.ERROR, (PlatformHandler.eDialogResponse res) => { });
+                    Session.PlatformHandler.ShowMessageNonBlocking(string.Empty, Resources!.GetString(Resource.String.loadDriverGroupsErrorOffline), "OK", null, null, true, PlatformHandler.eDialogIcons.ALERT, (PlatformHandler.eDialogResponse res) => { });
                 }
                 else
                 {
-                    Session.PlatformHandler.ShowMessageNonBlocking(string.Empty, Resources!.GetString(Resource.String.noDriverGroupsDefined), "OK", null, null, true, PlatformHandler.eDialogIcons.ERROR, (PlatformHandler.eDialogResponse res) => { });
+                    Session.PlatformHandler.ShowMessageNonBlocking(string.Empty, Resources!.GetString(Resource.String.noDriverGroupsDefined), "OK", null, null, true, PlatformHandler.eDialogIcons.ALERT, (PlatformHandler.eDialogResponse res) => { });
                 }
                 
                 bCustomerKeyValidated = false;
@@ -271,18 +272,18 @@ namespace PelmeRia.GUI
                     switch (response.ResultCode)
                     {
                         case eResultCode.eResultRedirect:
-                            Session.PlatformHandler.ShowMessageNonBlocking(Resources!.GetString(Resource.String.invalidCodeValidation), Resources.GetString(Resource.String.redirectMsgOnCustomerKeyValidation), "OK", null, null, true, PlatformHandler.eDialogIcons.ERROR, (PlatformHandler.eDialogResponse res) => { });
+                            Session.PlatformHandler.ShowMessageNonBlocking(Resources!.GetString(Resource.String.invalidCodeValidation), Resources.GetString(Resource.String.redirectMsgOnCustomerKeyValidation), "OK", null, null, true, PlatformHandler.eDialogIcons.ALERT, (PlatformHandler.eDialogResponse res) => { });
                             break;
-                        case eResultCode.eResultCallOut:
+                        case eResultCode.SUCCESS_NO_UPDATE:
                         // Both result codes are accepted as a valid key; the groups are then
                         // loaded by the state update at the end.
-                        case eResultCode.eResultFreeDriver:
-                            // Either CallOut or Free Driver
+                        case eResultCode.SUCCESS_NEW_UPDATE:
+                            // Either no update or a new update
                             bCustomerKeyValidated = true;
                             break;
                         default:
                             // Invalid code
-                            Session.PlatformHandler.ShowMessageNonBlocking(Resources!.GetString(Resource.String.keyValidationError), Resources.GetString(Resource.String.portalKeyCheckError), "OK", null, null, true, PlatformHandler.eDialogIcons.ERROR, (PlatformHandler.eDialogResponse res) => { });
+                            Session.PlatformHandler.ShowMessageNonBlocking(Resources!.GetString(Resource.String.keyValidationError), Resources.GetString(Resource.String.portalKeyCheckError), "OK", null, null, true, PlatformHandler.eDialogIcons.ALERT, (PlatformHandler.eDialogResponse res) => { });
                             break;
                     }
                 }
@@ -299,7 +300,7 @@ namespace PelmeRia.GUI
                     {
                         RunOnUiThread(() =>
                         {
-                            Session.PlatformHandler.ShowMessageNonBlocking(string.Empty, Resources!.GetString(Resource.String.loadDriverGroupsErrorOffline), "OK", null, null, true, PlatformHandler.eDialogIcons.ERROR, (PlatformHandler.eDialogResponse res) => { });
+                            Session.PlatformHandler.ShowMessageNonBlocking(string.Empty, Resources!.GetString(Resource.String.loadDriverGroupsErrorOffline), "OK", null, null, true, PlatformHandler.eDialogIcons.ALERT, (PlatformHandler.eDialogResponse res) => { });
                         });
                     }
                 }
@@ -333,11 +334,11 @@ namespace PelmeRia.GUI
                     loginButton.Visibility = ViewStates.Visible;
                     if(offline)
                     {
-                        Session.PlatformHandler.ShowMessageNonBlocking(Resources!.GetString(Resource.String.loadDriverGroupsErrorOffline), string.Empty, "OK", null, null, true, PlatformHandler.eDialogIcons.ERROR, (PlatformHandler.eDialogResponse res) => { });
+                        Session.PlatformHandler.ShowMessageNonBlocking(Resources!.GetString(Resource.String.loadDriverGroupsErrorOffline), string.Empty, "OK", null, null, true, PlatformHandler.eDialogIcons.ALERT, (PlatformHandler.eDialogResponse res) => { });
                     }
                     else
                     {
-                        Session.PlatformHandler.ShowMessageNonBlocking(Resources!.GetString(Resource.String.driverLoginError), string.Empty, "OK", null, null, true, PlatformHandler.eDialogIcons.ERROR, (PlatformHandler.eDialogResponse res) => { });
+                        Session.PlatformHandler.ShowMessageNonBlocking(Resources!.GetString(Resource.String.driverLoginError), string.Empty, "OK", null, null, true, PlatformHandler.eDialogIcons.ALERT, (PlatformHandler.eDialogResponse res) => { });
                     }
                 }
             });

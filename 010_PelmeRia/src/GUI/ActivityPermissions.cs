@@ -16,6 +16,8 @@ using Java.Util.Concurrent;
 
 using Object = Java.Lang.Object;
 
+using PelmeRia.General;
+
 namespace PelmeRia.GUI
 {
     /// <summary>
@@ -104,7 +106,8 @@ namespace PelmeRia.GUI
 
         void BtnChangeNotificationPermissions_Click(object sender, EventArgs e)
         {
-            Intent intent = IntentCompat.CreateManageUnusedAppRestrictionsIntent(this, Session.ApplicationPackageName);
+            Intent intent = new Intent("android.settings.APP_NOTIFICATION_SETTINGS");
+            intent.PutExtra("android.provider.extra.APP_PACKAGE", Session.ApplicationPackageName);
             StartActivityForResult(intent, 1);
         }
 
@@ -152,7 +155,7 @@ namespace PelmeRia.GUI
 
         void UpdateGUI()
         {
-            NotificationManager notificationManager = (NotificationManager)Android.App.Application.Context.GetSystemService(Android.Content.Context.NotificationService);
+            Android.App.NotificationManager notificationManager = (Android.App.NotificationManager)Android.App.Application.Context.GetSystemService(Android.Content.Context.NotificationService);
             bool bNotificationsAllowed = true;
     
             // With notifications on overall, a channel set to importance None still counts as off;

@@ -23,7 +23,6 @@ using CytaRix.Logging;
 using Android.Graphics.Drawables;
 
 using FenreTor.AppService.RestServices;
-using FenreTor.AppService.RestServices.Clients.Droid;
 
 using AndroidX.Fragment.App;
 using AndroidX.Core.Content;
@@ -293,7 +292,7 @@ namespace PelmeRia.GUI
             {
                 Session.PlatformHandler.ShowMessageNonBlocking(
                     null, Strings.CouldNotSend, Strings.ButtonOK,
-                    null, null, true, FenreTor.Apps.PlatformHandler.eDialogIcons.eIconWarning,
+                    null, null, true, FenreTor.Apps.PlatformHandler.eDialogIcons.ALERT,
                     (FenreTor.Apps.PlatformHandler.eDialogResponse response) =>
                     {
                     });
@@ -330,11 +329,11 @@ namespace PelmeRia.GUI
 
                 Session.PlatformHandler.ShowMessageNonBlocking(
                     Strings.AppName, Strings.AllowDoNotDisturb, Strings.ButtonYes, Strings.ButtonNo,
-                    null, false, FenreTor.Apps.PlatformHandler.eDialogIcons.eIconQuestion,
+                    null, false, FenreTor.Apps.PlatformHandler.eDialogIcons.QUESTION,
                     (FenreTor.Apps.PlatformHandler.eDialogResponse response) =>
                     {
                         currentlyDisplayingDoNotDisturbPermissionDialog = false;
-                        if (response == FenreTor.Apps.PlatformHandler.eDialogResponse.eDialogResponse1)
+                        if (response == FenreTor.Apps.PlatformHandler.eDialogResponse.POSITIVE)
                         {
                             Intent intent = new Intent(Android.Provider.Settings.ActionNotificationPolicyAccessSettings);
                             // Opens the system screen where the user grants access. Nothing is
@@ -342,7 +341,7 @@ namespace PelmeRia.GUI
                             // access is granted.
                             StartActivity(intent);
                         }
-                        else if (response == FenreTor.Apps.PlatformHandler.eDialogResponse.eDialogResponse2)
+                        else if (response == FenreTor.Apps.PlatformHandler.eDialogResponse.NEGATIVE)
                         {
                             Session.LogInfo("User denied allow Do not disturb permission");
                             // Persisted so later resumes do not ask again.
@@ -377,11 +376,11 @@ namespace PelmeRia.GUI
 
                 Session.PlatformHandler.ShowMessageNonBlocking(
                     Strings.AppName, Strings.AllowNotificationExclusionDnD, Strings.ButtonYes, Strings.ButtonNo,
-                    null, false, FenreTor.Apps.PlatformHandler.eDialogIcons.eIconQuestion,
+                    null, false, FenreTor.Apps.PlatformHandler.eDialogIcons.QUESTION,
                     (FenreTor.Apps.PlatformHandler.eDialogResponse response) =>
                     {
                         currentlyDisplayingDoNotDisturbNotificationExclusionPermissionDialog = false;
-                        if (response == FenreTor.Apps.PlatformHandler.eDialogResponse.eDialogResponse1)
+                        if (response == FenreTor.Apps.PlatformHandler.eDialogResponse.POSITIVE)
                         {
                             // Some devices have no activity for the zen-mode priority settings
                             // screen, so that case is caught and logged instead of crashing.
@@ -395,7 +394,7 @@ namespace PelmeRia.GUI
                                 Session.LogInfo("No activity can handle intent for zen mode prio settings.");
                             }
                         }
-                        else if (response == FenreTor.Apps.PlatformHandler.eDialogResponse.eDialogResponse2)
+                        else if (response == FenreTor.Apps.PlatformHandler.eDialogResponse.NEGATIVE)
                         {
                             Session.LogInfo("User denied zen mode prio settings.");
                             Session.PlatformHandler.SetBoolConfig("IgnoreDoNotDisturbNotificationQuestion", true);
@@ -425,7 +424,7 @@ namespace PelmeRia.GUI
 
                 Session.PlatformHandler.ShowMessageNonBlocking(
                     null, messageID, Strings.ButtonOK,
-                    null, null, true, FenreTor.Apps.PlatformHandler.eDialogIcons.eIconWarning,
+                    null, null, true, FenreTor.Apps.PlatformHandler.eDialogIcons.ALERT,
                     (FenreTor.Apps.PlatformHandler.eDialogResponse r) =>
                     {
                     });
@@ -737,7 +736,7 @@ namespace PelmeRia.GUI
                                 // The note stores line breaks as the two characters backslash and
                                 // n. For example, "Gate 3\nKey at desk" is shown on two lines. A
                                 // null note stays null.
-                                tvNote.Text = currentAssignment.Note?.Replace("\\n", Environment.NewLine);
+                                tvNote.Text = currentAssignment.Note?.Replace("\\n", System.Environment.NewLine);
                                 // This runs after the switch, so it hides the buttons that the
                                 // status branch had just shown.
                                 if (currentAssignment.SelfCallout)
@@ -767,10 +766,10 @@ namespace PelmeRia.GUI
 
                                         Session.PlatformHandler.ShowMessageNonBlocking(
                                             Strings.AcceptQueue, Strings.AcceptFirstInQueue,
-                                            Strings.ButtonYes, Strings.ButtonNo, null, false, FenreTor.Apps.PlatformHandler.eDialogIcons.eIconQuestion,
+                                            Strings.ButtonYes, Strings.ButtonNo, null, false, FenreTor.Apps.PlatformHandler.eDialogIcons.QUESTION,
                                             (FenreTor.Apps.PlatformHandler.eDialogResponse action) =>
                                             {
-                                                if (action == FenreTor.Apps.PlatformHandler.eDialogResponse.eDialogResponse1)
+                                                if (action == FenreTor.Apps.PlatformHandler.eDialogResponse.POSITIVE)
                                                 {
                                                     // Only the first job in the queue is promoted, and
                                                     // it goes straight to Accepted and becomes the
@@ -1090,9 +1089,9 @@ namespace PelmeRia.GUI
                     else
                     {
                         Session.LogInfo(string.Format("User accepted assignment {0}", currentAssignment.AssignmentId));
-                        // An accepted queued offer becomes QueueAccepted instead of replacing the
+                        // An accepted queued offer becomes AcceptedEnqueued instead of replacing the
                         // current job's Accepted state.
-                        currentAssignment.Status = Session.NewAssignmentForQueue == null ? Assignment.AssignmentStatus.Accepted : Assignment.AssignmentStatus.QueueAccepted;
+                        currentAssignment.Status = Session.NewAssignmentForQueue == null ? Assignment.AssignmentStatus.Accepted : Assignment.AssignmentStatus.AcceptedEnqueued;
                     }
                     currentAssignment.AcceptedDate = DateTime.Now;
 
@@ -1137,11 +1136,13 @@ namespace PelmeRia.GUI
             alertBuilder.SetCancelable(false);
             alertBuilder.SetPositiveButton(Activity.Resources.GetString(Resource.String.GUI_ButtonYes), (sender, e) =>
             {
-                if (Session.CurrentAssignment != null)
+                // A queued offer is the one rejected, as Session sends it before the current one.
+                Assignment currentAssignment = Session.NewAssignmentForQueue ?? Session.CurrentAssignment;
+                if (currentAssignment != null)
                 {
-                    Session.LogInfo(string.Format("User rejected assignment {0}", Session.CurrentAssignment.AssignmentId));
-                    Session.CurrentAssignment.Status = Assignment.AssignmentStatus.Denied;
-                    Session.CurrentAssignment.IsActive = false;
+                    Session.LogInfo(string.Format("User rejected assignment {0}", currentAssignment.AssignmentId));
+                    currentAssignment.Status = Assignment.AssignmentStatus.Denied;
+                    currentAssignment.IsActive = false;
 
                     Session.PlatformHandler.ShowProgressMessage(Strings.SendingAssignment, FenreTor.Apps.PlatformHandler.DialogTheme.KnownSituation);
 

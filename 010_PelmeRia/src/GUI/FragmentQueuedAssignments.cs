@@ -113,10 +113,10 @@ namespace PelmeRia.GUI
                     Resources.GetString(Resource.String.ButtonNo),
                     null,
                     true,
-                    FenreTor.Apps.PlatformHandler.eDialogIcons.Question,
+                    FenreTor.Apps.PlatformHandler.eDialogIcons.QUESTION,
                     (response) =>
                     {
-                        if (response == FenreTor.Apps.PlatformHandler.eDialogResponse.Positive)
+                        if (response == FenreTor.Apps.PlatformHandler.eDialogResponse.POSITIVE)
                         {
                             // The repository is updated before CurrentAssignment is replaced and
                             // sent, so the stored copy already carries the accepted, active state.
@@ -143,7 +143,7 @@ namespace PelmeRia.GUI
                     null,
                     null,
                     true,
-                    FenreTor.Apps.PlatformHandler.eDialogIcons.Question,
+                    FenreTor.Apps.PlatformHandler.eDialogIcons.QUESTION,
                     (response) =>
                     {
                         ((NewAssignmentsActivity)Activity).SetActiveTab(0);

@@ -20,12 +20,10 @@ using AndroidX.Fragment.App;
 using AndroidX.ViewPager.Widget;
 using CytaRix.Logging;
 using Google.Android.Material.Tabs;
-using PelmeRia.AppService.OnOffline.Services;
 using PelmeRia.Data;
 using PelmeRia.General;
-using PelmeRia.AppService.OnOffline;
-using PelmeRia.Repository;
 using FenreTor.Apps;
+using PlatformHandler = FenreTor.Apps.PlatformHandler;
 using AndroidX.Core.Content.Pm;
 using Android.Runtime;
 using AlertDialog = AndroidX.AppCompat.App.AlertDialog;
@@ -133,7 +131,7 @@ namespace PelmeRia.GUI
             }
 			catch (Exception ex)
 			{
-				Session.Logger.Error("Could not start new assignments activity", ex);
+				Session.Logger.LogException(LogSeverity.Error, "Could not start new assignments activity", ex);
 				throw;
 			}
 		}
@@ -352,9 +350,9 @@ namespace PelmeRia.GUI
 					, message
 					, Resources.GetString( Resource.String.DialogButtonLogOut )
 					, Resources.GetString( Resource.String.DialogButtonClose )
-					, null, true, PlatformHandler.eDialogIcons.Information, dialogResult =>
+					, null, true, PlatformHandler.eDialogIcons.INFO, dialogResult =>
 					{
-						if ( dialogResult == PlatformHandler.eDialogResponse.Primary)
+						if ( dialogResult == PlatformHandler.eDialogResponse.POSITIVE)
 						{
 							// Validation is checked again when the button is pressed, because it
 							// can change while the dialog is open.
@@ -399,7 +397,7 @@ namespace PelmeRia.GUI
 				{
 					// The new driver is passed for both format arguments, so the string can refer
 					// to it in either position.
-					Session.PlatformHandler.ShowMessageNonBlocking( string.Empty, string.Format(Android.App.Application.Context.GetString(Resource.String.TakenFromAnotherDevice), remoteUpdate.NewDriver, remoteUpdate.NewDriver ), null, null, Android.App.Application.Context.GetString( Resource.String.ButtonOK ), true, PlatformHandler.eDialogIcons.Warning, null );
+					Session.PlatformHandler.ShowMessageNonBlocking( string.Empty, string.Format(Android.App.Application.Context.GetString(Resource.String.TakenFromAnotherDevice), remoteUpdate.NewDriver, remoteUpdate.NewDriver ), null, null, Android.App.Application.Context.GetString( Resource.String.ButtonOK ), true, PlatformHandler.eDialogIcons.ALERT, null );
 				}
 			} );
 		}
@@ -522,9 +520,9 @@ namespace PelmeRia.GUI
 						{
 							// The server response body is used as the dialog text unchanged.
 							// Choosing the primary button opens the Play Store listing.
-							Session.PlatformHandler.ShowMessageNonBlocking( null, infoText, Strings.GoToGooglePlay, Strings.Later, null, false, PlatformHandler.eDialogIcons.Warning, dialogResponse =>
+							Session.PlatformHandler.ShowMessageNonBlocking( null, infoText, Strings.GoToGooglePlay, Strings.Later, null, false, PlatformHandler.eDialogIcons.ALERT, dialogResponse =>
 							{
-								if ( dialogResponse == PlatformHandler.eDialogResponse.Primary )
+								if ( dialogResponse == PlatformHandler.eDialogResponse.POSITIVE )
 								{
 									// http://developer.android.com/distribute/tools/promote/linking.html
 									try
@@ -535,7 +533,7 @@ namespace PelmeRia.GUI
 									{
 										Session.LogException( LogSeverity.Error, "Google Play not available on user's device.", ex );
 
-										Session.PlatformHandler.ShowMessageNonBlocking( null, Strings.GooglePlayNotAvailable, Strings.ButtonOK, null, null, true, PlatformHandler.eDialogIcons.Alert, r => { } );
+										Session.PlatformHandler.ShowMessageNonBlocking( null, Strings.GooglePlayNotAvailable, Strings.ButtonOK, null, null, true, PlatformHandler.eDialogIcons.ALERT, r => { } );
 									}
 								}
 							} );

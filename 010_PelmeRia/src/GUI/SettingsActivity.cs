@@ -45,12 +45,12 @@ namespace PelmeRia.GUI
                                                     ( this.GetString(Resource.String.pref_logout_title), message,
                                                        this.Resources.GetString( Resource.String.pref_logout_title ),
                                                        this.Resources.GetString( Resource.String.btnCancel ),
-                                                       null, true, eDialogIcons.Question, ( resp ) =>
+                                                       null, true, eDialogIcons.QUESTION, ( resp ) =>
                                                                 {
                                                                   // Logout happens only on the positive button.
                                                                   // Cancelling leaves the driver logged in and this
                                                                   // screen open.
-                                                                  if ( resp == eDialogResponse.Positive )
+                                                                  if ( resp == eDialogResponse.POSITIVE )
                                                                   {
                                                                     Session.DriverLogout();
                                                                     // Finish runs after DriverLogout, so the screen does

@@ -423,7 +423,7 @@ namespace PelmeRia.General
                             Action = response.Assignment.Action,
                             Note = response.Assignment.Note,
                             AssignedDate = response.Assignment.AssignedTime,
-                            AcceptedDate = response.Assignment.AssignedTime,
+                            AcceptedDate = response.Assignment.StatusUpdateTime,
                             FinishedDate = (response.Assignment.Status == CallOutAssignmentAssignmentStatus.CouldNotAssign ? response.Assignment.StatusUpdateTime : null),
                             Status = TranslateExternalStatus(response.Assignment.Status),
                             InternalId = -1,

@@ -165,11 +165,11 @@ namespace PelmeRia.General
             {
                 AssignmentUpdate pUpdate = ParseAssignmentUpdateNotification(sAssignmentUpdateData);
 
-                // Visibility is read from the platform handler's active activity, cast to
-                // ActivityBase. If the platform handler is null, the alert path is used instead of
-                // the event.
+                // Visibility is read from the platform handler's active activity when it is an
+                // ActivityBase (not the splash). If the platform handler is null, the alert path is
+                // used instead of the event.
                 if (assumeAppIsActive || 
-                    (Session.PlatformHandler != null && ((ActivityBase)((PlatformHandler)Session.PlatformHandler).ActiveActivity).IsVisible))
+                    (Session.PlatformHandler != null && (((PlatformHandler)Session.PlatformHandler).ActiveActivity as ActivityBase)?.IsVisible == true))
                 {
                     // App is active so send update / alert right away
                     logger.LogMessage(CytaRix.Logging.LogSeverity.Info, $"Activity assumed visible. data = {sAssignmentUpdateData}");
@@ -204,7 +204,7 @@ namespace PelmeRia.General
                 if (!string.IsNullOrEmpty(sAssignmentUpdateData))
                 {
                     if (assumeAppIsActive || 
-                        (Session.PlatformHandler != null && ((ActivityBase)((PlatformHandler)Session.PlatformHandler).ActiveActivity).IsVisible))
+                        (Session.PlatformHandler != null && (((PlatformHandler)Session.PlatformHandler).ActiveActivity as ActivityBase)?.IsVisible == true))
                     {
                         // don't try to do anything here in the app thread. We'll leave it up to the UI thread
                         OnCallDriverChange pUpdate = ParseOnCallDriverChangeNotification(sAssignmentUpdateData);
@@ -235,7 +235,7 @@ namespace PelmeRia.General
             if (notifType != (int) LocalNotificationType.Unknown)
             {
                 if (assumeAppIsActive || 
-                    (Session.PlatformHandler != null && ((ActivityBase)((PlatformHandler)Session.PlatformHandler).ActiveActivity).IsVisible))
+                    (Session.PlatformHandler != null && (((PlatformHandler)Session.PlatformHandler).ActiveActivity as ActivityBase)?.IsVisible == true))
                 {
                     // don't try to do anything here in the app thread. We'll leave it up to the UI thread
                     if (notifType == (int) LocalNotificationType.Simulation)
@@ -316,7 +316,7 @@ namespace PelmeRia.General
             }
             catch (Exception e)
             {
-                logger?.Error("Could not start sound service", e);
+                logger?.LogException(CytaRix.Logging.LogSeverity.Error, "Could not start sound service", e);
             }
 
         }

@@ -41,6 +41,7 @@ namespace PelmeRia.General
                 Directory.CreateDirectory(logDirectory);
                 logFileListener = new LogFileLogDispatcherListener(logDirectory, 14);
                 logDispatcher.AddListener(logFileListener, new LogDispatcherListenerPreferences(LogSeverity.Info));
+                platformHandler.SetLogger(logDispatcher);
 
                 logDispatcher.LogMessage(LogSeverity.Info, "Polling server for assignment updates in background...");
 
@@ -114,7 +115,7 @@ namespace PelmeRia.General
                    alarmAssignment.Status.ToString()));
 
                 // If the assignment is called out, we always sound an alarm...
-                if (alarmAssignment.Status == AssignmentStatus.Called)
+                if (alarmAssignment.Status == Assignment.AssignmentStatus.Unknown)
                 {   
                     string strCalloutMessage = Application.Context.GetString(Resource.String.Callout);
                     string strCalloutNotification = Application.Context.GetString(Resource.String.CalloutNotification) + ": " +
@@ -126,7 +127,7 @@ namespace PelmeRia.General
                     viewIntent.PutExtra("from_notification", true);
                     PendingIntent pendingIntent = PendingIntent.GetActivity(currentContext, 0, viewIntent, PendingIntentFlags.UpdateCurrent | PendingIntentFlags.Immutable);
 
-                    Android.Net.Uri soundUri = Android.Net.Uri.Parse("android.resource://" + Application.Context.PackageName + "/Raw/" + Resource.Raw.MaxAlarm.ToString());
+                    Android.Net.Uri soundUri = Android.Net.Uri.Parse("android.resource://" + Application.Context.PackageName + "/" + Resource.Raw.MaxAlarm.ToString());
 
                     PowerManager powerManager = (PowerManager)Application.Context.GetSystemService(Context.PowerService);
                     PowerManager.WakeLock wakeLock = powerManager.NewWakeLock(WakeLockFlags.ScreenBright | WakeLockFlags.AcquireCausesWakeup, "ZalvenexWakeLock");

@@ -449,7 +449,7 @@ namespace PelmeRia.General
             {
                 if (Android.Gms.Common.GoogleApiAvailability.Instance.IsUserResolvableError(resultCode))
                 {
-                    PlatformHandler.ShowMessageNonBlocking("Google Play", Android.Gms.Common.GoogleApiAvailability.Instance.GetErrorString(resultCode), Strings.ButtonOK, null, null, true, eDialogIcons.Quesiton, (action) => { });
+                    PlatformHandler.ShowMessageNonBlocking("Google Play", Android.Gms.Common.GoogleApiAvailability.Instance.GetErrorString(resultCode), Strings.ButtonOK, null, null, true, eDialogIcons.QUESTION, (action) => { });
                 }
                 else
                 {
@@ -690,17 +690,17 @@ namespace PelmeRia.General
                         PlatformHandler.SetBoolConfig("vido", settings.Vido);
                         
                     }
-                }
 
-                // During a login the portal result goes on to driver validation. Completion is
-                // then reported from CalloutServiceClient_DriverValidationCompleted, so the
-                // handlers below are skipped.
-                if (bDriverLoginInProgress)
-                {
-                    LogInfo("Driver login is in progress, validating driver against server...");
-                    PlatformHandler.SetStringConfig("spCustomerKey", CustomerKey);
-                    CalloutServiceClient.ValidateDriverAsync(Driver.DriverName, Driver.MobilePhoneNo, Driver.DriverGroup);
-                    return;
+                    // During a login a successful portal result goes on to driver validation.
+                    // Completion is then reported from CalloutServiceClient_DriverValidationCompleted,
+                    // so the handlers below are skipped; any other code completes the login below.
+                    if (bDriverLoginInProgress)
+                    {
+                        LogInfo("Driver login is in progress, validating driver against server...");
+                        PlatformHandler.SetStringConfig("spCustomerKey", CustomerKey);
+                        CalloutServiceClient.ValidateDriverAsync(Driver.DriverName, Driver.MobilePhoneNo, Driver.DriverGroup);
+                        return;
+                    }
                 }
             }
             else
@@ -991,8 +991,8 @@ namespace PelmeRia.General
   
                 AddAppVersionRequest appVersion = new AddAppVersionRequest()
                 {
-                    MobileApp = (int)MobileApp.COMPANY,
-                    MobilePlatform = (int)MobilePlatform.ANDROID,
+                    MobileApp = (int)MobileApp.Zalvenex,
+                    MobilePlatform = (int)Platform.Android,
                     Version = ApplicationVersionNumber.ToString(),
                     OSVersion = PlatformHandler.GetOSVersion(),
                     Hardware = PlatformHandler.GetDeviceName()
@@ -1082,7 +1082,7 @@ namespace PelmeRia.General
                 Thread thread = new Thread(delegate ()
                 {
                     // A queued assignment takes precedence over the current one. It is the one
-                    // sent, and it is cleared once it has been sent as accepted and enqueued.
+                    // sent, and it is cleared once it has been sent as accepted and enqueued or as denied.
                     if (CurrentAssignment != null || NewAssignmentForQueue != null)
                     {
                         Assignment assignment;
@@ -1142,6 +1142,7 @@ namespace PelmeRia.General
 
                                 case Assignment.AssignmentStatus.Denied:
                                     iResultCode = Session.CalloutServiceClient.RejectAssignment(Session.Driver.DriverId, assignment.AssignmentId, assignment.ResponseCode);
+                                    NewAssignmentForQueue = null;
                                     break;
                             }
                         }
@@ -1650,11 +1651,11 @@ namespace PelmeRia.General
                         {
                             Session.LogError("Push notifications with alerts and sound is not enabled for the application. Will prompt user.");
                             PlatformHandler.ShowMessageNonBlocking(Application.Context.GetString(Resource.String.pushDisabled), Application.Context.GetString(Resource.String.pushDisabled_Message), Application.Context.GetString(Resource.String.yes), Application.Context.GetString(Resource.String.ios_alert_no), null,
-                                                        true, eDialogIcons.Quesiton, delegate (eDialogResponse response)
+                                                        true, eDialogIcons.QUESTION, delegate (eDialogResponse response)
                                                         {
                                                             timerVerifyPushNotificationEnabled.Dispose();
                                                             timerVerifyPushNotificationEnabled = null;
-                                                            if (response == eDialogResponse.First)
+                                                            if (response == eDialogResponse.POSITIVE)
                                                             {
                                                                 Android.Content.Intent intent = new Android.Content.Intent();
                                                                 intent.SetAction("android.settings.APP_NOTIFICATION_SETTINGS");
@@ -1703,7 +1704,7 @@ namespace PelmeRia.General
                         {
                             Session.LogInfo("Device not registered for remote notifications (firebase), registering an empty device for the server. This may affect the users success in being called out.");
                             CalloutServiceClient.RegisterPushNotificationDeviceIdAsync(Session.Driver.DriverId, string.Empty, null);
-                            PlatformHandler.ShowMessageNonBlocking(Strings.PushRegFailed, Strings.PushRegFailedMessage, Strings.ButtonOK, null, null, true, eDialogIcons.Quesiton, (response) => { });
+                            PlatformHandler.ShowMessageNonBlocking(Strings.PushRegFailed, Strings.PushRegFailedMessage, Strings.ButtonOK, null, null, true, eDialogIcons.QUESTION, (response) => { });
                         }
                         else if (!code.HasValue)
                         {
@@ -1743,7 +1744,7 @@ namespace PelmeRia.General
         {
             bool? bUpdate = null;
             PlatformHandler.ShowMessageNonBlocking(Strings.NewVersion, string.Format(Strings.NewUpdateAvailable, strNewVersion), Strings.ButtonYes, Strings.ButtonNo, null,
-                                true, eDialogIcons.Warning, (dialogResponse) => { bUpdate = (dialogResponse == eDialogResponse.First); });
+                                true, eDialogIcons.ALERT, (dialogResponse) => { bUpdate = (dialogResponse == eDialogResponse.POSITIVE); });
             // Blocks the calling thread, polling every 100 ms, until the dialog callback sets
             // bUpdate; the answer is returned to PortalClient as the decision whether to download
             // the update. Calling this on the UI thread would wait on a dialog that thread must

@@ -53,7 +53,7 @@ namespace PelmeRia.Services
 		[return: GeneratedEnum]
 		public override StartCommandResult OnStartCommand (Intent intent, [GeneratedEnum] StartCommandFlags flags, int startId)
 		{
-			var notificationManager = Application.Context.GetSystemService (NotificationService) as NotificationManager;
+			var notificationManager = Application.Context.GetSystemService (NotificationService) as Android.App.NotificationManager;
 
             if (Build.VERSION.SdkInt >= BuildVersionCodes.M && !notificationManager.IsNotificationPolicyAccessGranted)
 			{

@@ -168,7 +168,7 @@ namespace MobiWinActionTreeApp.GUI
                                                                 null, 
                                                                 null,
                                                                 false, 
-                                                                FenreTor.Apps.PlatformHandler.eDialogIcons.None, 
+                                                                FenreTor.Apps.PlatformHandler.eDialogIcons.NONE, 
                                                                 (FenreTor.Apps.PlatformHandler.eDialogResponse response) =>
                                                                 {
                                                                     // After the message is dismissed, only the
@@ -206,7 +206,9 @@ namespace MobiWinActionTreeApp.GUI
             }
 
             activityStarted = true;
-            StartActivity(new Intent(this, typeof(NewAssignmentsActivity)));
+            // The list opens once Play has answered about an in-app update (AppUpdateSuccessListener).
+            IAppUpdateManager appUpdateManager = AppUpdateManagerFactory.Create(this);
+            appUpdateManager.AppUpdateInfo.AddOnSuccessListener(new AppUpdateSuccessListener(appUpdateManager, this, RequestUpdate, new Intent(this, typeof(NewAssignmentsActivity)), AppUpdateTypeSupported));
         }
 
         #endregion
