@@ -354,7 +354,7 @@ namespace Android.Content
             if (Component != null)
                 parts.Add("cmp=" + Component.FullName);
             if (extras != null)
-                parts.Add("(has extras: " + string.Join(", ", extras.values.Select(kv => kv.Key + "=" + kv.Value)) + ")");
+                parts.Add("(has extras: " + string.Join(", ", extras.values.Select(kv => kv.Key + "=" + (kv.Value is string[] ? "[" + string.Join(", ", (string[])kv.Value) + "]" : kv.Value))) + ")");
             return "Intent { " + string.Join(" ", parts) + " }";
         }
     }

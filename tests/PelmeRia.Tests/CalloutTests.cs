@@ -1,0 +1,232 @@
+using System;
+using System.Linq;
+using StandIn;
+using Xunit;
+using static PelmeRia.Tests.OnPhone;
+
+namespace PelmeRia.Tests
+{
+	/// <summary>Callouts reaching the driver (push, polling, the background alarm, the drill) and the driver's answers.</summary>
+	[Collection("phone")]
+	public class CalloutTests
+	{
+		static void SeeCallout(string route)
+		{
+			Until(() => Text("TextViewRouteName") == route && Text("TextViewStatus") == S("GUI_AssingnmentState_NewFull"), "the callout " + route);
+		}
+
+		static void SeeStatus(string name)
+		{
+			Until(() => Text("TextViewStatus") == S(name), "the status " + S(name));
+		}
+
+		[Fact]
+		public void CalloutByPushWhileAwayIsNotifiedWithSoundAndOpened()
+		{
+			Run(() =>
+			{
+				Start();
+				LoggedInOnCall();
+				Device.Home();
+				Operator("callout ABC123 E18 north|Plough the ramp|Gate 3");
+				Until(() => Notifications.Posted.Any(n => n.StartsWith("1: PelmeRia: " + S("GB_AvisoAsignacion"))), "the callout's notification");
+				Assert.NotEmpty(Sound.Playing);
+				Notifications.Open(1);
+				At("NewAssignmentsActivity");
+				SeeCallout("E18 north");
+				Assert.Equal("Plough the ramp", Text("TextViewAction"));
+				Assert.Equal("Gate 3", Text("TextViewNote"));
+			});
+		}
+
+		[Fact]
+		public void CalloutBeforeLoginArrivesByPollingWithSound()
+		{
+			Run(() =>
+			{
+				Start();
+				Operator("changedriver ABC123 11");
+				Operator("callout ABC123 Rv4|Sand|");
+				LoggedIn();
+				SeeCallout("Rv4");
+				Assert.NotEmpty(Sound.Playing);
+			});
+		}
+
+		[Fact]
+		public void BackgroundPollingAlarmNotifiesACalloutWithItsSound()
+		{
+			Run(() =>
+			{
+				Start(settings: Granted.Concat(new[] { "push.url=" }).ToArray());
+				LoggedIn();
+				PutOnCall("ABC123");
+				Device.Home();
+				Operator("callout ABC123 Night|Sand|");
+				Device.PassTime(TimeSpan.FromMinutes(2));
+				Until(() => Notifications.Posted.Any(n => n.StartsWith("1: " + S("CalloutNotification"))), "the alarm's notification");
+				Assert.Contains("sound android.resource://se.cytarix.PelmeRia.android/", Notifications.Posted[0]);
+				Assert.DoesNotContain("/Raw/", Notifications.Posted[0]);
+			});
+		}
+
+		[Fact]
+		public void CalloutIsAcceptedStartedAndFinished()
+		{
+			Run(() =>
+			{
+				Start();
+				LoggedInOnCall();
+				Operator("callout ABC123 E18|Plough|");
+				SeeCallout("E18");
+				Device.Tap("ButtonAcceptNew");
+				Answer(S("GUI_ButtonYes"));
+				SeeStatus("GUI_AssingnmentStateFull_Active");
+				Device.Tap("ButtonStartAccepted");
+				SeeStatus("GUI_AssingnmentState_Started");
+				Device.Tap("ButtonFinishStarted");
+				SeeStatus("GUI_AssingnmentState_Finished");
+			});
+		}
+
+		[Fact]
+		public void CalloutIsDenied()
+		{
+			Run(() =>
+			{
+				Start();
+				LoggedInOnCall();
+				Operator("callout ABC123 E18|Plough|");
+				SeeCallout("E18");
+				Device.Tap("ButtonRejectNew");
+				Answer(S("GUI_ButtonYes"));
+				Until(() => Shown("LinearLayoutNoAssignment"), "no assignment");
+			});
+		}
+
+		[Fact]
+		public void QuickModeAcceptFinishesTheCallout()
+		{
+			Run(() =>
+			{
+				Start();
+				LoggedInOnCall("QUICK-5678", "Olle Ek", "0701112233", "JKL012", "31");
+				Operator("callout JKL012 Yard|Salt|");
+				SeeCallout("Yard");
+				Device.Tap("ButtonAcceptNew");
+				See(S("GUI_DialogAcceptAssignmentQuick"));
+				Device.PressButton(S("GUI_ButtonYes"));
+				SeeStatus("GUI_AssingnmentState_Finished");
+			});
+		}
+
+		[Fact]
+		public void VidoNoticeFollowsTheFinish()
+		{
+			Run(() =>
+			{
+				Start(data: d => d["portal"]["customers"]["QUICK-5678"]["QuickMode"] = false);
+				LoggedInOnCall("QUICK-5678", "Olle Ek", "0701112233", "JKL012", "31");
+				Operator("callout JKL012 Yard|Salt|");
+				SeeCallout("Yard");
+				Device.Tap("ButtonAcceptNew");
+				Answer(S("GUI_ButtonYes"));
+				SeeStatus("GUI_AssingnmentStateFull_Active");
+				Device.Tap("ButtonStartAccepted");
+				SeeStatus("GUI_AssingnmentState_Started");
+				Device.Tap("ButtonFinishStarted");
+				At("ActivityVido");
+				Device.Tap("btn_acceptVido");
+				At("NewAssignmentsActivity");
+				SeeStatus("GUI_AssingnmentState_Finished");
+			});
+		}
+
+		[Fact]
+		public void SecondCalloutIsQueuedAndStartedFromTheQueue()
+		{
+			Run(() =>
+			{
+				Start();
+				LoggedInOnCall();
+				Operator("callout ABC123 First|Plough|");
+				SeeCallout("First");
+				Device.Tap("ButtonAcceptNew");
+				Answer(S("GUI_ButtonYes"));
+				SeeStatus("GUI_AssingnmentStateFull_Active");
+				Operator("callout ABC123 Second|Sand|");
+				Until(() => Text("TextViewRouteName") == "Second" && Text("ButtonAcceptNew") == S("GUI_ButtonAcceptQueue"), "the offer for the queue");
+				Device.Tap("ButtonAcceptNew");
+				See(S("GUI_DialogAcceptQueue"));
+				Device.PressButton(S("GUI_ButtonYes"));
+				Until(() => Device.Toasts.Contains(S("AssignmentQueued")) && Text("TextViewRouteName") == "First", "the first callout back");
+				Device.Tap("ButtonStartAccepted");
+				SeeStatus("GUI_AssingnmentState_Started");
+				Device.Tap("ButtonFinishStarted");
+				See(S("AcceptFirstInQueue"));
+				Device.PressButton(S("ButtonNo"));
+				Device.TapText(S("Queue"));
+				Device.TapRow("rvFragnmentQueuedAssignments", 0);
+				See(S("StartingQueuedCallout"));
+				Device.PressButton(S("ButtonYes"));
+				Until(() => Text("TextViewRouteName") == "Second" && Text("TextViewStatus") == S("GUI_AssingnmentStateFull_Active"), "the queued callout started");
+			});
+		}
+
+		[Fact]
+		public void OfferForTheQueueIsDeniedAndTheRunningCalloutGoesOn()
+		{
+			Run(() =>
+			{
+				Start();
+				LoggedInOnCall();
+				Operator("callout ABC123 First|Plough|");
+				SeeCallout("First");
+				Device.Tap("ButtonAcceptNew");
+				Answer(S("GUI_ButtonYes"));
+				SeeStatus("GUI_AssingnmentStateFull_Active");
+				Operator("callout ABC123 Second|Sand|");
+				Until(() => Text("ButtonAcceptNew") == S("GUI_ButtonAcceptQueue"), "the offer for the queue");
+				Device.Tap("ButtonRejectNew");
+				Answer(S("GUI_ButtonYes"));
+				Until(() => Text("TextViewRouteName") == "First" && Text("TextViewStatus") == S("GUI_AssingnmentStateFull_Active"), "the first callout back");
+				Device.Tap("ButtonStartAccepted");
+				SeeStatus("GUI_AssingnmentState_Started");
+			});
+		}
+
+		[Fact]
+		public void ServerAbortsTheCalloutThenAnotherDriverTakesTheVehicle()
+		{
+			Run(() =>
+			{
+				Start();
+				LoggedInOnCall();
+				string id = Operator("callout ABC123 E18|Plough|").Split(' ')[1];
+				SeeCallout("E18");
+				Operator("abort " + id);
+				Until(() => Device.Toasts.Contains(S("assignmentAborted")), "the abort");
+				SeeStatus("GUI_AssignmentStateAbortedWithDate");
+				Operator("changedriver ABC123 12");
+				See(string.Format(S("TakenFromAnotherDevice"), "Erik Lund"));
+				Until(() => Text("tvOnCallStatus") == S("TextOnCallOfflineDefault"), "off call");
+			});
+		}
+
+		[Fact]
+		public void CalloutDrillArrivesAfterItsDelay()
+		{
+			Run(() =>
+			{
+				Start();
+				LoggedIn();
+				Device.PickMenuItem(S("MenuTextSimulation"));
+				See(S("SimulationDialogMessage"));
+				Device.PressButton("OK");
+				Assert.Contains(S("SimulationScheduledNotification") + " 10 seconds.", Device.Toasts);
+				Device.PassTime(TimeSpan.FromSeconds(10));
+				SeeCallout(S("SimulatedRouteName"));
+			});
+		}
+	}
+}
