@@ -631,7 +631,7 @@ namespace StandIn
             var activity = (Activity)Activator.CreateInstance(type);
             activity.AttachBaseContext(App.BaseContext);
             activity.Intent = intent;
-            activity.Title = attr?.Label;
+            activity.Title = ResourceTable.Resolve(attr?.Label);
             if (requestCode >= 0)
             {
                 activity.caller = from;
