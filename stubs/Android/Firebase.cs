@@ -40,7 +40,7 @@ namespace Firebase.Iid
 				bool created;
 				string token;
 				lock (sync) {
-					string file = Path.Combine(StandIn.Device.Folder, "firebase", "token");
+					string file = TokenFile;
 					created = !File.Exists(file);
 					if (created) {
 						Directory.CreateDirectory(Path.GetDirectoryName(file));
@@ -55,6 +55,11 @@ namespace Firebase.Iid
 				StandIn.PushRelay.Start(token);
 				return token;
 			}
+		}
+
+		internal static string TokenFile
+		{
+			get { return Path.Combine(StandIn.Device.Folder, "firebase", "token"); }
 		}
 
 		public virtual Android.Gms.Tasks.Task GetInstanceId()
@@ -165,6 +170,14 @@ namespace StandIn
 				thread.Name = "Firebase push relay";
 				thread.Start();
 			}
+		}
+
+		/// <summary>An install that already has its token gets its messages whether the app runs or not.</summary>
+		internal static void StartInstalled()
+		{
+			string file = Firebase.Iid.FirebaseInstanceId.TokenFile;
+			if (File.Exists(file))
+				Start(File.ReadAllText(file).Trim());
 		}
 
 		/// <summary>Stops polling (device reset or shutdown).</summary>

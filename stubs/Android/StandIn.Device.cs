@@ -199,6 +199,7 @@ namespace StandIn
         public static void Launch(Assembly app)
         {
             RegisterAssembly(app);
+            PushRelay.StartInstalled();
             Type launcher = app.GetTypes().FirstOrDefault(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true);
             if (launcher == null)
                 throw new InvalidOperationException("No [Activity(MainLauncher = true)] in " + app.GetName().Name);

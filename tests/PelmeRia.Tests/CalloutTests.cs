@@ -1,5 +1,8 @@
 using System;
+using System.IO;
 using System.Linq;
+using System.Threading;
+using PelmeRia.cytarix.webservices.calloutservice;
 using StandIn;
 using Xunit;
 using static PelmeRia.Tests.OnPhone;
@@ -36,6 +39,25 @@ namespace PelmeRia.Tests
 				SeeCallout("E18 north");
 				Assert.Equal("Plough the ramp", Text("TextViewAction"));
 				Assert.Equal("Gate 3", Text("TextViewNote"));
+			});
+		}
+
+		[Fact]
+		public void CalloutByPushWhileTheSplashWaitsIsNotified()
+		{
+			Run(() =>
+			{
+				Directory.CreateDirectory(Path.Combine(Folder, "firebase"));
+				File.WriteAllText(Path.Combine(Folder, "firebase", "token"), "installed-before");
+				Start(Granted.Where(s => !s.StartsWith("battery")).ToArray(), d =>
+				{
+					d["callout"]["customers"]["DEMO-1234"]["drivers"][0]["DeviceId"] = "installed-before";
+					d["callout"]["customers"]["DEMO-1234"]["vehicles"][0]["DriverId"] = 11;
+				});
+				Operator("callout ABC123 E18|Plough|");
+				Until(() => Notifications.Posted.Any(n => n.StartsWith("1: PelmeRia: " + S("GB_AvisoAsignacion"))), "the callout's notification");
+				Assert.Equal("ActivitySplash", Top);
+				Assert.Empty(Device.Crashes);
 			});
 		}
 
@@ -86,6 +108,24 @@ namespace PelmeRia.Tests
 				SeeStatus("GUI_AssingnmentState_Started");
 				Device.Tap("ButtonFinishStarted");
 				SeeStatus("GUI_AssingnmentState_Finished");
+			});
+		}
+
+		[Fact]
+		public void CalloutAcceptedOnAnotherPhoneShowsWhenItWasAccepted()
+		{
+			Run(() =>
+			{
+				Start();
+				Operator("changedriver ABC123 11");
+				string[] callout = Operator("callout ABC123 E18|Plough|").Split(' ');
+				Thread.Sleep(1100);
+				string accepted = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
+				var otherPhone = new CalloutService { Url = Server.BaseUrl + "CalloutService.svc/basic" };
+				Assert.Equal(ServiceResponseCode.Ok, otherPhone.AcceptAssignment("DEMO-1234", 11, true, int.Parse(callout[1]), true, callout[2]).Code);
+				LoggedIn();
+				SeeStatus("GUI_AssingnmentStateFull_Active");
+				Assert.True(string.CompareOrdinal(Text("TextViewTimeStamp"), accepted) >= 0, Text("TextViewTimeStamp") + " is before the accept at " + accepted);
 			});
 		}
 

@@ -19,7 +19,7 @@ namespace PelmeRia.Tests
 				LoggedIn();
 				PutOnCall("def456");
 				Assert.Equal("[DEF456] - Plough 2", Text("tvOnCallVehicle"));
-				Assert.Contains("app version {\"MobileApp\"", Operator("rest show P2"));
+				Until(() => Operator("rest show P2").Contains("app version {\"MobileApp\""), "the app version report");
 				Device.Tap("layoutOnCallStatus");
 				Answer(S("DialogButtonLogOut"));
 				Until(() => Text("tvOnCallStatus") == S("TextOnCallOfflineDefault"), "off call");
