@@ -65,18 +65,23 @@ namespace FenreTor.Apps.PlatformHandler.Tests
         [Fact]
         public void NetworkStateIsReadFromTheDevice()
         {
+            // A finalized handler detaches the newest handler's signal listener, so the earlier tests' handlers are
+            // finalized before this test's own.
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+            var handler = new PlatformHandler(Activity);
             Device.SetSetting("wifi.rssi", "-65");
-            Assert.Equal("Connection Wi-Fi with Good (3) signal strength.", Handler.GetConnectionTypeAndSignalStrength());
+            Assert.Equal("Connection Wi-Fi with Good (3) signal strength.", handler.GetConnectionTypeAndSignalStrength());
             Device.SetSetting("net.type", "cellular");
             Device.SetSetting("net.mobile", "lte");
             Device.SetSignal(2, true);
             Device.WaitIdle();
-            Assert.Equal("Connection 4G with Decent (2) signal strength.", Handler.GetConnectionTypeAndSignalStrength());
+            Assert.Equal("Connection 4G with Decent (2) signal strength.", handler.GetConnectionTypeAndSignalStrength());
             Device.SetSetting("net.type", "none");
-            Assert.Equal("Connection No connection with Unknown signal strength.", Handler.GetConnectionTypeAndSignalStrength());
+            Assert.Equal("Connection No connection with Unknown signal strength.", handler.GetConnectionTypeAndSignalStrength());
 
             // The ping goes to this machine (ping.host).
-            Assert.True(Handler.HasInternetConnection());
+            Assert.True(handler.HasInternetConnection());
         }
 
         [Fact]
