@@ -5,6 +5,7 @@
 using System;
 using System.Globalization;
 using System.IO;
+using System.Text.RegularExpressions;
 using System.Reflection;
 using System.Threading;
 using StandIn;
@@ -57,8 +58,9 @@ namespace DeviceHost
 			string line;
 			while ((line = Console.ReadLine()) != null && line.Trim() != "quit")
 			{
-				line = line.Trim();
-				if (line.Length == 0 || line.StartsWith("#"))
+				// "#" after a space starts a comment ("tap ID#N" has none).
+				line = Regex.Replace(line, @"(^|\s)#.*$", "").Trim();
+				if (line.Length == 0)
 					continue;
 				Console.WriteLine("> " + line);
 				try
