@@ -23,6 +23,16 @@ namespace PelmeRia.Tests
 			Until(() => Text("TextViewStatus") == S(name), "the status " + S(name));
 		}
 
+		/// <summary>The operator calls out the driver on call of the vehicle, who accepts.</summary>
+		static void CalloutAccepted(string regNr, string route)
+		{
+			Operator("callout " + regNr + " " + route + "|Plough|");
+			SeeCallout(route);
+			Device.Tap("ButtonAcceptNew");
+			Answer(S("GUI_ButtonYes"));
+			SeeStatus("GUI_AssingnmentStateFull_Active");
+		}
+
 		[Fact]
 		public void CalloutByPushWhileAwayIsNotifiedWithSoundAndOpened()
 		{
@@ -99,11 +109,7 @@ namespace PelmeRia.Tests
 			{
 				Start();
 				LoggedInOnCall();
-				Operator("callout ABC123 E18|Plough|");
-				SeeCallout("E18");
-				Device.Tap("ButtonAcceptNew");
-				Answer(S("GUI_ButtonYes"));
-				SeeStatus("GUI_AssingnmentStateFull_Active");
+				CalloutAccepted("ABC123", "E18");
 				Device.Tap("ButtonStartAccepted");
 				SeeStatus("GUI_AssingnmentState_Started");
 				Device.Tap("ButtonFinishStarted");
@@ -167,11 +173,7 @@ namespace PelmeRia.Tests
 			{
 				Start(data: d => d["portal"]["customers"]["QUICK-5678"]["QuickMode"] = false);
 				LoggedInOnCall("QUICK-5678", "Olle Ek", "0701112233", "JKL012", "31");
-				Operator("callout JKL012 Yard|Salt|");
-				SeeCallout("Yard");
-				Device.Tap("ButtonAcceptNew");
-				Answer(S("GUI_ButtonYes"));
-				SeeStatus("GUI_AssingnmentStateFull_Active");
+				CalloutAccepted("JKL012", "Yard");
 				Device.Tap("ButtonStartAccepted");
 				SeeStatus("GUI_AssingnmentState_Started");
 				Device.Tap("ButtonFinishStarted");
@@ -189,11 +191,7 @@ namespace PelmeRia.Tests
 			{
 				Start();
 				LoggedInOnCall();
-				Operator("callout ABC123 First|Plough|");
-				SeeCallout("First");
-				Device.Tap("ButtonAcceptNew");
-				Answer(S("GUI_ButtonYes"));
-				SeeStatus("GUI_AssingnmentStateFull_Active");
+				CalloutAccepted("ABC123", "First");
 				Operator("callout ABC123 Second|Sand|");
 				Until(() => Text("TextViewRouteName") == "Second" && Text("ButtonAcceptNew") == S("GUI_ButtonAcceptQueue"), "the offer for the queue");
 				Device.Tap("ButtonAcceptNew");
@@ -220,11 +218,7 @@ namespace PelmeRia.Tests
 			{
 				Start();
 				LoggedInOnCall();
-				Operator("callout ABC123 First|Plough|");
-				SeeCallout("First");
-				Device.Tap("ButtonAcceptNew");
-				Answer(S("GUI_ButtonYes"));
-				SeeStatus("GUI_AssingnmentStateFull_Active");
+				CalloutAccepted("ABC123", "First");
 				Operator("callout ABC123 Second|Sand|");
 				Until(() => Text("ButtonAcceptNew") == S("GUI_ButtonAcceptQueue"), "the offer for the queue");
 				Device.Tap("ButtonRejectNew");
