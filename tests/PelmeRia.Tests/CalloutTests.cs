@@ -13,14 +13,24 @@ namespace PelmeRia.Tests
 	[Collection("phone")]
 	public class CalloutTests
 	{
+		/// <summary>
+		/// Waits for what the driver reads before tapping, then as long as reading takes: the app's poll that brought
+		/// the change may still be checking it with the server, and a tap before that ends is lost.
+		/// </summary>
+		static void Read(Func<bool> condition, string what)
+		{
+			Until(condition, what);
+			Thread.Sleep(1000);
+		}
+
 		static void SeeCallout(string route)
 		{
-			Until(() => Text("TextViewRouteName") == route && Text("TextViewStatus") == S("GUI_AssingnmentState_NewFull"), "the callout " + route);
+			Read(() => Text("TextViewRouteName") == route && Text("TextViewStatus") == S("GUI_AssingnmentState_NewFull"), "the callout " + route);
 		}
 
 		static void SeeStatus(string name)
 		{
-			Until(() => Text("TextViewStatus") == S(name), "the status " + S(name));
+			Read(() => Text("TextViewStatus") == S(name), "the status " + S(name));
 		}
 
 		/// <summary>The operator calls out the driver on call of the vehicle, who accepts.</summary>
@@ -40,6 +50,8 @@ namespace PelmeRia.Tests
 			{
 				Start();
 				LoggedInOnCall();
+				// The polling alarm's first background poll, at once on call, would notify the callout in its own words.
+				Until(() => Device.LogLines.Any(l => l.Contains("Stop service PelmeRia.General.PollingAlarmReceiver")), "the first background poll");
 				Device.Home();
 				Operator("callout ABC123 E18 north|Plough the ramp|Gate 3");
 				Until(() => Notifications.Posted.Any(n => n.StartsWith("1: PelmeRia: " + S("GB_AvisoAsignacion"))), "the callout's notification");
@@ -193,11 +205,11 @@ namespace PelmeRia.Tests
 				LoggedInOnCall();
 				CalloutAccepted("ABC123", "First");
 				Operator("callout ABC123 Second|Sand|");
-				Until(() => Text("TextViewRouteName") == "Second" && Text("ButtonAcceptNew") == S("GUI_ButtonAcceptQueue"), "the offer for the queue");
+				Read(() => Text("TextViewRouteName") == "Second" && Text("ButtonAcceptNew") == S("GUI_ButtonAcceptQueue"), "the offer for the queue");
 				Device.Tap("ButtonAcceptNew");
 				See(S("GUI_DialogAcceptQueue"));
 				Device.PressButton(S("GUI_ButtonYes"));
-				Until(() => Device.Toasts.Contains(S("AssignmentQueued")) && Text("TextViewRouteName") == "First", "the first callout back");
+				Read(() => Device.Toasts.Contains(S("AssignmentQueued")) && Text("TextViewRouteName") == "First", "the first callout back");
 				Device.Tap("ButtonStartAccepted");
 				SeeStatus("GUI_AssingnmentState_Started");
 				Device.Tap("ButtonFinishStarted");
@@ -220,10 +232,10 @@ namespace PelmeRia.Tests
 				LoggedInOnCall();
 				CalloutAccepted("ABC123", "First");
 				Operator("callout ABC123 Second|Sand|");
-				Until(() => Text("ButtonAcceptNew") == S("GUI_ButtonAcceptQueue"), "the offer for the queue");
+				Read(() => Text("ButtonAcceptNew") == S("GUI_ButtonAcceptQueue"), "the offer for the queue");
 				Device.Tap("ButtonRejectNew");
 				Answer(S("GUI_ButtonYes"));
-				Until(() => Text("TextViewRouteName") == "First" && Text("TextViewStatus") == S("GUI_AssingnmentStateFull_Active"), "the first callout back");
+				Read(() => Text("TextViewRouteName") == "First" && Text("TextViewStatus") == S("GUI_AssingnmentStateFull_Active"), "the first callout back");
 				Device.Tap("ButtonStartAccepted");
 				SeeStatus("GUI_AssingnmentState_Started");
 			});
