@@ -290,15 +290,15 @@ namespace CytaRix.GIS
         }
 
         /// <summary>
-        /// Counter-clockwise angle from this line to the other in radians, in [0,2π). Each endpoint
-        /// is scaled by its own latitude, which is only approximate for long lines.
+        /// Counter-clockwise angle from this line to the other in radians, in [0,2π). Each line's
+        /// longitude difference is scaled at its mean latitude, which is only approximate for long lines.
         /// </summary>
         public double AngleTo(Line line)
         {
             // Change coordinates (WGS84 not Cartesian)
-            double dx1 = Point1.EW * Point2D.GetApproxMetersPerLongitude(Point1.NS) - Point2.EW * Point2D.GetApproxMetersPerLongitude(Point2.NS);
+            double dx1 = (Point1.EW - Point2.EW) * Point2D.GetApproxMetersPerLongitude(MiddleCoordinate.NS);
             double dy1 = Point1.NS * Point2D.GetApproxMetersPerLatitude() - Point2.NS * Point2D.GetApproxMetersPerLatitude();
-            double dx2 = line.Point1.EW * Point2D.GetApproxMetersPerLongitude(line.Point1.NS) - line.Point2.EW * Point2D.GetApproxMetersPerLongitude(line.Point2.NS);
+            double dx2 = (line.Point1.EW - line.Point2.EW) * Point2D.GetApproxMetersPerLongitude(line.MiddleCoordinate.NS);
             double dy2 = line.Point1.NS * Point2D.GetApproxMetersPerLatitude() - line.Point2.NS * Point2D.GetApproxMetersPerLatitude();
 
             double angle = Math.Atan2(dy2, dx2) - Math.Atan2(dy1, dx1);

@@ -31,10 +31,7 @@ namespace CytaRix.GIS
         /// The segment distance checks in LineString tag their coordinates with this value.
         /// </summary>
         REFSYS_LATLONG			= 12,	/* latitude longitude unit: decimal degrees */
-        /// <summary>
-        /// GPS positions: lat/long in decimal degrees, the same value as REFSYS_LATLONG.
-        /// </summary>
-        WGS84                   = REFSYS_LATLONG,
+        WGS84					= REFSYS_LATLONG,	/* GPS positions, the same as REFSYS_LATLONG */
         REFSYS_LATNLONG			= 13,	/* latitude longitude unit: decimal nautical miles */
         REFSYS_LATLONGN			= 14,	/* latitude longitude unit: normalized decimal degrees */
         REFSYS_LATNLONGN		= 15,   /* latitude longitude unit: normalized decimal nautical miles */

@@ -480,9 +480,7 @@ namespace CytaRix.Serialization
 
         private byte[] GetBytes(int iBytes)
         {
-            // The bound uses the buffer capacity, not m_iLengthData, so reads can run into the
-            // zero-filled spare capacity past the written data.
-            if (iBytes < 0 || iBytes > this.m_data.Length - m_iCurIndex)
+            if (iBytes < 0 || iBytes > this.m_iLengthData - m_iCurIndex)
             {
                 throw new ArgumentOutOfRangeException(nameof(iBytes));
             }
@@ -499,7 +497,7 @@ namespace CytaRix.Serialization
         {
             // A count is rejected when the remaining bytes could not hold that many elements of
             // the minimum size, so a corrupt count cannot trigger a huge allocation.
-            if (lCount < 0 || (iMinElementSize > 0 && lCount > (this.m_data.Length - m_iCurIndex) / iMinElementSize))
+            if (lCount < 0 || (iMinElementSize > 0 && lCount > (this.m_iLengthData - m_iCurIndex) / iMinElementSize))
             {
                 throw new ArgumentOutOfRangeException(nameof(lCount));
             }

@@ -71,6 +71,15 @@ public class GeometryTests
     }
 
     [Fact]
+    public void LineAngleIsInMetresAwayFromLongitudeZero()
+    {
+        var east = new Line(new Point2D(18.0, 60.0), new Point2D(18.018, 60.0));
+        var north = new Line(new Point2D(18.0, 60.0), new Point2D(18.0, 60.009));
+
+        Assert.Equal(Math.PI / 2, east.AngleTo(north), 9);
+    }
+
+    [Fact]
     public void PointInPolygonAndIntersectionRules()
     {
         var area = new Area();
@@ -100,6 +109,16 @@ public class GeometryTests
         Assert.Null(Line(1, 2).GetWKT());
         Assert.True(collection.HasWKTMatch(new Coordinate(57.25, 99, RefsysType.WGS84)));
         Assert.False(collection.HasWKTMatch(new Coordinate(50, 99, RefsysType.WGS84)));
+    }
+
+    [Fact]
+    public void WktOfGridCoordinatesHasNoGroupSeparators()
+    {
+        var grid = new GeometryCollection { Geometries = new Geometry[] { new Point(1628000, 6580000), Line(1628000, 6580000, 1628010, 6580000),
+            new Polygon(new[] { new Point(1628000, 6580000), new Point(1628010, 6580000), new Point(1628000, 6580010) }) } };
+
+        Assert.Equal("GEOMETRYCOLLECTION (POINT (1628000.0000000 6580000.0000000),LINESTRING (1628000.0000000 6580000.0000000, 1628010.0000000 6580000.0000000),"
+            + "POLYGON ((1628000.0000000 6580000.0000000, 1628010.0000000 6580000.0000000, 1628000.0000000 6580010.0000000, 1628000.0000000 6580000.0000000)))", grid.GetWKT());
     }
 
     [Fact]

@@ -89,6 +89,14 @@ public class ArchiveMFCTests
         Assert.Throws<ArgumentOutOfRangeException>(() => new ArchiveMFC(BitConverter.GetBytes(1000)).DeserializeIntArray());
     }
 
+    [Fact]
+    public void ReadsStopAtTheEndOfTheData()
+    {
+        // One int of data in a buffer grown to 2,000 bytes.
+        Assert.Throws<ArgumentOutOfRangeException>(() => new ArchiveMFC(BitConverter.GetBytes(10)).DeserializeDouble());
+        Assert.Throws<ArgumentOutOfRangeException>(() => new ArchiveMFC(BitConverter.GetBytes(10)).DeserializeIntArray());
+    }
+
     private static byte[] SerializedString(string text)
     {
         ArchiveMFC archive = new ArchiveMFC { StringEncoding = System.Text.Encoding.UTF8 };

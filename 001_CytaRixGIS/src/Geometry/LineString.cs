@@ -284,9 +284,7 @@ namespace CytaRix.GIS.Geometry
             var result = string.Empty;
             foreach (var point in Points)
             {
-                // InvariantCulture keeps "." as the decimal mark. "N7" also adds thousands
-                // separators for values of 1000 or more, for example "1,234.5000000".
-                var wktPoint = point.EW.ToString("N7", CultureInfo.InvariantCulture) + " " + point.NS.ToString("N7", CultureInfo.InvariantCulture);
+                var wktPoint = point.EW.ToString("F7", CultureInfo.InvariantCulture) + " " + point.NS.ToString("F7", CultureInfo.InvariantCulture);
                 if (string.IsNullOrEmpty(result))
                     result = wktPoint;
                 else

@@ -212,7 +212,7 @@ namespace CytaRix.GIS.Geometry
 
         public override string GetWKT()
         {
-            return "POINT (" + this.EW.ToString("N7", CultureInfo.InvariantCulture) + " " + this.NS.ToString("N7", CultureInfo.InvariantCulture) + ")";
+            return "POINT (" + this.EW.ToString("F7", CultureInfo.InvariantCulture) + " " + this.NS.ToString("F7", CultureInfo.InvariantCulture) + ")";
         }
     }
 }

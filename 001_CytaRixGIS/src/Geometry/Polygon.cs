@@ -277,7 +277,7 @@ namespace CytaRix.GIS.Geometry
             var result = string.Empty;
             foreach (var point in Points)
             {
-                var wktPoint = point.EW.ToString("N7", CultureInfo.InvariantCulture) + " " + point.NS.ToString("N7", CultureInfo.InvariantCulture);
+                var wktPoint = point.EW.ToString("F7", CultureInfo.InvariantCulture) + " " + point.NS.ToString("F7", CultureInfo.InvariantCulture);
                 if (string.IsNullOrEmpty(result))
                     result = wktPoint;
                 else
