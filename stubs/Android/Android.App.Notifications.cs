@@ -388,12 +388,6 @@ namespace StandIn
 			get { return Manager.Posted.Select(p => p.Key + ": " + p.Value).ToList(); }
 		}
 
-		/// <summary>The app's notification channels as the device's settings show them.</summary>
-		public static IList<string> Channels
-		{
-			get { return Manager.Channels.Select(c => c.ToString()).ToList(); }
-		}
-
 		/// <summary>The user opens the notification with that id: its content intent is sent (an auto-cancel one goes away).</summary>
 		public static void Open(int id)
 		{
@@ -405,33 +399,6 @@ namespace StandIn
 				Manager.Cancel(id);
 			n.ContentIntent?.Send();
 			Device.WaitIdle();
-		}
-
-		/// <summary>The user swipes the notification away (not an ongoing one).</summary>
-		public static void Dismiss(int id)
-		{
-			Notification n = Manager.Posted.Where(p => p.Key == id).Select(p => p.Value).FirstOrDefault();
-			if (n == null || (n.Flags & (NotificationFlags.OngoingEvent | NotificationFlags.NoClear)) != 0)
-				throw new InvalidOperationException("Notification " + id + " cannot be dismissed");
-			Manager.Cancel(id);
-		}
-
-		/// <summary>The user changes a channel's importance in the device's settings (None blocks it).</summary>
-		public static void SetChannelImportance(string channelId, NotificationImportance importance)
-		{
-			NotificationChannel channel = Manager.GetNotificationChannel(channelId);
-			if (channel == null)
-				throw new InvalidOperationException("No channel " + channelId);
-			channel.Importance = importance;
-		}
-
-		/// <summary>The user lets a channel bypass do not disturb (or not) in the device's settings.</summary>
-		public static void SetChannelBypassDnd(string channelId, bool bypass)
-		{
-			NotificationChannel channel = Manager.GetNotificationChannel(channelId);
-			if (channel == null)
-				throw new InvalidOperationException("No channel " + channelId);
-			channel.SetBypassDnd(bypass);
 		}
 	}
 }

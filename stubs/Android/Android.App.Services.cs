@@ -234,15 +234,6 @@ namespace StandIn
 			}
 		}
 
-		/// <summary>The running instance of a service class (null when it is not running).</summary>
-		public static Service Instance(Type type)
-		{
-			lock (sync) {
-				Record r;
-				return running.TryGetValue(type, out r) ? r.Instance : null;
-			}
-		}
-
 		internal static ComponentName Start(Intent intent)
 		{
 			Type type = Components.Resolve(intent, typeof(Service));

@@ -1,7 +1,6 @@
 // Stand-in for Android.Locations: the LocationManager of the device. Its providers (gps, network)
 // and their on/off state come from device.settings (location.providers, location.<provider>=off);
-// positions, satellites and NMEA sentences are fed by the device's user (Device.FeedLocation ...)
-// and reach the listeners on the UI thread.
+// positions are fed by the device's user (Device.FeedLocation) and reach the listeners on the UI thread.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -359,36 +358,6 @@ namespace Android.Locations
                 }));
             }
         }
-
-        internal void DeliverSatellites(bool[] usedInFix)
-        {
-            lock (sync)
-            {
-                if (engineStarted == null)
-                    return;
-                satellites = usedInFix;
-                var callbacks = gnssCallbacks.ToList();
-                var status = statusListeners.ToList();
-                var gnss = new GnssStatus(usedInFix);
-                StandIn.Device.Post(() =>
-                {
-                    callbacks.ForEach(c => c.OnSatelliteStatusChanged(gnss));
-                    status.ForEach(s => s.OnGpsStatusChanged(GpsEvent.SatelliteStatus));
-                });
-            }
-        }
-
-        internal void DeliverNmea(string sentence)
-        {
-            lock (sync)
-            {
-                if (engineStarted == null)
-                    return;
-                var targets = nmeaListeners.ToList();
-                long time = Java.Lang.JavaSystem.CurrentTimeMillis();
-                StandIn.Device.Post(() => targets.ForEach(t => t.OnNmeaMessage(sentence, time)));
-            }
-        }
     }
 }
 
@@ -463,18 +432,6 @@ namespace StandIn
         public static void SetLocationProviderEnabled(string provider, bool enabled)
         {
             Locations.SetEnabled(provider, enabled);
-        }
-
-        /// <summary>The satellites the GPS sees now: for each, whether it is used in the fix.</summary>
-        public static void FeedSatellites(params bool[] usedInFix)
-        {
-            Locations.DeliverSatellites(usedInFix);
-        }
-
-        /// <summary>An NMEA sentence from the GPS.</summary>
-        public static void FeedNmea(string sentence)
-        {
-            Locations.DeliverNmea(sentence);
         }
     }
 }

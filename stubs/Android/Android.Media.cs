@@ -130,12 +130,6 @@ namespace Android.Media
 				StandIn.Device.Log('I', "AudioService", "ringer mode set to " + value);
 			}
 		}
-
-		internal string Describe()
-		{
-			lock (sync)
-				return "ringer " + ringerMode + ", volumes " + string.Join(", ", volumes.Select(kv => kv.Key + " " + kv.Value + "/" + Max(kv.Key)));
-		}
 	}
 
 	/// <summary>A player that keeps its state (Android's MediaPlayer state machine); no sound comes out.</summary>
@@ -376,12 +370,6 @@ namespace StandIn
 				lock (sync)
 					return held.Select(w => w.Tag).ToList();
 			}
-		}
-
-		/// <summary>The volumes and ringer mode of the device.</summary>
-		public static string Audio
-		{
-			get { return ((AudioManager)Device.GetSystemService(Android.Content.Context.AudioService)).Describe(); }
 		}
 
 		internal static void Forget()

@@ -121,13 +121,10 @@ namespace Google.Android.Material.Snackbar
 
         internal readonly string text;
         readonly int duration;
-        readonly View view;
         internal string actionText;
-        internal Action<View> action;
 
         Snackbar(View view, string text, int duration)
         {
-            this.view = view;
             this.text = text;
             this.duration = duration;
         }
@@ -140,7 +137,6 @@ namespace Google.Android.Material.Snackbar
         public Snackbar SetAction(string text, Action<View> clickHandler)
         {
             actionText = text;
-            action = clickHandler;
             return this;
         }
 
@@ -157,13 +153,6 @@ namespace Google.Android.Material.Snackbar
         public virtual void Dismiss()
         {
             StandIn.Device.HideSnackbar(this);
-        }
-
-        /// <summary>The user taps the action: its handler runs and the snackbar goes.</summary>
-        internal void Tap()
-        {
-            action?.Invoke(view);
-            Dismiss();
         }
     }
 }
@@ -235,18 +224,6 @@ namespace StandIn
         {
             lock (snackbars)
                 snackbars.Remove(s);
-        }
-
-        /// <summary>The user taps the action of the snackbar shown.</summary>
-        public static void TapSnackbarAction()
-        {
-            Google.Android.Material.Snackbar.Snackbar s;
-            lock (snackbars)
-                s = snackbars.LastOrDefault();
-            if (s == null)
-                throw new InvalidOperationException("No snackbar on the screen");
-            RunOnUi(s.Tap);
-            WaitIdle();
         }
     }
 }

@@ -1,7 +1,7 @@
 // Stand-in for Google Play Core's in-app update API (Com.Google.Android.Play.Core.Appupdate, .Install.Model, .Tasks).
-// The device's Play Store knows of no update for the app: AppUpdateInfo answers "no update" unless a test's own call
-// to StandIn.PlayStore.SetUpdateAvailable offers one. An update flow started by the app waits for the device's user
-// (StandIn.PlayStore.AnswerUpdateFlow), whose answer comes back to the activity's OnActivityResult.
+// The device's Play Store offers an update to the version code in device.settings play.update (none or 0: no update),
+// or to the one a test's own call to StandIn.PlayStore.SetUpdateAvailable sets. An update flow started by the app waits
+// for the device's user (StandIn.PlayStore.AnswerUpdateFlow), whose answer comes back to the activity's OnActivityResult.
 using System;
 using Android.App;
 using Android.Content;
@@ -139,14 +139,23 @@ namespace StandIn
 		static int flowRequestCode;
 		static int flowVersionCode;
 
-		/// <summary>Offers an update to the given version code (a test's own call; nothing else offers one).</summary>
+		/// <summary>Offers an update to the given version code (a test's own call), in place of device.settings play.update.</summary>
 		public static void SetUpdateAvailable(int versionCode)
 		{
 			lock (sync)
 				offeredVersionCode = versionCode;
 		}
 
-		internal static int OfferedVersionCode { get { lock (sync) return offeredVersionCode; } }
+		internal static int OfferedVersionCode
+		{
+			get {
+				int fromSettings;
+				lock (sync)
+					if (offeredVersionCode != 0)
+						return offeredVersionCode;
+				return int.TryParse(Device.Setting("play.update", "0"), out fromSettings) ? fromSettings : 0;
+			}
+		}
 
 		/// <summary>The version code of the app as installed: the manifest's until the user accepts an update flow.</summary>
 		internal static int InstalledVersionCode

@@ -572,8 +572,7 @@ namespace StandIn
                 lock (sync)
                     opened.Add(o);
                 Log('I', "ActivityTaskManager", "START u0 " + intent + " (opened by the device)");
-                if (from != null)
-                    Post(() => Cover(o));
+                Post(() => Cover(o));
                 return;
             }
             Post(() => Launch(from, intent, requestCode));

@@ -71,9 +71,10 @@ namespace StandIn
                             output.Append("reply from " + reply.Address + ": icmp_seq=" + (i + 1) + " time=" + reply.RoundtripTime + " ms\n");
                         }
                     }
-                    catch (PingException e)
+                    catch (Exception e) when (e is PingException || e is System.Net.Sockets.SocketException)
                     {
-                        return new ShellProcess("ping: " + host + ": " + e.InnerException?.Message + "\n", 2);
+                        // A host that does not resolve makes Mono throw SocketException: a failed ping, as on a phone.
+                        return new ShellProcess("ping: " + host + ": " + (e.InnerException ?? e).Message + "\n", 2);
                     }
                 }
             output.Append(count + " packets transmitted, " + replies + " received\n");

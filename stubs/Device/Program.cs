@@ -5,6 +5,7 @@
 using System;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Text.RegularExpressions;
 using System.Reflection;
 using System.Threading;
@@ -34,13 +35,13 @@ namespace DeviceHost
 			};
 		}
 
-		/// <summary>Switches the phone on in the folder (a new one gets Settings).</summary>
+		/// <summary>Switches the phone on in the folder (its device.settings, new or begun by hand, gets the Settings it lacks).</summary>
 		public static void SwitchOn(string folder, string server)
 		{
 			Directory.CreateDirectory(folder);
 			string file = Path.Combine(folder, "device.settings");
-			if (!File.Exists(file))
-				File.WriteAllLines(file, Settings(server));
+			string[] kept = File.Exists(file) ? File.ReadAllLines(file) : new string[0];
+			File.WriteAllLines(file, kept.Concat(Settings(server).Where(s => !kept.Any(k => k.StartsWith(s.Substring(0, s.IndexOf('=') + 1))))));
 			Phone.Start(folder);
 		}
 

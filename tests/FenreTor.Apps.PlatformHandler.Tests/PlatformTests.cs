@@ -80,8 +80,10 @@ namespace FenreTor.Apps.PlatformHandler.Tests
             Device.SetSetting("net.type", "none");
             Assert.Equal("Connection No connection with Unknown signal strength.", handler.GetConnectionTypeAndSignalStrength());
 
-            // The ping goes to this machine (ping.host).
+            // The ping goes to this machine (ping.host); a host that does not resolve is a failed ping.
             Assert.True(handler.HasInternetConnection());
+            Device.SetSetting("ping.host", "no-such-host.invalid");
+            Assert.False(handler.HasInternetConnection());
         }
 
         [Fact]

@@ -122,6 +122,8 @@ namespace PelmeRia.Tests
 				See(S("pushDisabled_Message"), 15);
 				Device.PressButton(S("yes"));
 				Until(() => Device.OpenedIntents.Any(i => i.ToString().Contains("act=android.settings.APP_NOTIFICATION_SETTINGS")), "the notification settings");
+				See("device screen (in front of the app): Intent { act=android.settings.APP_NOTIFICATION_SETTINGS");
+				Device.AnswerOpened(true);
 			});
 		}
 	}
