@@ -1,6 +1,7 @@
 // Stand-in for Android.Locations: the LocationManager of the device. Its providers (gps, network)
 // and their on/off state come from device.settings (location.providers, location.<provider>=off);
-// positions are fed by the device's user (Device.FeedLocation) and reach the listeners on the UI thread.
+// positions are fed by the device's user (Device.FeedLocation) and reach the listeners on the UI thread;
+// no satellites or NMEA sentences are fed.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -171,9 +172,7 @@ namespace Android.Locations
         readonly List<KeyValuePair<string, ILocationListener>> listeners = new List<KeyValuePair<string, ILocationListener>>();
         readonly List<GpsStatus.IListener> statusListeners = new List<GpsStatus.IListener>();
         readonly List<GnssStatus.Callback> gnssCallbacks = new List<GnssStatus.Callback>();
-        readonly List<IOnNmeaMessageListener> nmeaListeners = new List<IOnNmeaMessageListener>();
         readonly Dictionary<string, Location> last = new Dictionary<string, Location>();
-        bool[] satellites = new bool[0];
         DateTime? engineStarted;
         int timeToFirstFix;
 
@@ -252,7 +251,7 @@ namespace Android.Locations
         public virtual GpsStatus GetGpsStatus(GpsStatus status)
         {
             lock (sync)
-                return new GpsStatus(satellites, timeToFirstFix);
+                return new GpsStatus(new bool[0], timeToFirstFix);
         }
 
         public virtual bool RegisterGnssStatusCallback(GnssStatus.Callback callback)
@@ -272,15 +271,11 @@ namespace Android.Locations
         public virtual bool AddNmeaListener(IOnNmeaMessageListener listener)
         {
             CheckPermission();
-            lock (sync)
-                nmeaListeners.Add(listener);
             return true;
         }
 
         public virtual void RemoveNmeaListener(IOnNmeaMessageListener listener)
         {
-            lock (sync)
-                nmeaListeners.Remove(listener);
         }
 
         void StartEngine()
