@@ -416,9 +416,8 @@ namespace CytaRix.GIS
         }
 
         /// <summary>
-        /// Zero is used to mean "not set yet", so a coordinate of exactly 0 can be replaced by
-        /// later values. Returns true only for more than two points, but the outputs are filled in
-        /// either way.
+        /// With no points every output is 0. Returns true only for more than two points, but the
+        /// outputs are filled in either way.
         /// </summary>
         public bool BoundingArea(out double dfNSMax, out double dfEWMax, out double dfNSMin, out double dfEWMin)
         {
@@ -431,13 +430,13 @@ namespace CytaRix.GIS
             {
                 double dfEW = lstPoints[idxNode].EW;
                 double dfNS = lstPoints[idxNode].NS;
-                if (dfEWMin == 0 || dfEW < dfEWMin)
+                if (idxNode == 0 || dfEW < dfEWMin)
                     dfEWMin = dfEW;
-                if (dfEWMax == 0 || dfEW > dfEWMax)
+                if (idxNode == 0 || dfEW > dfEWMax)
                     dfEWMax = dfEW;
-                if (dfNSMin == 0 || dfNS < dfNSMin)
+                if (idxNode == 0 || dfNS < dfNSMin)
                     dfNSMin = dfNS;
-                if (dfNSMax == 0 || dfNS > dfNSMax)
+                if (idxNode == 0 || dfNS > dfNSMax)
                     dfNSMax = dfNS;
             }
 

@@ -37,7 +37,7 @@ namespace CytaRix.GIS
 		/// <summary>
 		/// The file is tab-separated and ASCII: the header "HP File"&lt;tab&gt;version, then one
 		/// ignored line, then one row per road. Version 2 adds the municipality column. Returns
-		/// false on a bad header, but a malformed row throws. The reader is never disposed.
+		/// false on a bad header, but a malformed row throws.
 		/// </summary>
 		public bool ReadHPFile(string strFilePath)
 		{
@@ -51,9 +51,10 @@ namespace CytaRix.GIS
 			{
 				return false;
 			}
+			using StreamReader srFile = sr;
 
 			string strInput = sr.ReadLine();
-			string[] pcData = strInput.Split('\t');
+			string[] pcData = (strInput ?? "").Split('\t');
 
 			if (pcData.Length == 0 || pcData[0] != HP_FILE_HEADER_TYPE)
 				return false;

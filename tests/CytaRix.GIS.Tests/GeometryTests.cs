@@ -39,6 +39,9 @@ public class GeometryTests
         Assert.Equal(M, a.DistanceFrom(new Coordinate(58.0, 12.0, RefsysType.WGS84)), 3);
         Assert.Equal(M / 2, new Coordinate(60.0, 12.0, RefsysType.WGS84).SimpleDistanceTo(new Coordinate(60.0, 13.0, RefsysType.WGS84)), 3);
         Assert.Equal(50, new Coordinate(6400000, 1300000, RefsysType.REFSYS_RT90).DistanceFrom(new Coordinate(6400030, 1300040, RefsysType.REFSYS_RT90)), 6);
+        var gridPoint = new Point(new Coordinate(6400000, 1300000, RefsysType.REFSYS_RT90, "34", null));
+        Assert.True(gridPoint.IsWithinDistance(new Coordinate(6400030, 1300040, RefsysType.REFSYS_RT90), 50));
+        Assert.Equal("34", gridPoint.Zone);
 
         // A coordinate beyond the end of a segment is measured to that end, at position 1.
         double pos;
@@ -107,8 +110,8 @@ public class GeometryTests
         Assert.Equal("GEOMETRYCOLLECTION (POINT (12.5000000 57.2500000),LINESTRING (1.0000000 2.0000000, 3.0000000 4.0000000),"
             + "POLYGON ((0.0000000 0.0000000, 1.0000000 0.0000000, 0.0000000 1.0000000, 0.0000000 0.0000000)))", collection.GetWKT());
         Assert.Null(Line(1, 2).GetWKT());
-        Assert.True(collection.HasWKTMatch(new Coordinate(57.25, 99, RefsysType.WGS84)));
-        Assert.False(collection.HasWKTMatch(new Coordinate(50, 99, RefsysType.WGS84)));
+        Assert.True(collection.HasWKTMatch(new Coordinate(57.25, 12.5, RefsysType.WGS84)));
+        Assert.False(collection.HasWKTMatch(new Coordinate(0, 99, RefsysType.WGS84)));
     }
 
     [Fact]

@@ -87,7 +87,6 @@ public class ToolsTests
             Assert.True(handler.ReadHPFile(path));
             Assert.Equal(7, handler.GetHPData("", "E4", "12", 0).Single().RoadMapId);
 
-            // The handler never closes its reader, so each header goes into a file of its own.
             foreach (var header in new[] { "HP File\t3", "HP Files\t2", "HP File\tx" })
             {
                 string other = Path.GetTempFileName();

@@ -67,9 +67,8 @@ namespace CytaRix.GIS.Geometry
         /// <returns>True if match</returns>
         public bool HasWKTMatch(Coordinate coordinate)
         {
-            // This is exact double equality with any single bound, so a coordinate matching only
-            // the min latitude of a line also counts as a match.
-            if (Equals(coordinate.EW, EWMin) || Equals(coordinate.NS, NSMin) || Equals(coordinate.EW, EWMax) || Equals(coordinate.NS, NSMax))
+            // This is exact double equality: both EW and NS must equal one of their bounds.
+            if ((Equals(coordinate.EW, EWMin) || Equals(coordinate.EW, EWMax)) && (Equals(coordinate.NS, NSMin) || Equals(coordinate.NS, NSMax)))
             {
                 return true;
             }

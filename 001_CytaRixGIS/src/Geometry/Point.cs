@@ -62,8 +62,9 @@ namespace CytaRix.GIS.Geometry
         /// <param name="coord">Coordinate</param>
         public Point(Coordinate coord): this(coord.EW, coord.NS)
         {
-            // Only Z is copied; CoordSys and Zone stay at their defaults.
             this.Altitude = coord.Z;
+            this.CoordSys = coord.Refsys;
+            this.Zone = coord.Zone;
         }
         /// <summary>
         /// Serialize this instance to archive
