@@ -89,9 +89,9 @@ namespace FenreTor.AppService.RestServices
             if (parameters.Any())
             {
                 // Invariant culture keeps numbers and dates stable across device locales. For
-                // example, 1.5 stays "1.5" and does not become "1,5". Keys and values are joined
-                // exactly as given.
-                var parameterStrings = parameters.Select(p => p.Key + "=" + Convert.ToString(p.Value, CultureInfo.InvariantCulture));
+                // example, 1.5 stays "1.5" and does not become "1,5". Keys go as given; values
+                // are escaped, so '&', '=', '#', '+' and '%' in a value reach the server as given.
+                var parameterStrings = parameters.Select(p => p.Key + "=" + Uri.EscapeDataString(Convert.ToString(p.Value, CultureInfo.InvariantCulture)));
                 route += "?";
                 route += string.Join("&", parameterStrings);
             }

@@ -27,6 +27,14 @@ public class VehicleClientsTests : StandInTest
     }
 
     [Fact]
+    public async Task QueryValuesReachTheServerWhole()
+    {
+        var response = await Client(new VehicleAppInfoServiceClient(Logger), "P+1&2=3#4%").AddAppVersion(Version("2.4.1"));
+
+        Assert.Equal("Unknown vehicle number 'P+1&2=3#4%'", response.Message);
+    }
+
+    [Fact]
     public async Task HandleResponseTurns401And400And500IntoCodesAndOtherStatusesIntoNull()
     {
         var unknown = await Client(new VehicleAppInfoServiceClient(Logger), "X9").AddAppVersion(Version("2.4.1"));
@@ -145,6 +153,7 @@ public class VehicleClientsTests : StandInTest
         Assert.Equal(11, projects.CurrentProjectForVehicle);
         Assert.Equal(new[] { "W-100 - Ploughing", "W-200 - Salting", "S-100 - Sweeping" }, cached.Select(p => p.ToString()));
         Assert.Equal("Winter", cached[1].ProjectGroupName);
+        Assert.Equal("W-300", new VehicleProjectModel { Number = "W-300" }.ToString());
         Assert.Null(VehicleProjectModel.VehicleProjectsFromFile(file));
         Assert.Equal(AppServiceCode.Ok, activated.Code);
         Assert.Equal(13, current);

@@ -62,8 +62,8 @@ namespace FenreTor.AppService.RestServices.VehicleProjects
         public override string ToString()
         {
             // Number "12" with Name "Road" gives "12 - Road". With an empty Name it gives just
-            // "12".
-            return Name.Length > 0 ?
+            // "12", as with no Name at all.
+            return !string.IsNullOrEmpty(Name) ?
                 Number + " - " + Name :
                 Number;
         }
