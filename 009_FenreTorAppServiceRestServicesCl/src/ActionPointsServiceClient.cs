@@ -56,16 +56,18 @@ namespace FenreTor.AppService.RestServices.Clients
                 // name is always "image.jpg" whatever the bytes are.
                 content.Add(fileContent, "apimage", "image.jpg");
 
-                HttpResponseMessage response = null;
-                response = await client.PostAsync(address, content);
-                if (response.IsSuccessStatusCode)
+                using (content)
+                using (HttpResponseMessage response = await client.PostAsync(address, content))
                 {
-                    var message = await response.Content.ReadAsStringAsync();
-                    addActionPointImageResponse = JsonConvert.DeserializeObject<AddActionPointImageResponse>(message);
-                }
-                else
-                {
-                    logger.LogMessage(LogSeverity.Error, $"Could not upload image: {response.ReasonPhrase}. {response.Content.ReadAsStringAsync().Result}");
+                    if (response.IsSuccessStatusCode)
+                    {
+                        var message = await response.Content.ReadAsStringAsync();
+                        addActionPointImageResponse = JsonConvert.DeserializeObject<AddActionPointImageResponse>(message);
+                    }
+                    else
+                    {
+                        logger.LogMessage(LogSeverity.Error, $"Could not upload image: {response.ReasonPhrase}. {response.Content.ReadAsStringAsync().Result}");
+                    }
                 }
             }
             catch (Exception ex)

@@ -163,19 +163,18 @@ namespace FenreTor.AppService.RestServices.Clients
             try
             {
                 var address = new Uri(ApiUrl + "/GetInspectionDeletionStatus?vehicleNumber=" + CurrentVehicleNumber);
-                var content = new StringContent(JsonConvert.SerializeObject(request), Encoding.UTF8, "application/json");
-                HttpResponseMessage response = null;
-                // This response and those in the other POST methods are not disposed, unlike the
-                // GET methods that wrap theirs in using.
-                response = await Client.PostAsync(address, content);
-                if (response.IsSuccessStatusCode)
+                using (var content = new StringContent(JsonConvert.SerializeObject(request), Encoding.UTF8, "application/json"))
+                using (HttpResponseMessage response = await Client.PostAsync(address, content))
                 {
-                    var message = await response.Content.ReadAsStringAsync();
-                    serviceResponse = JsonConvert.DeserializeObject<InspectionDeletionStatusResponse>(message);
-                }
-                else
-                {
-                    logger.LogMessage(LogSeverity.Error, $"Could not poll for inspection deletion status: {response.ReasonPhrase}. {response.Content.ReadAsStringAsync().Result}");
+                    if (response.IsSuccessStatusCode)
+                    {
+                        var message = await response.Content.ReadAsStringAsync();
+                        serviceResponse = JsonConvert.DeserializeObject<InspectionDeletionStatusResponse>(message);
+                    }
+                    else
+                    {
+                        logger.LogMessage(LogSeverity.Error, $"Could not poll for inspection deletion status: {response.ReasonPhrase}. {response.Content.ReadAsStringAsync().Result}");
+                    }
                 }
             }
             catch (Exception ex)
@@ -203,16 +202,17 @@ namespace FenreTor.AppService.RestServices.Clients
                 // characters such as '&' or '#'.
                 var address = new Uri(ApiUrl + "/SetInspectionAsCancelled?vehicleNumber=" + CurrentVehicleNumber + "&uId=" + uId);
 
-                HttpResponseMessage response = null;
-                response = await Client.GetAsync(address);
-                if (response.IsSuccessStatusCode)
+                using (HttpResponseMessage response = await Client.GetAsync(address))
                 {
-                    var message = await response.Content.ReadAsStringAsync();
-                    serviceResponse = JsonConvert.DeserializeObject<CancelledInspectionResponse>(message);
-                }
-                else
-                {
-                    logger.LogMessage(LogSeverity.Error, $"Could not set inspection as cancelled: {response.ReasonPhrase}. {response.Content.ReadAsStringAsync().Result}");
+                    if (response.IsSuccessStatusCode)
+                    {
+                        var message = await response.Content.ReadAsStringAsync();
+                        serviceResponse = JsonConvert.DeserializeObject<CancelledInspectionResponse>(message);
+                    }
+                    else
+                    {
+                        logger.LogMessage(LogSeverity.Error, $"Could not set inspection as cancelled: {response.ReasonPhrase}. {response.Content.ReadAsStringAsync().Result}");
+                    }
                 }
             }
             catch (Exception ex)
@@ -265,17 +265,18 @@ namespace FenreTor.AppService.RestServices.Clients
                 // Start and finish share StartOrFinishInspectionResponse, so callers tell the two
                 // apart only by which method they called.
                 var address = new Uri(ApiUrl+ "/StartInspection?vehicleNumber=" + CurrentVehicleNumber);
-                var content = new StringContent(JsonConvert.SerializeObject(request), Encoding.UTF8, "application/json");
-                HttpResponseMessage response = null;
-                response = await Client.PostAsync(address, content);
-                if (response.IsSuccessStatusCode)
+                using (var content = new StringContent(JsonConvert.SerializeObject(request), Encoding.UTF8, "application/json"))
+                using (HttpResponseMessage response = await Client.PostAsync(address, content))
                 {
-                    var message = await response.Content.ReadAsStringAsync();
-                    serviceResponse = JsonConvert.DeserializeObject<StartOrFinishInspectionResponse>(message);
-                }
-                else
-                {
-                    logger.LogMessage(LogSeverity.Error, $"Could not send / start inspection: {response.ReasonPhrase}. {response.Content.ReadAsStringAsync().Result}");
+                    if (response.IsSuccessStatusCode)
+                    {
+                        var message = await response.Content.ReadAsStringAsync();
+                        serviceResponse = JsonConvert.DeserializeObject<StartOrFinishInspectionResponse>(message);
+                    }
+                    else
+                    {
+                        logger.LogMessage(LogSeverity.Error, $"Could not send / start inspection: {response.ReasonPhrase}. {response.Content.ReadAsStringAsync().Result}");
+                    }
                 }
             }
             catch (Exception ex)
@@ -293,17 +294,18 @@ namespace FenreTor.AppService.RestServices.Clients
             try
             {
                 var address = new Uri(ApiUrl + "/FinishInspection?vehicleNumber=" + CurrentVehicleNumber);
-                var content = new StringContent(JsonConvert.SerializeObject(request), Encoding.UTF8, "application/json");
-                HttpResponseMessage response = null;
-                response = await Client.PostAsync(address, content);
-                if (response.IsSuccessStatusCode)
+                using (var content = new StringContent(JsonConvert.SerializeObject(request), Encoding.UTF8, "application/json"))
+                using (HttpResponseMessage response = await Client.PostAsync(address, content))
                 {
-                    var message = await response.Content.ReadAsStringAsync();
-                    serviceResponse = JsonConvert.DeserializeObject<StartOrFinishInspectionResponse>(message);
-                }
-                else
-                {
-                    logger.LogMessage(LogSeverity.Error, $"Could not send / finish inspection: {response.ReasonPhrase}. {response.Content.ReadAsStringAsync().Result}");
+                    if (response.IsSuccessStatusCode)
+                    {
+                        var message = await response.Content.ReadAsStringAsync();
+                        serviceResponse = JsonConvert.DeserializeObject<StartOrFinishInspectionResponse>(message);
+                    }
+                    else
+                    {
+                        logger.LogMessage(LogSeverity.Error, $"Could not send / finish inspection: {response.ReasonPhrase}. {response.Content.ReadAsStringAsync().Result}");
+                    }
                 }
             }
             catch (Exception ex)
@@ -321,17 +323,18 @@ namespace FenreTor.AppService.RestServices.Clients
             try
             {
                 var address = new Uri(ApiUrl + "/AddOrUpdateElrappSchema?vehicleNumber=" + CurrentVehicleNumber);
-                var content = new StringContent(JsonConvert.SerializeObject(request), Encoding.UTF8, "application/json");
-                HttpResponseMessage response = null;
-                response = await Client.PostAsync(address, content);
-                if (response.IsSuccessStatusCode)
+                using (var content = new StringContent(JsonConvert.SerializeObject(request), Encoding.UTF8, "application/json"))
+                using (HttpResponseMessage response = await Client.PostAsync(address, content))
                 {
-                    var message = await response.Content.ReadAsStringAsync();
-                    serviceResponse = JsonConvert.DeserializeObject<AddOrUpdateElrappResponse>(message);
-                }
-                else
-                {
-                    logger.LogMessage(LogSeverity.Error, $"Could not create elrapp: {response.ReasonPhrase}. {response.Content.ReadAsStringAsync().Result}");
+                    if (response.IsSuccessStatusCode)
+                    {
+                        var message = await response.Content.ReadAsStringAsync();
+                        serviceResponse = JsonConvert.DeserializeObject<AddOrUpdateElrappResponse>(message);
+                    }
+                    else
+                    {
+                        logger.LogMessage(LogSeverity.Error, $"Could not create elrapp: {response.ReasonPhrase}. {response.Content.ReadAsStringAsync().Result}");
+                    }
                 }
             }
             catch (Exception ex)
@@ -343,15 +346,15 @@ namespace FenreTor.AppService.RestServices.Clients
         }
 
         /// <summary>
-        /// filename and mimeType go into the query unescaped; filename is also the multipart file
-        /// name the server sees.
+        /// filename and mimeType go into the query escaped; filename is also the multipart file
+        /// name the server sees, and mimeType the file part's content type.
         /// </summary>
         public async Task<UploadElrappAttachmentResponse> UploadElrappAttachment(int elrappRSchemaId, string filename, Byte[] filedata, int? attahcmentCategoryId, string mimeType)
         {
             UploadElrappAttachmentResponse uploadElrappAttachmentResponse = null;
             try
             {
-                string query = $@"{ApiUrl}/UploadElrappAttachment?vehicleNumber={CurrentVehicleNumber}&elrappRSchemaId={elrappRSchemaId}&fileName={filename}&mimeType={mimeType}";
+                string query = $@"{ApiUrl}/UploadElrappAttachment?vehicleNumber={CurrentVehicleNumber}&elrappRSchemaId={elrappRSchemaId}&fileName={Uri.EscapeDataString(filename)}&mimeType={Uri.EscapeDataString(mimeType)}";
                 
                 // The category parameter is left out entirely when there is no value, rather than
                 // sent empty.
@@ -364,20 +367,22 @@ namespace FenreTor.AppService.RestServices.Clients
 
                 var content = new MultipartFormDataContent();
                 var fileContent = new StreamContent(new System.IO.MemoryStream(filedata));
-                fileContent.Headers.ContentType = MediaTypeHeaderValue.Parse("multipart/form-data");
+                fileContent.Headers.ContentType = MediaTypeHeaderValue.Parse(mimeType);
                 // The form field name "elrappattachment" is what the server reads the file from.
                 content.Add(fileContent, "elrappattachment", filename);
 
-                HttpResponseMessage response = null;
-                response = await Client.PostAsync(address, content);
-                if (response.IsSuccessStatusCode)
+                using (content)
+                using (HttpResponseMessage response = await Client.PostAsync(address, content))
                 {
-                    var message = await response.Content.ReadAsStringAsync();
-                    uploadElrappAttachmentResponse = JsonConvert.DeserializeObject<UploadElrappAttachmentResponse>(message);
-                }
-                else
-                {
-                    logger.LogMessage(LogSeverity.Error, $"Could not upload elrapp attachment: {response.ReasonPhrase}. {response.Content.ReadAsStringAsync().Result}");
+                    if (response.IsSuccessStatusCode)
+                    {
+                        var message = await response.Content.ReadAsStringAsync();
+                        uploadElrappAttachmentResponse = JsonConvert.DeserializeObject<UploadElrappAttachmentResponse>(message);
+                    }
+                    else
+                    {
+                        logger.LogMessage(LogSeverity.Error, $"Could not upload elrapp attachment: {response.ReasonPhrase}. {response.Content.ReadAsStringAsync().Result}");
+                    }
                 }
             }
             catch (Exception ex)

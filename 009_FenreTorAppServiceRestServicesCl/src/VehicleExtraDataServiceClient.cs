@@ -44,20 +44,21 @@ namespace FenreTor.AppService.RestServices.Clients
 				var uri = new Uri(ApiUrl + "/AddAccelerometerData" + "?vehicleNumber=" + this.CurrentVehicleNumber);
 				// The whole list is sent as one JSON array body, so an empty list still posts
 				// "[]".
-				var content = new StringContent(JsonConvert.SerializeObject(accelerometerDataModels), System.Text.Encoding.UTF8, "application/json");
-				var response = await Client.PostAsync(uri, content);
-
-				if (response.IsSuccessStatusCode)
+				using (var content = new StringContent(JsonConvert.SerializeObject(accelerometerDataModels), System.Text.Encoding.UTF8, "application/json"))
+				using (var response = await Client.PostAsync(uri, content))
 				{
-					var jsonResponse = await response.Content.ReadAsStringAsync();
-					serviceResponse = JsonConvert.DeserializeObject<AddAccelerometerDataResponse>(jsonResponse);
-				}
-				else
-				{
-					// The body is read on failure too so the server's error text ends up in the
-					// warning.
-					var resultContent = await response.Content.ReadAsStringAsync();
-					this.logger.LogMessage(LogSeverity.Warning, "Could not add accelerometer data: " + resultContent +", response: " + response.StatusCode + " "+ response.ReasonPhrase);
+					if (response.IsSuccessStatusCode)
+					{
+						var jsonResponse = await response.Content.ReadAsStringAsync();
+						serviceResponse = JsonConvert.DeserializeObject<AddAccelerometerDataResponse>(jsonResponse);
+					}
+					else
+					{
+						// The body is read on failure too so the server's error text ends up in the
+						// warning.
+						var resultContent = await response.Content.ReadAsStringAsync();
+						this.logger.LogMessage(LogSeverity.Warning, "Could not add accelerometer data: " + resultContent +", response: " + response.StatusCode + " "+ response.ReasonPhrase);
+					}
 				}
 			}
 			catch (Exception ex)
@@ -83,18 +84,19 @@ namespace FenreTor.AppService.RestServices.Clients
 			try
 			{
 				var uri = new Uri(ApiUrl + "/AddMicrophoneData" + "?vehicleNumber=" + this.CurrentVehicleNumber);
-				var content = new StringContent(JsonConvert.SerializeObject(microphoneDataModels), System.Text.Encoding.UTF8, "application/json");
-				var response = await Client.PostAsync(uri, content);
-
-				if (response.IsSuccessStatusCode)
+				using (var content = new StringContent(JsonConvert.SerializeObject(microphoneDataModels), System.Text.Encoding.UTF8, "application/json"))
+				using (var response = await Client.PostAsync(uri, content))
 				{
-					var jsonResponse = await response.Content.ReadAsStringAsync();
-					serviceResponse = JsonConvert.DeserializeObject<AddMicrophoneDataResponse>(jsonResponse);
-				}
-				else
-				{
-					var resultContent = await response.Content.ReadAsStringAsync();
-					this.logger.LogMessage(LogSeverity.Warning, "Could not add microphone data: " + resultContent + ", response: " + response.StatusCode + " " + response.ReasonPhrase);
+					if (response.IsSuccessStatusCode)
+					{
+						var jsonResponse = await response.Content.ReadAsStringAsync();
+						serviceResponse = JsonConvert.DeserializeObject<AddMicrophoneDataResponse>(jsonResponse);
+					}
+					else
+					{
+						var resultContent = await response.Content.ReadAsStringAsync();
+						this.logger.LogMessage(LogSeverity.Warning, "Could not add microphone data: " + resultContent + ", response: " + response.StatusCode + " " + response.ReasonPhrase);
+					}
 				}
 			}
 			catch (Exception ex)

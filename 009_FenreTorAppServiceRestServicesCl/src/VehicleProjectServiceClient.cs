@@ -40,19 +40,20 @@ namespace FenreTor.AppService.RestServices.Clients
 			try
 			{
 				var uri = new Uri(ApiUrl + "/VehicleProjects" + "?vehicleNumber=" + this.CurrentVehicleNumber);
-				var response = await Client.GetAsync(uri);
-
-				if (response.IsSuccessStatusCode)
+				using (var response = await Client.GetAsync(uri))
 				{
-					var jsonResponse = await response.Content.ReadAsStringAsync();
-					serviceResponse = JsonConvert.DeserializeObject<VehicleProjectsResponse>(jsonResponse);
-				}
-				else
-				{
-					// Server error text is logged with the status code and reason to make refused
-					// requests traceable.
-					string resultContent = await response.Content.ReadAsStringAsync();
-					this.logger.LogMessage(LogSeverity.Warning, "Could not get vehicle projects: " + resultContent + ", response: " + response.StatusCode + " " + response.ReasonPhrase);
+					if (response.IsSuccessStatusCode)
+					{
+						var jsonResponse = await response.Content.ReadAsStringAsync();
+						serviceResponse = JsonConvert.DeserializeObject<VehicleProjectsResponse>(jsonResponse);
+					}
+					else
+					{
+						// Server error text is logged with the status code and reason to make refused
+						// requests traceable.
+						string resultContent = await response.Content.ReadAsStringAsync();
+						this.logger.LogMessage(LogSeverity.Warning, "Could not get vehicle projects: " + resultContent + ", response: " + response.StatusCode + " " + response.ReasonPhrase);
+					}
 				}
 			}
 			catch (Exception ex)
@@ -76,18 +77,19 @@ namespace FenreTor.AppService.RestServices.Clients
 			{
 				var uri = new Uri(ApiUrl + "/AddVehicleActiveProjects" + "?vehicleNumber=" + this.CurrentVehicleNumber);
 				// The full list is sent each time as a JSON array rather than single changes.
-				var content = new StringContent(JsonConvert.SerializeObject(activateProjectRequests), System.Text.Encoding.UTF8, "application/json");
-				var response = await Client.PostAsync(uri, content);
-
-				if (response.IsSuccessStatusCode)
+				using (var content = new StringContent(JsonConvert.SerializeObject(activateProjectRequests), System.Text.Encoding.UTF8, "application/json"))
+				using (var response = await Client.PostAsync(uri, content))
 				{
-					var jsonResponse = await response.Content.ReadAsStringAsync();
-					activateProjectResponse = JsonConvert.DeserializeObject<AddVehicleActiveProjectsResponse>(jsonResponse);
-				}
-				else
-				{
-					var resultContent = await response.Content.ReadAsStringAsync();
-					this.logger.LogMessage(LogSeverity.Warning, "Could not activate project: " + resultContent + ", response: " + response.StatusCode + " " + response.ReasonPhrase);
+					if (response.IsSuccessStatusCode)
+					{
+						var jsonResponse = await response.Content.ReadAsStringAsync();
+						activateProjectResponse = JsonConvert.DeserializeObject<AddVehicleActiveProjectsResponse>(jsonResponse);
+					}
+					else
+					{
+						var resultContent = await response.Content.ReadAsStringAsync();
+						this.logger.LogMessage(LogSeverity.Warning, "Could not activate project: " + resultContent + ", response: " + response.StatusCode + " " + response.ReasonPhrase);
+					}
 				}
 			}
 			catch (Exception ex)
