@@ -26,6 +26,7 @@ public class ObjectDumpTests
         public int Hidden = 2;
         [DumpEnumerable(ShowItemNumbers = false)] public int[] Items = { 7, 8 };
         [DumpIgnore] public int Ignored = 3;
+        [DumpObject(SubLevel = 1)] public Driver Driver = new Driver();   // for Driver's members only
     }
 
     [Fact]

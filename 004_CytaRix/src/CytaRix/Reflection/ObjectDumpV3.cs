@@ -415,7 +415,7 @@ namespace CytaRix.Reflection
 
                     // Attributes are applied in order and later ones overwrite earlier settings,
                     // so pending attributes come before those that apply directly to this member.
-                    foreach (DumpAttribute dumpattribute in aadumpAttributes[iLevel].Concat(dumpattributes))
+                    foreach (DumpAttribute dumpattribute in dumpattributes)
                     {
                         // Exact type checks are used because DumpObjectAttribute and
                         // DumpEnumerableAttribute derive from DumpAttribute, and an "is" test
@@ -636,7 +636,9 @@ namespace CytaRix.Reflection
         {
             StringBuilder sb = new StringBuilder();
 
-            if ( ! bDumpEnumerable) 
+            if (objToDump == null)
+                sb.Append(ObjectToString(objToDump, null));
+            else if ( ! bDumpEnumerable) 
             {
                 DumpObject(sb, objToDump);
             }
