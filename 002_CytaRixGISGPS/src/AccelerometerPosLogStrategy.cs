@@ -57,8 +57,8 @@ namespace CytaRix.GIS.GPS
             this.iTurnDegreesThreshold = iTurnDegreesThreshold;
             this.iDistanceTraveledThreshold = iDistanceTraveledThreshold;
             this.dfDistanceTraveledSinceLastPosLog = 0;
-            this.dfAccelerometerDiffFirst = -1;
-            this.dfAccelerometerDiffSecond = -1;
+            this.dfAccelerometerDiffFirst = 0;
+            this.dfAccelerometerDiffSecond = 0;
             this.dtStationaryStartTimeUTC = null;
             this.gpsReadingHeadingCheck = null;
             this.bHasBeenStationary = false;
@@ -119,7 +119,7 @@ namespace CytaRix.GIS.GPS
                 // Stillness looks at the sum of the last two per-reading changes, so one quiet
                 // sample between two jolts does not count as stationary. For example, changes of
                 // 0.02 and 0.03 sum to 0.05, which is compared with the threshold. Both slots hold
-                // -1 until filled, so while one still holds it the sum is lowered by 1.
+                // 0 until filled, so until then the sum is the latest change alone.
                 if (this.dfAccelerometerDiffFirst + this.dfAccelerometerDiffSecond >= this.dfAccelerometerVariationStationaryThreshold)
                 {
                     bIsStationary = false;
@@ -212,8 +212,8 @@ namespace CytaRix.GIS.GPS
             this.dtLastPosLogTimeUTC = this.LatestGPSReadingLogged.TimeReceivedUTC;
             this.dtStationaryStartTimeUTC = null;
             this.dfDistanceTraveledSinceLastPosLog = 0;
-            this.dfAccelerometerDiffFirst = -1;
-            this.dfAccelerometerDiffSecond = -1;
+            this.dfAccelerometerDiffFirst = 0;
+            this.dfAccelerometerDiffSecond = 0;
             this.bHasBeenStationary = false;
             // Later turns are measured from the logged reading.
             this.gpsReadingHeadingCheck = this.LatestGPSReadingLogged.GPSReading;

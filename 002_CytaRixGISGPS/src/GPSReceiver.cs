@@ -79,8 +79,10 @@ namespace CytaRix.GIS.GPS {
                     bIsWorking = value;
                     NotifyStateChanged();
                     // If IsWorking turns false but GPS is still connected and open, then activate timer for repeating latest good position
-                    if (!bIsWorking && IsConnected && IsOpen && SendLatestPositionInterval > 0)
+                    if (!bIsWorking && IsConnected && IsOpen && SendLatestPositionInterval > 0) {
+                        timerResendGPSPosition?.Dispose();
                         timerResendGPSPosition = new Timer(RepeatGPSReading, null, SendLatestPositionInterval * 1000, SendLatestPositionInterval * 1000);
+                    }
                 }
             }
         }
@@ -279,15 +281,17 @@ namespace CytaRix.GIS.GPS {
     
             CurrentReading = gpsReading;
 
-            // Only readings with a plain GPS fix are kept for repeating. DGPS and other qualities
-            // leave the last good reading unchanged.
-            if (gpsReading.FixQuality == GPSReading.GPSFixQuality.GPSFix)
+            // Only readings with a GPS or DGPS fix are kept for repeating. Other qualities leave
+            // the last good reading unchanged.
+            if (gpsReading.FixQuality == GPSReading.GPSFixQuality.GPSFix || gpsReading.FixQuality == GPSReading.GPSFixQuality.DGPSFix)
                 lastGPSFixReading = gpsReading;
 
             lock (objIsWorkingLock) {
                 // Start timeout timer that detects when NO GPS signals are received for a while
-                if (PositionTimeoutMilliseconds > 0)
+                if (PositionTimeoutMilliseconds > 0) {
+                    timerNoGPSDataReceived?.Dispose();
                     timerNoGPSDataReceived = new Timer(NoGPSDataTimerCallback, ++iCurrentTimerId, PositionTimeoutMilliseconds, -1);
+                }
 
                 // Signals where the receiver uses a network based fallback method to detect where it is
                 // don't count as GPS coverage.

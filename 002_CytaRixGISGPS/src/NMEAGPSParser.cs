@@ -120,8 +120,8 @@ namespace CytaRix.GIS.GPS {
                 return null;
 
             try {
-                DateTime dtNow = DateTime.Now;
-                // GGA carries no date, so the time of day is added to today's local date at
+                DateTime dtNow = DateTime.UtcNow;
+                // GGA carries no date, so the time of day is added to today's UTC date at
                 // midnight.
                 DateTime dtTimeStampGMT = new DateTime(dtNow.Year, dtNow.Month, dtNow.Day, 0, 0, 0);
                 bool bHasTimeStampGMT = false;
@@ -241,7 +241,7 @@ namespace CytaRix.GIS.GPS {
                         return null;
 
                     // Parse time and date
-                    DateTime dtNow = DateTime.Now;
+                    DateTime dtNow = DateTime.UtcNow;
                     int iYear;
                     int iMonth;
                     int iDay;

@@ -41,7 +41,8 @@ namespace CytaRix.GIS.GPS {
 		}
 
 		public void AddParser(IGPSParser gpsParser) {
-			lstParsers.Add(gpsParser);
+			// A new list is swapped in, so a parse running on the background thread keeps its own.
+			lstParsers = new List<IGPSParser>(lstParsers) { gpsParser };
 		}
 
 		public override void Open() {

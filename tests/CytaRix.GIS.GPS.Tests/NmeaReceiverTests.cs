@@ -33,6 +33,20 @@ namespace CytaRix.GIS.GPS.Tests
 		}
 
 		[Fact]
+		public void GgaTimeGoesOnTheUtcDateInAnyLocalZone()
+		{
+			string tz = Environment.GetEnvironmentVariable("TZ");
+			Environment.SetEnvironmentVariable("TZ", DateTime.UtcNow.Hour < 12 ? "Etc/GMT+12" : "Etc/GMT-14");   // local date differs from UTC date
+			TimeZoneInfo.ClearCachedData();
+			try {
+				Assert.Equal(DateTime.UtcNow.Date, new NMEAGPSParser().Parse(GGA).TimeStampGMTNullable.Value.Date);
+			} finally {
+				Environment.SetEnvironmentVariable("TZ", tz);
+				TimeZoneInfo.ClearCachedData();
+			}
+		}
+
+		[Fact]
 		public void RejectsSentencesItCannotUse()
 		{
 			var parser = new NMEAGPSParser();
@@ -83,6 +97,15 @@ namespace CytaRix.GIS.GPS.Tests
 			Assert.False(receiver.IsWorking);
 			receiver.Close();
 			Assert.False(communicator.Opened);
+		}
+
+		[Fact]
+		public void DgpsReadingIsKeptAsLatestValid()
+		{
+			var receiver = new TextParsingGPSReceiver(null, new NMEAGPSParser());
+			receiver.EnqueueExternalData(GGA.Replace(",1,08,", ",2,08,"));
+			Take(receiver, 1);
+			Assert.Equal(GPSReading.GPSFixQuality.DGPSFix, receiver.LatestValidReading.FixQuality);
 		}
 
 		[Fact]

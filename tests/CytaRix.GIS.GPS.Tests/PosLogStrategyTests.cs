@@ -69,6 +69,8 @@ namespace CytaRix.GIS.GPS.Tests
 			Assert.StartsWith("Moving!", Offer(s, At(59.0003, 18.0, 45), 42, 9.8));     // moves off
 			Assert.Null(Offer(s, At(59.0008, 18.0, 45), 43, 11.8));
 			Assert.StartsWith("dS: 111", Offer(s, At(59.0013, 18.0, 45), 44, 9.8));    // distance
+			Assert.Null(Offer(s, At(59.0014, 18.0, 45), 45, 10.8));                      // first change after a log is moving
+			Assert.Null(Offer(s, At(59.0015, 18.0, 45), 46, 9.8));                       // so ~11 m more does not log
 		}
 	}
 }
