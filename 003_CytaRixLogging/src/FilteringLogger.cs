@@ -91,6 +91,7 @@ namespace CytaRix.Logging
             }
 
             loggerBase.LogMessage(entry);
+            BreakInDebug(entry);
         }
 
         /// <summary>
@@ -107,6 +108,7 @@ namespace CytaRix.Logging
             }
 
             loggerBase.LogObject(entry, obj);
+            BreakInDebug(entry);
         }
 
         /// <summary>
@@ -123,6 +125,7 @@ namespace CytaRix.Logging
             }
 
             loggerBase.LogException(entry, exception);
+            BreakInDebug(entry);
         }
 
         /// <summary>

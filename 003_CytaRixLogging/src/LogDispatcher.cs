@@ -23,15 +23,18 @@ namespace CytaRix.Logging
 
         /// <summary>
         /// Only file listeners accept archive days, and other listener types are skipped. This loop
-        /// runs without taking the lock that AddListener and RemoveListener use.
+        /// takes the lock that AddListener and RemoveListener use.
         /// </summary>
         public void SetArchiveDays(TimeSpan tsArchiveDays)
         {
-            foreach (ILogDispatcherListener listener in listeners.Keys)
+            lock(listeners)
             {
-                LogFileLogDispatcherListener fileListener = listener as LogFileLogDispatcherListener;
-                if(fileListener != null)
-                    fileListener.SetArchiveDays(tsArchiveDays);
+                foreach (ILogDispatcherListener listener in listeners.Keys)
+                {
+                    LogFileLogDispatcherListener fileListener = listener as LogFileLogDispatcherListener;
+                    if(fileListener != null)
+                        fileListener.SetArchiveDays(tsArchiveDays);
+                }
             }
         }
 
@@ -211,16 +214,19 @@ namespace CytaRix.Logging
         public void LogMessage(LogEntry entry)
         {
             NotifyOnLogMessage(entry);
+            BreakInDebug(entry);
         }
 
         public void LogObject(LogEntry entry, object obj)
         {
             NotifyOnLogObject(entry, obj);
+            BreakInDebug(entry);
         }
 
         public void LogException(LogEntry entry, Exception exception)
         {
             NotifyOnLogException(entry, exception);
+            BreakInDebug(entry);
         }
 
         public void Trace(string strMessage, params object[] aFormatObjects)

@@ -89,16 +89,19 @@ namespace CytaRix.Logging
         public void LogMessage(LogEntry entry)
         {
             logEntryFileWriter.LogMessage(entry);
+            BreakInDebug(entry);
         }
 
         public void LogObject(LogEntry entry, object obj)
         {
             logEntryFileWriter.LogObject(entry, obj);
+            BreakInDebug(entry);
         }
 
         public void LogException(LogEntry entry, Exception exception)
         {
             logEntryFileWriter.LogException(entry, exception);
+            BreakInDebug(entry);
         }
 
         /// <summary>

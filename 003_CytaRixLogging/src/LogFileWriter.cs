@@ -112,11 +112,15 @@ namespace CytaRix.Logging
         #region Public methods
 
         /// <summary>
-        /// Changes the retention age while running; unlike the constructor, no lower bound is
-        /// applied here.
+        /// Changes the retention age while running; as in the constructor, a zero or negative age
+        /// falls back to 14 days.
         /// </summary>
         public void SetArchiveDays(TimeSpan tsArchiveDays)
         {
+            if (tsArchiveDays <= TimeSpan.Zero)
+            {
+                tsArchiveDays = new TimeSpan(14, 0, 0, 0); // Default
+            }
             this.logFilesMonitor.SetDeleteLogFileAge(tsArchiveDays);
         }
 

@@ -29,7 +29,7 @@ namespace CytaRix.Logging
             // A null logger is refused here; NullLogger.Instance is the way to turn logging off.
             if (defaultLogger == null)
             {
-                throw new ArgumentNullException(
+                throw new ArgumentNullException("defaultLogger",
                     "\"defaultLogger\" cannot be null. Create a LoggerFactory with NullLogger.Instance as default logger if no logging is desired.");
             }
             this.DefaultLogger = defaultLogger;

@@ -114,12 +114,15 @@ namespace CytaRix.Logging
             {
                 // An end with no start, or a second end, is ignored, so only paired start/end
                 // calls count.
-                if (this.lLastStart >= 0)
+                lock (this)
                 {
-                    // For example, start 1200 ms and end 1250 ms adds 50. A second start before
-                    // the end replaces the first one.
-                    this.listTimes.Add(lEndTime - this.lLastStart);
-                    this.lLastStart = -1;
+                    if (this.lLastStart >= 0)
+                    {
+                        // For example, start 1200 ms and end 1250 ms adds 50. A second start
+                        // before the end replaces the first one.
+                        this.listTimes.Add(lEndTime - this.lLastStart);
+                        this.lLastStart = -1;
+                    }
                 }
             }
 
@@ -128,7 +131,13 @@ namespace CytaRix.Logging
             /// </summary>
             public PerformanceData GetTimingsAndThenResetData()
             {
-                List<long> timingListCopy = new List<long>(listTimes);
+                List<long> timingListCopy;
+                // Ends logged while this runs are added under the same lock as the copy and the
+                // removal, so they stay for the next interval.
+                lock (this)
+                {
+                    timingListCopy = new List<long>(listTimes);
+                }
                 long lSum = 0;
                 // With no samples, min, max and average are all 0 and not the long sentinels.
                 long lMin = (timingListCopy.Count == 0) ? 0 : long.MaxValue;
@@ -156,9 +165,12 @@ namespace CytaRix.Logging
                     Average = lAvg
                 };
 
-                // Only the list is cleared; a start still pending carries over into the next
-                // interval.
-                this.listTimes.Clear();
+                // Only the copied samples are removed; a start still pending carries over into
+                // the next interval.
+                lock (this)
+                {
+                    this.listTimes.RemoveRange(0, timingListCopy.Count);
+                }
 
                 return performanceData;
             }
@@ -261,11 +273,14 @@ namespace CytaRix.Logging
             {
                 string strHeader = "";
                 string strTimingHeader = "";
-                foreach (PerformanceLoggerActivity l in this.dictActivities.Values)
+                lock (this.dictActivities)
                 {
-                    // Names are cut or padded to 24 characters so the columns line up.
-                    strHeader += string.Format("{0,-24}{1}", l.strName.Substring(0, Math.Min(l.strName.Length, 24)), TEXT_SPACING_BETWEEN_GROUPS);
-                    strTimingHeader += string.Format(TEXT_MINMAXAVG_FORMAT + TEXT_SPACING_BETWEEN_GROUPS, "#", "Min", "Max", "Avg", TEXT_SPACING_BETWEEN_GROUPS);
+                    foreach (PerformanceLoggerActivity l in this.dictActivities.Values)
+                    {
+                        // Names are cut or padded to 24 characters so the columns line up.
+                        strHeader += string.Format("{0,-24}{1}", l.strName.Substring(0, Math.Min(l.strName.Length, 24)), TEXT_SPACING_BETWEEN_GROUPS);
+                        strTimingHeader += string.Format(TEXT_MINMAXAVG_FORMAT + TEXT_SPACING_BETWEEN_GROUPS, "#", "Min", "Max", "Avg", TEXT_SPACING_BETWEEN_GROUPS);
+                    }
                 }
                 listTextLines.Add(string.Format("{0}: {1}", DateTime.Now, strHeader));
                 listTextLines.Add(string.Format("{0}: {1}", DateTime.Now, strTimingHeader));
@@ -273,9 +288,13 @@ namespace CytaRix.Logging
 
             string strLineToPrint = "";
             List<PerformanceLoggerActivity> tempList;
-            // A copy of the values is iterated so activities added while this runs do not break
-            // the loop.
-            foreach (PerformanceLoggerActivity l in tempList = new List<PerformanceLoggerActivity>(this.dictActivities.Values))
+            // A copy of the values, taken under the lock that adding takes, is iterated so
+            // activities added while this runs do not break the loop.
+            lock (this.dictActivities)
+            {
+                tempList = new List<PerformanceLoggerActivity>(this.dictActivities.Values);
+            }
+            foreach (PerformanceLoggerActivity l in tempList)
             {
                 PerformanceLoggerActivity.PerformanceData performanceData = l.GetTimingsAndThenResetData();
                 strLineToPrint += string.Format(TEXT_MINMAXAVG_FORMAT + TEXT_SPACING_BETWEEN_GROUPS, performanceData.Count, performanceData.Min, performanceData.Max, performanceData.Average, TEXT_SPACING_BETWEEN_GROUPS);
@@ -297,8 +316,12 @@ namespace CytaRix.Logging
         /// <returns>The added activity.</returns>
         public PerformanceLoggerActivity AddActivity(PerformanceLoggerActivity activity)
         {
-            // Dictionary.Add throws on a duplicate name.
-            this.dictActivities.Add(activity.strName, activity);
+            // Dictionary.Add throws on a duplicate name. The lock keeps the timer tick from
+            // reading the dictionary while it changes.
+            lock (this.dictActivities)
+            {
+                this.dictActivities.Add(activity.strName, activity);
+            }
             return activity;
         }
 
@@ -337,10 +360,10 @@ namespace CytaRix.Logging
         /// </summary>
         public void Close()
         {
+            // The timer is stopped first, so no later tick reopens the closed file.
+            this.timer.Dispose();
             if (this.logFileWriter != null)
             {
-                // The timer is not stopped here, so later ticks still reach the closed writer,
-                // which reopens the file.
                 this.logFileWriter.Close();
             }
         }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Reflection;
 using System.Threading;
 using CytaRix.Logging;
 using Xunit;
@@ -70,6 +71,28 @@ public class LoggingTests : IDisposable
         Assert.Contains("[Error]", text);
         Assert.Contains("Exception: boom", text);
         Assert.DoesNotContain("below the level", text);
+    }
+
+    [Fact]
+    public void ArchiveDaysOfZeroKeepsRecentLogFiles()
+    {
+        LogDispatcher dispatcher = new LogDispatcher();
+        LogFileLogDispatcherListener listener = new LogFileLogDispatcherListener(dir, "app");
+        dispatcher.AddListener(listener, new LogDispatcherListenerPreferences(LogSeverity.Debug));
+        string yesterday = Path.Combine(dir, "app-yesterday.log");
+        File.WriteAllText(yesterday, "x");
+        File.SetLastWriteTime(yesterday, DateTime.Now.AddDays(-1));
+
+        dispatcher.SetArchiveDays(TimeSpan.Zero);
+        object monitor = listener;
+        foreach (string field in new[] { "logEntryFileWriter", "logFileWriter", "logFilesMonitor" })
+            monitor = monitor.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(monitor);
+        ((LogFilesMonitor)monitor).CheckInterval = 20;
+        ((LogFilesMonitor)monitor).StartMonitorLogFiles();
+        Thread.Sleep(300);
+        listener.Close();
+
+        Assert.True(File.Exists(yesterday));
     }
 
     [Fact]
@@ -178,9 +201,35 @@ public class LoggingTests : IDisposable
         WaitUntil(() => File.Exists(path) && new FileInfo(path).Length > 0);
         logger.Close();
 
+        long length = new FileInfo(path).Length;
+        Thread.Sleep(1200);
+        Assert.Equal(length, new FileInfo(path).Length);
+
         string text = ReadShared(path);
         Assert.Contains("query", text);
         Assert.Contains("(1   ,", text);
+    }
+
+    [Fact]
+    public void PerformanceLoggerTicksWhileActivitiesRun()
+    {
+        PerformanceLogger.PerformanceLoggerActivity activity = new PerformanceLogger.PerformanceLoggerActivity("a");
+        Thread ender = new Thread(() => { for (int i = 0; i < 2000000; i++) { activity.LogActivityStart(i); activity.LogActivityEnd(i + 1); } });
+        ender.Start();
+        int count = 0;
+        while (ender.IsAlive)
+            count += activity.GetTimingsAndThenResetData().Count;
+        Assert.Equal(2000000, count + activity.GetTimingsAndThenResetData().Count);
+
+        PerformanceLogger logger = new PerformanceLogger(3600, dir, "perf");
+        for (int i = 0; i < 1000; i++)
+            logger.MarkStartOfActivity("a" + i);
+        Thread starter = new Thread(() => { for (int i = 0; i < 100; i++) { logger.MarkStartOfActivity("b" + i); Thread.Sleep(1); } });
+        starter.Start();
+        MethodInfo tick = typeof(PerformanceLogger).GetMethod("MeasuringIntervalTick", BindingFlags.NonPublic | BindingFlags.Instance);
+        while (starter.IsAlive)
+            tick.Invoke(logger, new object[] { null });
+        logger.Close();
     }
 
     private string[] FileNames()
