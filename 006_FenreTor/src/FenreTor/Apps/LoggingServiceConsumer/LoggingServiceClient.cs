@@ -449,9 +449,11 @@ namespace FenreTor.Apps.LoggingServiceConsumer
             {
                 // Before zipping the log file we'll place it in a temporary directory. This is mainly to circumvent
                 // a problem with the authentication in the .NET 4.0
-                var tempDir = Path.Combine(Path.GetDirectoryName(logFilePath), LogFileTempDir);
-                // The folder name is fixed, so anything left from an earlier call is wiped before
-                // use.
+                // One folder per thread, so the worker and a caller of SendCurrentLogFile don't
+                // wipe each other's files.
+                var tempDir = Path.Combine(Path.GetDirectoryName(logFilePath), LogFileTempDir + Thread.CurrentThread.ManagedThreadId);
+                // The folder name is fixed for the thread, so anything left from an earlier call
+                // is wiped before use.
                 if (Directory.Exists(tempDir)) Directory.Delete(tempDir, true);
                 Directory.CreateDirectory(tempDir);
 
