@@ -510,10 +510,10 @@ namespace FenreTor.Apps.PlatformHandler
                 // The EXIF date is read with its fixed "yyyy:MM:dd HH:mm:ss" layout and shown in
                 // the device's short date and long time format. If the date is missing or cannot
                 // be parsed, the current time is used instead.
-                if (strDateTime != null && DateTime.TryParseExact(strDateTime, "yyyy:MM:dd HH:mm:ss", System.Globalization.CultureInfo.CurrentCulture, DateTimeStyles.None, out DateTime dt))
+                if (strDateTime != null && DateTime.TryParseExact(strDateTime, "yyyy:MM:dd HH:mm:ss", CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime dt))
                     strDateTime = dt.ToString("G"); //use local system date, time format
                 else
-                    strDateTime = DateTime.Now.ToString("G"); //use local system date, time format
+                    strDateTime = (dt = DateTime.Now).ToString("G"); //use local system date, time format
                 
 
                 var bitmap = GetDownScaledBitmapFromImageFile(filepathSource, maxDestinationSize, exactSize);
@@ -560,7 +560,7 @@ namespace FenreTor.Apps.PlatformHandler
                     {
                         // The displayed date is written back in the EXIF layout that GetImageDate reads.
                         var outputExif = new ExifInterface(filepathDestination);
-                        outputExif.SetAttribute(ExifInterface.TagDateTime, DateTime.Parse(strDateTime).ToString("yyyy:MM:dd HH:mm:ss", CultureInfo.InvariantCulture));
+                        outputExif.SetAttribute(ExifInterface.TagDateTime, dt.ToString("yyyy:MM:dd HH:mm:ss", CultureInfo.InvariantCulture));
                         // A failure to save the EXIF is only logged; the JPEG is already written,
                         // so the method still returns true.
                         try

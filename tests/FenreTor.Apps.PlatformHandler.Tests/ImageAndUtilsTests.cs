@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Threading;
 using Android.Graphics;
@@ -36,9 +37,15 @@ namespace FenreTor.Apps.PlatformHandler.Tests
             Assert.Equal(new[] { 75, 100 }, new[] { scaled.Width, scaled.Height });
             Assert.Equal(new DateTime(2023, 4, 5, 6, 7, 8), images.GetImageDate(small));
 
-            // The stamped copy keeps the date readable as EXIF.
-            Assert.True(images.DownScaleImageFileToNewJpegFileAddTextAndDate(photo, stamped, 200, true, 80, "Vehicle 12"));
-            Assert.Equal(new DateTime(2023, 4, 5, 6, 7, 8), images.GetImageDate(stamped));
+            // The stamped copy keeps the date readable as EXIF, also on a Thai (Buddhist calendar) or Estonian phone.
+            var before = CultureInfo.CurrentCulture;
+            foreach (string culture in new[] { "th-TH", "et-EE" })
+            {
+                CultureInfo.CurrentCulture = new CultureInfo(culture);
+                Assert.True(images.DownScaleImageFileToNewJpegFileAddTextAndDate(photo, stamped, 200, true, 80, "Vehicle 12"));
+                Assert.Equal(new DateTime(2023, 4, 5, 6, 7, 8), images.GetImageDate(stamped));
+            }
+            CultureInfo.CurrentCulture = before;
 
             Bitmap red = images.TextAsBitmap("Hi", 20, Color.Red);
             Assert.True(red.Width > 0 && red.Height > 0);
