@@ -793,9 +793,9 @@ namespace FenreTor.Apps.PlatformHandler
             }
 
             Cancelable = allowBackButton;
-            // A plain list has no selection of its own; selectedIndex stays 0 until an item is
-            // tapped, so OK without a tap reports 0.
-            alertDialogBuilder.SetItems(items, (object? sender, DialogClickEventArgs o) =>
+            // A tap checks its item and leaves the dialog open for OK; no item is checked at
+            // first, and selectedIndex stays 0 until an item is tapped, so OK without a tap reports 0.
+            alertDialogBuilder.SetSingleChoiceItems(items, -1, (object? sender, DialogClickEventArgs o) =>
             {
                 selectedIndex = o.Which;
 

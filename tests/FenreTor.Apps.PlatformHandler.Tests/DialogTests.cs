@@ -69,13 +69,19 @@ namespace FenreTor.Apps.PlatformHandler.Tests
             Device.PickItem(0);
             Device.PressButton("OK");
 
+            // A list that stays open takes the tap as its choice, and OK answers it.
+            Handler.ShowListDialog("Colour", items, "OK", "Cancel", true, false, (r, i) => answers.Add(r + ":" + i));
+            Shown();
+            Device.PickItem(1);
+            Device.PressButton("OK");
+
             // A list that closes on selection has no buttons: the tap itself answers.
             Handler.ShowListDialog("Colour", items, "OK", "Cancel", true, true, (r, i) => answers.Add(r + ":" + i));
             Shown();
             Assert.DoesNotContain("button", Device.Describe());
             Device.PickItem(1);
 
-            Assert.Equal(new[] { "POSITIVE:2", "POSITIVE:2", "POSITIVE:1" }, answers);
+            Assert.Equal(new[] { "POSITIVE:2", "POSITIVE:2", "POSITIVE:1", "POSITIVE:1" }, answers);
             Assert.Empty(Device.Dialogs);
         }
 
