@@ -326,8 +326,8 @@ namespace FenreTor.Apps.PlatformHandler
             else
             {
                 // The fragment can be found by tag before its dialog exists, because the add is
-                // committed asynchronously; in that window Dialog is null and this line throws.
-                return _dialogFragment.Dialog!.IsShowing;
+                // committed asynchronously; in that window Dialog is null and nothing is showing.
+                return _dialogFragment.Dialog?.IsShowing == true;
             }
         }
 

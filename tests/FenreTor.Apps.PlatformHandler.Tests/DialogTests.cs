@@ -125,6 +125,12 @@ namespace FenreTor.Apps.PlatformHandler.Tests
             Handler.CloseProgressMessage();
             Shown();
             Assert.False(Handler.ProgressMessageVisible());
+
+            // Added to an activity not yet created, the message has no dialog yet and is not visible.
+            Handler.ActiveActivity = new TestActivity();
+            Handler.ShowProgressMessage("Logging in");
+            Shown();
+            Assert.False(Handler.ProgressMessageVisible());
         }
 
         [Fact]
