@@ -209,9 +209,9 @@ namespace FenreTor.Apps.PlatformHandler
         {
             string resultString = Android.OS.Environment.GetExternalStoragePublicDirectory(Android.OS.Environment.DirectoryDownloads)?.AbsolutePath;
 
-            if (!string.IsNullOrEmpty(galleryFolderName))
+            if (!string.IsNullOrEmpty(appFolderName))
             {
-                resultString = resultString + "/" + galleryFolderName;
+                resultString = resultString + "/" + appFolderName;
             }
 
             return resultString;
@@ -221,9 +221,9 @@ namespace FenreTor.Apps.PlatformHandler
         {
             string resultString = Android.OS.Environment.GetExternalStoragePublicDirectory(Android.OS.Environment.DirectoryDocuments)?.AbsolutePath;
 
-            if (!string.IsNullOrEmpty(galleryFolderName))
+            if (!string.IsNullOrEmpty(appFolderName))
             {
-                resultString = System.IO.Path.Combine(resultString, galleryFolderName);
+                resultString = System.IO.Path.Combine(resultString, appFolderName);
             }
 
             return resultString;

@@ -53,7 +53,8 @@ namespace FenreTor.Apps.PlatformHandler.Tests
             Assert.Equal(Path.Combine(Folder, "data", Package, "files"), Handler.GetDataDirectory());
             Assert.Equal(Path.Combine(Folder, "sdcard", "Android", "data", Package, "files"), Handler.GetExternalDataDirectory());
             Assert.Equal(Path.Combine(Folder, "sdcard", "DCIM") + "/Photos", Handler.GetPhotoDirectory());
-            Assert.Equal(Path.Combine(Folder, "sdcard", "Documents", "Photos"), Handler.GetDocumentsDirectory());
+            Assert.Equal(Path.Combine(Folder, "sdcard", "Download") + "/App", Handler.GetDownloadsDirectory());
+            Assert.Equal(Path.Combine(Folder, "sdcard", "Documents", "App"), Handler.GetDocumentsDirectory());
             Assert.Equal("Pixel 7", Handler.GetDeviceName());
             Assert.Equal("Android: 33", Handler.GetOSVersion());
             // The IMEI needs the phone-state permission; without it the answer is empty.
