@@ -54,6 +54,7 @@ namespace FenreTor.Apps.PlatformHandler
                             outputExif.SaveAttributes();
                         }
 
+                        bitmap.Recycle();
                         return true;
                     }
                     else
@@ -518,8 +519,10 @@ namespace FenreTor.Apps.PlatformHandler
 
                 var bitmap = GetDownScaledBitmapFromImageFile(filepathSource, maxDestinationSize, exactSize);
                 // Canvas needs a mutable bitmap; the decoded one is copied into a mutable
-                // ARGB_8888 copy before drawing.
+                // ARGB_8888 copy before drawing, and the decoded one is freed.
+                var decodedBitmap = bitmap;
                 bitmap = bitmap.Copy(Config.Argb8888, true);
+                decodedBitmap.Recycle();
 
                 Paint paint = new Paint();
                 paint.Color = Color.White;
@@ -573,7 +576,7 @@ namespace FenreTor.Apps.PlatformHandler
                         }
                     }
 
-
+                    bitmap.Recycle();
                     return true;
                 }
             }
