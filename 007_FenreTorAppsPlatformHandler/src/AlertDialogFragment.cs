@@ -818,6 +818,7 @@ namespace FenreTor.Apps.PlatformHandler
                                                                         actionSelectedDate.Invoke(e.Date);
                                                                     },
                                                                     selectedTime.Year, selectedTime.Month - 1, selectedTime.Day);
+            datePickerDialog.SetTitle(title);
             return datePickerDialog;
         }
 
@@ -833,6 +834,7 @@ namespace FenreTor.Apps.PlatformHandler
                                                                         actionSelectedTime.Invoke(timePicked);
                                                                     },
                                                                     selectedTime.Hour, selectedTime.Minute, true);
+            timePickerDialog.SetTitle(title);
             return timePickerDialog;
         }
 

@@ -74,10 +74,17 @@ namespace FenreTor.Apps.PlatformHandler
             var metaCursor = cr.Query(uri, projection, null, null, null);
             if (metaCursor != null)
             {
-                if (metaCursor.MoveToFirst())
+                try
                 {
-                    var displayNameColumnIndex = metaCursor.GetColumnIndex(MediaStore.MediaColumns.DisplayName);
-                    return metaCursor.GetString(displayNameColumnIndex);
+                    if (metaCursor.MoveToFirst())
+                    {
+                        var displayNameColumnIndex = metaCursor.GetColumnIndex(MediaStore.MediaColumns.DisplayName);
+                        return metaCursor.GetString(displayNameColumnIndex);
+                    }
+                }
+                finally
+                {
+                    metaCursor.Close();
                 }
             }
             return null;
