@@ -116,6 +116,11 @@ namespace FenreTor.Apps.PlatformHandler
             telephonyManager = (TelephonyManager)Application.Context.GetSystemService(Context.TelephonyService);
 
             wifiManager = (WifiManager)Application.Context.GetSystemService(Context.WifiService);
+
+            // The listener of an earlier instance is unregistered before this one replaces it.
+            if (signalStrengthListener != null)
+                telephonyManager.Listen(signalStrengthListener, PhoneStateListenerFlags.None);
+
             signalStrengthListener = new GsmSignalStrengthListener();
 
             // Registers for signal strength updates. Until the first callback arrives,
@@ -145,7 +150,7 @@ namespace FenreTor.Apps.PlatformHandler
 
         /// <summary>
         /// The finalizer only detaches the static event handler. The telephony listener registered
-        /// in the constructor stays registered.
+        /// in the constructor stays registered until a later instance replaces it.
         /// </summary>
         ~PlatformHandler()
         {

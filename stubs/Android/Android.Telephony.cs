@@ -30,6 +30,7 @@ namespace Android.Telephony
     [Flags]
     public enum PhoneStateListenerFlags
     {
+        None = 0,
         SignalStrengths = 256,
     }
 
@@ -98,9 +99,16 @@ namespace Android.Telephony
         {
         }
 
-        /// <summary>Registers for signal changes; the current signal comes at once, as on Android.</summary>
+        /// <summary>Registers for signal changes; the current signal comes at once, as on Android.
+        /// None unregisters the listener.</summary>
         public virtual void Listen(PhoneStateListener listener, PhoneStateListenerFlags events)
         {
+            if (events == PhoneStateListenerFlags.None)
+            {
+                lock (listeners)
+                    listeners.Remove(listener);
+                return;
+            }
             lock (listeners)
                 listeners.Add(listener);
             var now = Current;
