@@ -105,8 +105,10 @@ namespace PelmeRia.Tests
 				Start(settings: Granted.Concat(new[] { "push.url=" }).ToArray());
 				LoggedIn();
 				PutOnCall("ABC123");
+				Operator("changedriver GHI789 11");
+				Until(() => Text("tvOnCallVehicle") == "[GHI789] - Sander 1", "the status poll's new vehicle", 40);
 				Device.Home();
-				Operator("callout ABC123 Night|Sand|");
+				Operator("callout GHI789 Night|Sand|");
 				Device.PassTime(TimeSpan.FromMinutes(2));
 				Until(() => Notifications.Posted.Any(n => n.StartsWith("1: " + S("CalloutNotification"))), "the alarm's notification");
 				Assert.Contains("sound android.resource://se.cytarix.PelmeRia.android/", Notifications.Posted[0]);

@@ -1499,9 +1499,9 @@ namespace PelmeRia.General
                 pollingAlarmManager.Set(AlarmType.ElapsedRealtimeWakeup, 0, pollNowIntent);
             }
 
-            // CancelCurrent replaces any earlier PendingIntent for the same intent, so Cancel and
-            // SetInexactRepeating act on one schedule.
-            PendingIntent pendingIntent = PendingIntent.GetService(Application.Context, 0, new Android.Content.Intent("se.cytarix.PelmeRia.android.PollingAlarmReceiver"), PendingIntentFlags.CancelCurrent | PendingIntentFlags.Immutable);
+            // UpdateCurrent keeps any earlier PendingIntent for the same intent, so Cancel and
+            // SetInexactRepeating act on one schedule and a set alarm stays live.
+            PendingIntent pendingIntent = PendingIntent.GetService(Application.Context, 0, new Android.Content.Intent("se.cytarix.PelmeRia.android.PollingAlarmReceiver"), PendingIntentFlags.UpdateCurrent | PendingIntentFlags.Immutable);
 
             // The repeating alarm (every 2 min, inexact) runs only while a vehicle is on call.
             // bPollingAlarmSet stops it being scheduled twice or cancelled twice.
