@@ -4,7 +4,7 @@ using PelmeRia.GUI;
 
 namespace PelmeRia.General
 {
-    [BroadcastReceiver(Exported = true)] // must be public!
+    [BroadcastReceiver(Exported = false)] // only the app's own drill alarm sends to it
     public class LocalNotificationBroadcastReceiver : BroadcastReceiver
     {
         public override void OnReceive(Context context, Intent intent)
