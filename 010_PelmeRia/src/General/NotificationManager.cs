@@ -336,8 +336,10 @@ namespace PelmeRia.General
             Intent notifIntent = new Intent(pContext, typeof(NewAssignmentsActivity));
             notifIntent.PutExtras(intent);
 
+            // Request code 1 keeps the driver change out of the assignment notification's pending
+            // intent, so its extras never replace an assignment's.
             var pendingIntent = PendingIntent.GetActivity(
-                pContext, 0, notifIntent, PendingIntentFlags.UpdateCurrent | PendingIntentFlags.Immutable);
+                pContext, 1, notifIntent, PendingIntentFlags.UpdateCurrent | PendingIntentFlags.Immutable);
 
             Session.CreateNotification(pendingIntent, strTitle, strBody, null, false, "ZalvenexDriverChangeNotification");
         }
