@@ -1,5 +1,9 @@
+using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
+using CytaRix.Logging;
+using PelmeRia.Data;
+using PelmeRia.General;
 using StandIn;
 using Xunit;
 using static PelmeRia.Tests.OnPhone;
@@ -63,6 +67,23 @@ namespace PelmeRia.Tests
 				Answer(S("log_in"));
 				At("NewAssignmentsActivity");
 				Until(() => Text("tvOnCallStatus") == S("TextOnCallOfflineDefault"), "not on call");
+			});
+		}
+
+		[Fact]
+		public void TwoDriversValidatedAtOnceAreEachReportedForThemselves()
+		{
+			Run(() =>
+			{
+				Start();
+				var client = new CalloutServiceClient("DEMO-1234", "se.cytarix.PelmeRia.android", 0, Server.BaseUrl, new LogDispatcher());
+				var validated = new ConcurrentBag<string>();
+				client.DriverValidationCompleted += (ok, failed, driver) => validated.Add(driver.DriverName + " " + driver.DriverId);
+				var group = new DriverGroup { Id = 1, Name = "Snow clearing" };
+				client.ValidateDriverAsync("Anna Berg", "0701234567", group);
+				client.ValidateDriverAsync("Erik Lund", "0707654321", group);
+				Until(() => validated.Count == 2, "both validations");
+				Assert.Equal(new[] { "Anna Berg 11", "Erik Lund 12" }, validated.OrderBy(v => v));
 			});
 		}
 

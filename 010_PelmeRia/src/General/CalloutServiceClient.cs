@@ -102,11 +102,10 @@ namespace PelmeRia.General
         /// </summary>
         public void ValidateDriverAsync(string strDriverName, string strMobilePhoneNo, DriverGroup driverGroup)
         {
-            // The pending request is stored in a field, not passed to the thread. A second call
-            // before the first thread runs replaces it, and both threads then validate the newer
-            // driver. DriverId starts at -1, so the validated flag stays false unless the service
-            // returns a positive id.
-            this.driverInfoValidated = new DriverInfo()
+            // Each call passes its own request to its thread, so a second call before the first
+            // thread runs leaves the first driver's request alone. DriverId starts at -1, so the
+            // validated flag stays false unless the service returns a positive id.
+            DriverInfo driverInfoValidated = new DriverInfo()
             {
                 DriverName = strDriverName,
                 MobilePhoneNo = strMobilePhoneNo,
@@ -116,13 +115,13 @@ namespace PelmeRia.General
 
             // This is a plain thread with no synchronization context, so handlers must marshal to
             // the UI thread themselves.
-            System.Threading.Thread thread = new System.Threading.Thread(ValidateDriverThread);
+            System.Threading.Thread thread = new System.Threading.Thread(() => ValidateDriverThread(driverInfoValidated));
             thread.Start();
         }
 
-        private void ValidateDriverThread()
+        private void ValidateDriverThread(DriverInfo driverInfoValidated)
         {
-            if (this.driverInfoValidated != null)
+            if (driverInfoValidated != null)
             {
                 using (CalloutService calloutService = GetCallOutServiceReference())
                 {
