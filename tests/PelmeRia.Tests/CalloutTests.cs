@@ -121,9 +121,10 @@ namespace PelmeRia.Tests
 		{
 			Run(() =>
 			{
-				Start();
+				Start(Granted.Concat(new[] { "audio.ringer=Silent" }).ToArray());
 				LoggedInOnCall();
 				CalloutAccepted("ABC123", "E18");
+				Until(() => Device.LogLines.Any(l => l.EndsWith("ringer mode set to Silent")), "the phone back on silent once the sound stops");
 				Device.Tap("ButtonStartAccepted");
 				SeeStatus("GUI_AssingnmentState_Started");
 				Device.Tap("ButtonFinishStarted");

@@ -19,6 +19,7 @@ namespace PelmeRia.Services
 		/// has been set.
 		/// </summary>
 		private int originalNotificationVolume = -1;
+		private RingerMode originalRingerMode = RingerMode.Normal;
 		public override IBinder OnBind (Intent intent)
 		{
 			return null;
@@ -62,9 +63,13 @@ namespace PelmeRia.Services
 
 			AudioManager mAudioManager = (AudioManager)GetSystemService (AudioService);
 
-			// Captured before the ringer mode or volume is changed so OnDestroy can put back the
-			// driver's own level.
-			originalNotificationVolume = mAudioManager.GetStreamVolume (Stream.Notification);
+			// Captured on the first start only, before the ringer mode or volume is changed, so
+			// OnDestroy can put back the driver's own level and mode.
+			if (originalNotificationVolume == -1)
+			{
+				originalNotificationVolume = mAudioManager.GetStreamVolume (Stream.Notification);
+				originalRingerMode = mAudioManager.RingerMode;
+			}
 
 			// Changing the ringer mode can throw while Do Not Disturb is on without policy access;
 			// the alert then still plays at whatever level the system allows.
@@ -108,6 +113,14 @@ namespace PelmeRia.Services
 				AudioManager mAudioManager = (AudioManager)GetSystemService (AudioService);
 
                 mAudioManager.SetStreamVolume (Stream.Notification, originalNotificationVolume, VolumeNotificationFlags.None);
+				try
+				{
+					mAudioManager.RingerMode = originalRingerMode;
+				}
+				catch (Exception)
+				{
+					Session.LogInfo ("Phone is in do not disturb mode, can not set the ringer mode back.");
+				}
 			}
 
 			base.OnDestroy ();
