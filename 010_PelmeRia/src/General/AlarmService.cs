@@ -38,6 +38,7 @@ namespace PelmeRia.General
         public override void OnDestroy()
         {
             mediaPlayer.Stop();
+            mediaPlayer.Release();
             wakeLock.Release();
             vibrator.Cancel();
         }

@@ -183,14 +183,13 @@ namespace PelmeRia.General
                     // App is not visible, show notification and then act on notification
                     logger.LogMessage(CytaRix.Logging.LogSeverity.Info, $"Activity not visible, creating notification. Data = {sAssignmentUpdateData}");
                     // The notification is only built when parsing succeeded.
-                    // Session.AssignmentUpdate is set even when pUpdate is null, which overwrites
-                    // any earlier saved update.
+                    // A null pUpdate keeps any earlier saved update.
                     ShowNewAssignmentNotification(intent, true, pUpdate, logger);
                     
                     logger.LogMessage(CytaRix.Logging.LogSeverity.Info, 
                         "Saving assignment update for resume.");
                     // Save assignment update for later processing
-                    Session.AssignmentUpdate = pUpdate;
+                    Session.AssignmentUpdate = pUpdate ?? Session.AssignmentUpdate;
                 }
 
                 // The temporary listener is closed on every return path. With a live session it is

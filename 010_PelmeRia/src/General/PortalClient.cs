@@ -232,6 +232,7 @@ namespace PelmeRia.General
 		{
 			((WebClient)sender).DownloadFileCompleted -= webClient_DownloadFileCompleted;
 			((WebClient)sender).DownloadProgressChanged -= webClient_DownloadProgressChanged;
+			((WebClient)sender).Dispose();
 
 			bool bSuccess = e.Error == null && !e.Cancelled;
 

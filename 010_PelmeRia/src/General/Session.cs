@@ -599,8 +599,7 @@ namespace PelmeRia.General
                         {
                             LogInfo(string.Format("Remote notification: New assignment [{0}, {1}].", update.AssignmentId.ToString(), update.ResponseCode));
                             // The fetch blocks on the network, so it runs outside the lock on its
-                            // own thread. HandleNewAssignment takes the lock again when it needs
-                            // it.
+                            // own thread, which takes the lock again for HandleNewAssignment.
                             Thread thread = new Thread(delegate ()
                             {
                                 Assignment assignment = Session.CalloutServiceClient.GetCalledOutOrAbortedAssignment(Session.Driver.DriverId, true, false);
@@ -612,7 +611,10 @@ namespace PelmeRia.General
                                     // is not taken.
                                     if (assignment.AssignmentId == update.AssignmentId && assignment.ResponseCode == update.ResponseCode)
                                     {
-                                        Session.HandleNewAssignment(assignment);
+                                        lock (objAssignmentUpdateLock)
+                                        {
+                                            Session.HandleNewAssignment(assignment);
+                                        }
                                         AssignmentRetreived?.Invoke(true);
                                     }
                                     else
