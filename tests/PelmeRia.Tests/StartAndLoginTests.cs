@@ -1,9 +1,11 @@
 using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using CytaRix.Logging;
 using PelmeRia.Data;
 using PelmeRia.General;
+using Servers;
 using StandIn;
 using Xunit;
 using static PelmeRia.Tests.OnPhone;
@@ -46,7 +48,12 @@ namespace PelmeRia.Tests
 				Device.PressButton("OK");
 				Assert.False(Shown("driverValidationLayout"));
 				Device.Type("textfield_customerCode", "DEMO-1234");
-				Device.Tap("validateForCustomerButton");
+				lock (Server.Get<CalloutService>())
+				{
+					Device.Tap("validateForCustomerButton");
+					Thread.Sleep(2000);
+					Assert.True(Device.WaitIdle(1000), "the screen is free while the driver groups load");
+				}
 				Until(() => Shown("driverValidationLayout"), "the driver fields");
 				Assert.Contains("#groupSpinner selected 0 of 2", Screen);
 				Assert.Equal(S("clearCustomerKey"), Text("validateForCustomerButton"));

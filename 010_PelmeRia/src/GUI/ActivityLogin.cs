@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Threading;
 
 using Android.App;
 using Android.OS;
@@ -164,56 +165,62 @@ namespace PelmeRia.GUI
         }
 
         /// <summary>
-        /// Always posts to the UI thread because it is also reached from the portal callback.
+        /// The driver groups of a validated key are fetched on a worker thread, off the UI thread;
+        /// the views are then always updated on the UI thread.
         /// </summary>
         private void UpdateCustomerKeyValidationState(bool bAllowClearCustomerKeyTextField = false)
         {
-            RunOnUiThread(() =>
+            new Thread(() =>
             {
                 if (bCustomerKeyValidated)
+                    driverGroupsCollection = Session.CalloutServiceClient.GetDriverGroups();
+                RunOnUiThread(() =>
                 {
-                    validateCustomer.Text = Resources!.GetString(Resource.String.clearCustomerKey)!;
-                    customerKey.Enabled = false;
-
-                    // Fetch driver groups
-                    if (LoadDriverGroups())
+                    if (bCustomerKeyValidated)
                     {
-                        // Fill out driver groups
-                        driverName.Text = Session.Driver != null ? Session.Driver.DriverName : string.Empty;
-                        driverPhone.Text = Session.Driver != null ? Session.Driver.MobilePhoneNo : string.Empty;
-                        // A stored driver's group is preselected so a returning driver does not
-                        // have to pick again; -1 means no stored driver.
-                        int iDriverGroup = Session.Driver != null ? Session.Driver.DriverGroup.Id : -1;
-                        driverGroups.Adapter = new ArrayAdapter<DriverGroup>(this, Android.Resource.Layout.SimpleSpinnerDropDownItem, driverGroupsCollection!);
-                        
-                        if(iDriverGroup >= 0)
+                        validateCustomer.Text = Resources!.GetString(Resource.String.clearCustomerKey)!;
+                        customerKey.Enabled = false;
+
+                        // Check the fetched driver groups
+                        if (LoadDriverGroups())
                         {
-                            int index = driverGroupsCollection!.FindIndex((DriverGroup dg) => { return dg.Id == iDriverGroup; });
-                            // If the stored group is no longer in the list, FindIndex gives -1 and
-                            // that value is passed straight to SetSelection.
-                            driverGroups.SetSelection(index);
-                        }
+                            // Fill out driver groups
+                            driverName.Text = Session.Driver != null ? Session.Driver.DriverName : string.Empty;
+                            driverPhone.Text = Session.Driver != null ? Session.Driver.MobilePhoneNo : string.Empty;
+                            // A stored driver's group is preselected so a returning driver does not
+                            // have to pick again; -1 means no stored driver.
+                            int iDriverGroup = Session.Driver != null ? Session.Driver.DriverGroup.Id : -1;
+                            driverGroups.Adapter = new ArrayAdapter<DriverGroup>(this, Android.Resource.Layout.SimpleSpinnerDropDownItem, driverGroupsCollection!);
+                        
+                            if(iDriverGroup >= 0)
+                            {
+                                int index = driverGroupsCollection!.FindIndex((DriverGroup dg) => { return dg.Id == iDriverGroup; });
+                                // If the stored group is no longer in the list, FindIndex gives -1 and
+                                // that value is passed straight to SetSelection.
+                                driverGroups.SetSelection(index);
+                            }
 
-                        // Show "Driver" section
-                        driverValidationLayout.Visibility = ViewStates.Visible;
-                        // Setting the adapter and texts above may not raise the change events in
-                        // time, so the button state is recomputed here.
-                        DriverDetailsChanged();
-                    }
+                            // Show "Driver" section
+                            driverValidationLayout.Visibility = ViewStates.Visible;
+                            // Setting the adapter and texts above may not raise the change events in
+                            // time, so the button state is recomputed here.
+                            DriverDetailsChanged();
+                        }
                     
-                }
-                else
-                {
-                    validateCustomer.Text = Resources!.GetString(Resource.String.validateForCustomerButton)!;
-                    customerKey.Enabled = true;
-                    if(bAllowClearCustomerKeyTextField)
-                    {
-                        customerKey.Text = string.Empty;
                     }
-                    validateCustomer.Enabled = !string.IsNullOrWhiteSpace(customerKey.Text);
-                    driverValidationLayout.Visibility = ViewStates.Gone;
-                }
-            });
+                    else
+                    {
+                        validateCustomer.Text = Resources!.GetString(Resource.String.validateForCustomerButton)!;
+                        customerKey.Enabled = true;
+                        if(bAllowClearCustomerKeyTextField)
+                        {
+                            customerKey.Text = string.Empty;
+                        }
+                        validateCustomer.Enabled = !string.IsNullOrWhiteSpace(customerKey.Text);
+                        driverValidationLayout.Visibility = ViewStates.Gone;
+                    }
+                });
+            }).Start();
         }
 
         /// <summary>
@@ -222,10 +229,7 @@ namespace PelmeRia.GUI
         /// </summary>
         private bool LoadDriverGroups()
         {
-
-            // Called from inside the UI-thread callback, so this service call runs on the UI
-            // thread.
-            driverGroupsCollection = Session.CalloutServiceClient.GetDriverGroups();
+            // The groups were fetched off the UI thread by UpdateCustomerKeyValidationState.
             if (driverGroupsCollection != null && driverGroupsCollection.Count > 0)
             {
                 return true;
