@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using PelmeRia.cytarix.webservices.calloutservice;
 using StandIn;
@@ -206,6 +207,7 @@ namespace PelmeRia.Tests
 			{
 				Start();
 				LoggedInOnCall();
+				Device.RunOnUi(((PelmeRia.GUI.NewAssignmentsActivity)Device.TopActivity).InitializeQueueFragment);
 				CalloutAccepted("ABC123", "First");
 				Operator("callout ABC123 Second|Sand|");
 				Read(() => Text("TextViewRouteName") == "Second" && Text("ButtonAcceptNew") == S("GUI_ButtonAcceptQueue"), "the offer for the queue");
@@ -223,6 +225,8 @@ namespace PelmeRia.Tests
 				See(S("StartingQueuedCallout"));
 				Device.PressButton(S("ButtonYes"));
 				Until(() => Text("TextViewRouteName") == "Second" && Text("TextViewStatus") == S("GUI_AssingnmentStateFull_Active"), "the queued callout started");
+				var updated = (Delegate)typeof(PelmeRia.Data.AssignmentRepository).GetField("AssignmentsUpdated", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(PelmeRia.General.Session.AssignmentRepository);
+				Assert.Single(updated.GetInvocationList(), d => d.Target is PelmeRia.GUI.FragmentQueuedAssignments);
 			});
 		}
 

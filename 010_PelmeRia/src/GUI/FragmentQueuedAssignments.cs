@@ -63,9 +63,13 @@ namespace PelmeRia.GUI
 
             rvQueuedAssignments.SetAdapter(adapter);
 
-            // This line dereferences the repository without the null check used above, so a null
-            // repository fails here.
-            Session.AssignmentRepository.AssignmentsUpdated += AssignmentRepository_AssignmentsUpdated;
+            // With no repository there is nothing to follow. Removing the handler first keeps a
+            // single subscription when this runs again for a new view.
+            if (Session.AssignmentRepository != null)
+            {
+                Session.AssignmentRepository.AssignmentsUpdated -= AssignmentRepository_AssignmentsUpdated;
+                Session.AssignmentRepository.AssignmentsUpdated += AssignmentRepository_AssignmentsUpdated;
+            }
         }
 
         public override void OnDestroy()
@@ -73,7 +77,8 @@ namespace PelmeRia.GUI
             base.OnDestroy();
             // Unsubscribing here balances the subscription made in InitializeFragment; without it
             // the repository would keep calling into a destroyed fragment.
-            Session.AssignmentRepository.AssignmentsUpdated -= AssignmentRepository_AssignmentsUpdated;
+            if (Session.AssignmentRepository != null)
+                Session.AssignmentRepository.AssignmentsUpdated -= AssignmentRepository_AssignmentsUpdated;
         }
 
         void AssignmentRepository_AssignmentsUpdated()
