@@ -191,9 +191,8 @@ namespace PelmeRia.GUI
 
             if (Build.VERSION.SdkInt >= BuildVersionCodes.O)
             {
-                // Unlike the importance check above, this has no null guard for the channel
-                // lookup.
-                bool bCanBypassDnd = notificationManager.GetNotificationChannel(NotificationChannelId).CanBypassDnd();
+                // A channel not found cannot bypass do not disturb.
+                bool bCanBypassDnd = notificationManager.GetNotificationChannel(NotificationChannelId)?.CanBypassDnd() == true;
                 ivPermissionStatusDoNotDisturbExclusion.SetImageResource(bCanBypassDnd ? Resource.Drawable.icon_checkbox_mark : Resource.Drawable.icon_checkbox);
             }
             else

@@ -363,11 +363,10 @@ namespace PelmeRia.GUI
 
             bool permissionOk = true;
 
-            // Channels exist only from API 26. This assumes the channel named here has already
-            // been created; if it has not, GetNotificationChannel gives no channel and the
-            // CanBypassDnd call fails.
+            // Channels exist only from API 26. A channel that has not been created yet cannot
+            // bypass do not disturb either.
             if ((int)Android.OS.Build.VERSION.SdkInt >= 26 &&
-                !notificationManager.GetNotificationChannel("ZalvenexNotificationChannel").CanBypassDnd() &&
+                notificationManager.GetNotificationChannel("ZalvenexNotificationChannel")?.CanBypassDnd() != true &&
                 !currentlyDisplayingDoNotDisturbNotificationExclusionPermissionDialog &&
                 !Session.PlatformHandler.GetBoolConfig("IgnoreDoNotDisturbNotificationQuestion", false))
             {

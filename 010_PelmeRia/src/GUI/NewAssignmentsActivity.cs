@@ -208,12 +208,12 @@ namespace PelmeRia.GUI
 						Session.LogInfo( $"Notification policy access granted: { notificationManager.IsNotificationPolicyAccessGranted }" );
 					}
 
-					// Notifications can bypass DND
+					// Notifications can bypass DND (a channel not created yet cannot)
 					if ( (int)Android.OS.Build.VERSION.SdkInt >= 26 )
 					{
-						allPermissionsOk = allPermissionsOk && notificationManager.GetNotificationChannel( "ZalvenexNotificationChannel" ).CanBypassDnd();
+						allPermissionsOk = allPermissionsOk && notificationManager.GetNotificationChannel( "ZalvenexNotificationChannel" )?.CanBypassDnd() == true;
 
-						Session.LogInfo( $"Can bypass DND: { notificationManager.GetNotificationChannel( "ZalvenexNotificationChannel" ).CanBypassDnd() }" );
+						Session.LogInfo( $"Can bypass DND: { notificationManager.GetNotificationChannel( "ZalvenexNotificationChannel" )?.CanBypassDnd() == true }" );
 					}
 				}
 
