@@ -67,6 +67,7 @@ namespace PelmeRia.Tests
 				Device.PickMenuItem("Send");
 				See("act=android.intent.action.CHOOSER");
 				Assert.Contains("android.intent.extra.EMAIL=[support@vendor.example]", Screen);
+				Assert.Contains("typ=text/html flg=0x1 ", Screen);
 			});
 		}
 

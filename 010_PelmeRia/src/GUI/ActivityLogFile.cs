@@ -112,6 +112,8 @@ namespace PelmeRia.GUI
 							if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.N)
 							{
 								uri = FileProvider.GetUriForFile(this, Android.App.Application.Context.ApplicationInfo.PackageName + ".provider", new Java.IO.File(file.FullName));
+								// The mail app may read the content uri only with this grant.
+								emailIntent.AddFlags(ActivityFlags.GrantReadUriPermission);
 							}
 							else
 							{
