@@ -204,9 +204,8 @@ namespace PelmeRia.GUI
 
             // Removal of unused
             IListenableFuture future = PackageManagerCompat.GetUnusedAppRestrictionsStatus(this);
-            // future.Get() blocks until the status is known, so the value is read before the
-            // listener runs; the listener then hands it to cb on the main thread.
-            future.AddListener(new UnusedPermissionsListener(future.Get(), cb), ContextCompat.GetMainExecutor(this));
+            // The listener runs once the status is known and hands it to cb on the main thread.
+            future.AddListener(new UnusedPermissionsListener(future, cb), ContextCompat.GetMainExecutor(this));
 
             // Battery
             PowerManager powerManager = (PowerManager)GetSystemService(PowerService);
@@ -249,21 +248,21 @@ namespace PelmeRia.GUI
     }
 
     /// <summary>
-    /// Runnable that carries an already fetched status value to a callback; the Java object is cast
-    /// to int on construction.
+    /// Runnable that carries the status of a finished future to a callback; added as the future's
+    /// listener, it runs only once the status is known, so reading it does not block.
     /// </summary>
     public class UnusedPermissionsListener : Object, Java.Lang.IRunnable
     {
-        int appRestrictionsStatus;
+        IListenableFuture future;
         Action<int> callback;
-        public UnusedPermissionsListener(Java.Lang.Object obj, Action<int> callback)
+        public UnusedPermissionsListener(IListenableFuture future, Action<int> callback)
         {
-            appRestrictionsStatus = (int)obj;
+            this.future = future;
             this.callback = callback;
         }
         public void Run()
         {
-            callback.Invoke(appRestrictionsStatus);
+            callback.Invoke((int)future.Get());
         }
     }
 

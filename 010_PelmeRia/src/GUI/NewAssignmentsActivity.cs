@@ -235,7 +235,7 @@ namespace PelmeRia.GUI
 				// inside this callback. allPermissionsOk is captured by the lambda, and the checks
 				// above must finish before the listener runs, because it reads their combined
 				// result.
-				status.AddListener( new UnusedPermissionsListener( status.Get(), appRestrictionsStatus =>
+				status.AddListener( new UnusedPermissionsListener( status, appRestrictionsStatus =>
 				{
 					// Only status values 1 and 2 count as acceptable here, which matches the value
 					// logged below. Any other status turns the permissions icon into a warning.
