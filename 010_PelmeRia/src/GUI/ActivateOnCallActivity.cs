@@ -111,8 +111,10 @@ namespace PelmeRia.GUI
       // Only add if not already added.
       if ( !vehiclesOnCall.Any( v => v.RegNr == vehicle.RegNr ) )
       {
-        // Add and insert in list as first, since new items always can be found at the top.
-        Session.VehicleRepository.AddVehicle( vehicle );
+        // Add and insert in list as first, since new items always can be found at the top. A
+        // vehicle the repository did not store is not shown.
+        if ( !Session.VehicleRepository.AddVehicle( vehicle ) )
+          return;
         // Index 0 shows the new vehicle at the top until the next LoadVehicleList, which takes the
         // repository's order.
         vehiclesOnCall.Insert ( 0, vehicle );

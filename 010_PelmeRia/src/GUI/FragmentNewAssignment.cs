@@ -102,7 +102,8 @@ namespace PelmeRia.GUI
             // applied to the root view.
             View view = inflater.Inflate(Resource.Layout.FragmentNewAssignment, null);
             // A blink timer left over from an earlier view would drive views that no longer exist,
-            // so creation starts with none.
+            // so it is stopped and creation starts with none.
+            timerNewAssignmentBlink?.Dispose();
             timerNewAssignmentBlink = null;
 
             // Runs before the views are looked up, so the session and its event handlers exist

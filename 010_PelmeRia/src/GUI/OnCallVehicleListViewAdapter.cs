@@ -38,6 +38,8 @@ namespace PelmeRia.GUI
       // The row position travels in the button's Tag so that one shared click handler can tell
       // which vehicle to delete.
       imbDelete.Tag = position;
+      // A recycled row already has the handler; removing it first keeps one per button.
+      imbDelete.Click -= ImbDelete_Click;
       imbDelete.Click += ImbDelete_Click;
       return listRow;
     }

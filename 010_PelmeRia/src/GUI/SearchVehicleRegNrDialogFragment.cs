@@ -76,8 +76,10 @@ namespace PelmeRia.GUI
       // Display progress bar, hide error text and disable the regnr field.
       searchProgress.Visibility = ViewStates.Visible;
       errorText.Visibility = ViewStates.Invisible;
-      // The field stays locked while the request is in flight and is re-enabled only on failure.
+      // The field and the button stay locked while the request is in flight and are re-enabled
+      // only on failure.
       regNrField.Enabled = false;
+      searchButton.Enabled = false;
 
       // Start the search in a background thread.
       Thread searchThread = new Thread( new ThreadStart( SearchThread ) );
@@ -110,6 +112,7 @@ namespace PelmeRia.GUI
 
           // Enable user to edit the reg nr to search on again if desired.
           regNrField.Enabled = true;
+          searchButton.Enabled = true;
         }
       } );
     }
