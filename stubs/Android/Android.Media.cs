@@ -166,6 +166,9 @@ namespace Android.Media
 
 		public virtual bool Looping { get; set; }
 
+		/// <summary>Raised on the UI thread when a play that does not loop has ended.</summary>
+		public event EventHandler Completion;
+
 		/// <summary>Playing now: started and looping (a single play of a sound ends at once, there being no sound card).</summary>
 		public virtual bool IsPlaying
 		{
@@ -207,6 +210,8 @@ namespace Android.Media
 			Require("start", State.Prepared, State.Started, State.PlaybackCompleted);
 			state = Looping ? State.Started : State.PlaybackCompleted;
 			StandIn.Device.Log('I', "MediaPlayer", (Looping ? "playing in a loop " : "played ") + source + " on " + stream);
+			if (!Looping)
+				StandIn.Device.Post(() => Completion?.Invoke(this, EventArgs.Empty));
 		}
 
 		public virtual void Stop()

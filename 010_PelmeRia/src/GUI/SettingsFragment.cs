@@ -89,6 +89,8 @@ namespace PelmeRia.GUI
       {
         var player = MediaPlayer.Create ( this.Context, Resource.Raw.bell );
         player.Looping = false;
+        // The player is released once the preview has played.
+        player.Completion += delegate { player.Release(); };
         player.Start();                            
       }
     }
