@@ -13,8 +13,6 @@ namespace PelmeRia.General
 
         private string strCustomerCode = null;
 
-        private DriverInfo driverInfoValidated = null;
-
         private int iPlatform;
         private string strApplicationId;
         private string strServiceUrl;
@@ -30,7 +28,6 @@ namespace PelmeRia.General
             this.strApplicationId = strApplicationId;
             this.strServiceUrl = strServiceBaseUrl + "CalloutService.svc/basic";
             this.strCustomerCode = strCustomerCode;
-            this.driverInfoValidated = null;
         }
 
 
