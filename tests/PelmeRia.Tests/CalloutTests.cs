@@ -56,7 +56,8 @@ namespace PelmeRia.Tests
 				Device.Home();
 				Operator("callout ABC123 E18 north|Plough the ramp|Gate 3");
 				Until(() => Notifications.Posted.Any(n => n.StartsWith("1: PelmeRia: " + S("GB_AvisoAsignacion"))), "the callout's notification");
-				Assert.NotEmpty(Sound.Playing);
+				// The sound service starts just after the notification is posted.
+				Until(() => Sound.Playing.Any(), "the callout's sound");
 				Notifications.Open(1);
 				At("NewAssignmentsActivity");
 				SeeCallout("E18 north");
