@@ -29,6 +29,20 @@ public class ObjectDumpTests
         [DumpObject(SubLevel = 1)] public Driver Driver = new Driver();   // for Driver's members only
     }
 
+    [DumpSpecifiedMembersOnly]
+    public class Station
+    {
+        [Dump] public string Code = "OSL-3";
+        [DumpObject] public Plough Plough = new Plough();
+    }
+
+    [DumpSpecifiedMembersOnly]
+    public class Plough
+    {
+        [Dump] public string Id = "PL-12";
+        [DumpObject] public Station Station;
+    }
+
     [Fact]
     public void FullDumpExpandsMembersToTheGivenDepth()
     {
@@ -50,5 +64,8 @@ public class ObjectDumpTests
     public void DumpAttributesChooseTheMembers()
     {
         Assert.Equal("Type: Marked\r\nShown = 1\r\nItems =\r\n  7, 8\r\n", new ObjectDumpFull(new Marked()).ToString());
+        // one level down, each member's own attributes still apply
+        Assert.Equal("Type: Station\r\nCode = OSL-3\r\nPlough =\r\n  Id = PL-12\r\n  Station = (null)\r\n",
+            new ObjectDumpFull(new Station()).ToString());
     }
 }

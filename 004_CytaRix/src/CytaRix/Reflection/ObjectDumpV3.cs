@@ -397,9 +397,9 @@ namespace CytaRix.Reflection
                             // a relative SubLevel into an absolute depth, e.g. SubLevel 1 declared
                             // on a member at level 2 becomes 3.
                             dumpattribute.SubLevel += iLevel;
-                            // A positive absolute level is parked for a deeper layer instead of
-                            // applying here.
-                            if (dumpattribute.SubLevel > 0)     // we will deal with it later (e.g. if we have 2 at level 0 and in current layer something requests for level 1 that this attribute relates to)
+                            // A level deeper than this member's own is parked for that layer
+                            // instead of applying here.
+                            if (dumpattribute.SubLevel > iLevel)     // we will deal with it later (e.g. if we have 2 at level 0 and in current layer something requests for level 1 that this attribute relates to)
                             {
                                 while (aadumpAttributes.Count <= dumpattribute.SubLevel)
                                     aadumpAttributes.Add(new List<DumpAttribute>());
