@@ -1,5 +1,5 @@
 // Stand-in for the REST app service (FenreTor.AppService) that the clients of
-// 009_FenreTorAppServiceRestServicesCl call under {base}api/{Controller}/{Operation}?vehicleNumber=...:
+// FenreTor.AppService.RestServices.Clients call under {base}api/{Controller}/{Operation}?vehicleNumber=...:
 // vehicle app versions, vehicle sessions, extra sensor data, projects, road graph areas, action-point
 // images, Elrapp forms with their attachments, and inspections. It keeps all of it in memory, starting
 // from the "rest" section of data.json, and answers JSON in the shapes of the 008 models with Code and
