@@ -331,12 +331,11 @@ namespace CytaRix.Reflection
                                 }
 
                                 // GetAccessors returns public accessors only, so this is true for
-                                // any property with a public getter or setter, not just read-write
-                                // ones.
-                                bool bIsReadWrite = propertyinfo_.GetAccessors().Length > 0;
+                                // any property with a public getter or setter.
+                                bool bHasPublicAccessor = propertyinfo_.GetAccessors().Length > 0;
 
-                                if ((bUseDumpAttributes || bShowAllMembers || bIsReadWrite))
-                                    DumpMember(sb, propertyinfo_, objPropertyValue, bUseDumpAttributes && !bShowAllMembers && (bShowSpecifiedMembersOnly || !bIsReadWrite), bForceExpand, strRowPrefix, exceptionForProperty, iLevel);
+                                if ((bUseDumpAttributes || bShowAllMembers || bHasPublicAccessor))
+                                    DumpMember(sb, propertyinfo_, objPropertyValue, bUseDumpAttributes && !bShowAllMembers && (bShowSpecifiedMembersOnly || !bHasPublicAccessor), bForceExpand, strRowPrefix, exceptionForProperty, iLevel);
                             }
                         }
                     }
