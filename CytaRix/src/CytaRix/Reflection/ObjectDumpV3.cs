@@ -429,8 +429,8 @@ namespace CytaRix.Reflection
                         {
                             bIgnore = false;        // because we've matched up with us being interested in the data, so no ignoring required
                             bExpandObject = true;   // because it's a DumpObjectAttribute
-                            bShowValue = ((DumpObjectAttribute)dumpattribute).ShowValue;
-                            bShowType = ((DumpObjectAttribute)dumpattribute).ShowType;
+                            bShowValue = dumpattribute.ShowValue;
+                            bShowType = dumpattribute.ShowType;
                         }
                         else if (dumpattribute.GetType() == typeof(DumpEnumerableAttribute))
                         {
@@ -440,8 +440,8 @@ namespace CytaRix.Reflection
                             // enumerable and as a plain object.
                             bExpandObject = false;              // because if it's both an Enumerable and an object then we'll let the FIRST attribute take precedence as DumpEnumerableAttribute has more options for formatting the data
                                                                 // bExpandObject will be set to true by DumpMember if this item is itself an enumerable to continually dump down the member chain
-                            bShowType = ((DumpEnumerableAttribute)dumpattribute).ShowType;
-                            bShowValue = ((DumpEnumerableAttribute)dumpattribute).ShowValue;
+                            bShowType = dumpattribute.ShowType;
+                            bShowValue = dumpattribute.ShowValue;
                             bShowTypeOfItems = ((DumpEnumerableAttribute)dumpattribute).ShowTypeOfItems;
                             bFullDumpOfItems = ((DumpEnumerableAttribute)dumpattribute).FullDumpOfItems;
                             bSingleLineEnumerables = ((DumpEnumerableAttribute)dumpattribute).SingleLine;
