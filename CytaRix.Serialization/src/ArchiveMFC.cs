@@ -410,8 +410,7 @@ namespace CytaRix.Serialization
                 lstResult.Add(tElem);
             }
 
-            T[] aResult = lstResult.ToArray();
-            return aResult;
+            return lstResult.ToArray();
         }
 
         public void Serialize<T>(T obj) where T : IArchiveMFCSerializable
