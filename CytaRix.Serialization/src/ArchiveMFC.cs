@@ -457,11 +457,11 @@ namespace CytaRix.Serialization
 
         public long[] DeserializeLongArray()
         {
-            long iArrayLength = this.DeserializeLong();
-            CheckArrayLength(iArrayLength, sizeof(long));
-            long[] aResult = new long[iArrayLength];
+            long lArrayLength = this.DeserializeLong();
+            CheckArrayLength(lArrayLength, sizeof(long));
+            long[] aResult = new long[lArrayLength];
 
-            for (int i = 0; i < iArrayLength; i++)
+            for (int i = 0; i < lArrayLength; i++)
             {
                 aResult[i] = this.DeserializeLong();
             }
