@@ -275,10 +275,10 @@ namespace CytaRix.Logging
                 string strTimingHeader = "";
                 lock (this.dictActivities)
                 {
-                    foreach (PerformanceLoggerActivity l in this.dictActivities.Values)
+                    foreach (PerformanceLoggerActivity activity in this.dictActivities.Values)
                     {
                         // Names are cut or padded to 24 characters so the columns line up.
-                        strHeader += string.Format("{0,-24}{1}", l.strName.Substring(0, Math.Min(l.strName.Length, 24)), TEXT_SPACING_BETWEEN_GROUPS);
+                        strHeader += string.Format("{0,-24}{1}", activity.strName.Substring(0, Math.Min(activity.strName.Length, 24)), TEXT_SPACING_BETWEEN_GROUPS);
                         strTimingHeader += string.Format(TEXT_MINMAXAVG_FORMAT + TEXT_SPACING_BETWEEN_GROUPS, "#", "Min", "Max", "Avg", TEXT_SPACING_BETWEEN_GROUPS);
                     }
                 }
@@ -294,9 +294,9 @@ namespace CytaRix.Logging
             {
                 tempList = new List<PerformanceLoggerActivity>(this.dictActivities.Values);
             }
-            foreach (PerformanceLoggerActivity l in tempList)
+            foreach (PerformanceLoggerActivity activity in tempList)
             {
-                PerformanceLoggerActivity.PerformanceData performanceData = l.GetTimingsAndThenResetData();
+                PerformanceLoggerActivity.PerformanceData performanceData = activity.GetTimingsAndThenResetData();
                 strLineToPrint += string.Format(TEXT_MINMAXAVG_FORMAT + TEXT_SPACING_BETWEEN_GROUPS, performanceData.Count, performanceData.Min, performanceData.Max, performanceData.Average, TEXT_SPACING_BETWEEN_GROUPS);
             }
             listTextLines.Add(string.Format("{0}: {1}", DateTime.Now, strLineToPrint));
@@ -347,11 +347,11 @@ namespace CytaRix.Logging
         /// <param name="strActivityName">Name of the activity.</param>
         public void MarkEndOfActivity(string strActivityName)
         {
-            PerformanceLoggerActivity l;
+            PerformanceLoggerActivity activity;
             // Ends for unknown names are ignored.
-            if (this.dictActivities.TryGetValue(strActivityName, out l))
+            if (this.dictActivities.TryGetValue(strActivityName, out activity))
             {
-                l.LogActivityEnd(this.stopwatch.ElapsedMilliseconds);
+                activity.LogActivityEnd(this.stopwatch.ElapsedMilliseconds);
             }
         }
 
