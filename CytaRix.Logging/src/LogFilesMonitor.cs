@@ -181,7 +181,7 @@ namespace CytaRix.Logging
             }
             catch(Exception exception)
             {
-                Logger.Error("Could not remove old logfile: " + fileInfo.Name + ", Error: " + exception, new object[]{});
+                Logger.Error("Could not remove old logfile: " + fileInfo.Name + ", Error: " + exception);
             }
         }
 
