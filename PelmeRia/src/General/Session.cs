@@ -229,7 +229,7 @@ namespace PelmeRia.General
 
             Session.Logger.LogMessage(LogSeverity.Info, string.Format("Program started ({0}) (Device: {1}) (Android version: {2})", System.Reflection.Assembly.GetExecutingAssembly().GetName(), PlatformHandler.GetDeviceName(), PlatformHandler.GetOSVersion()));
             // Notification channels only exist from API 26 on.
-            if ((int) Android.OS.Build.VERSION.SdkInt >= 26)
+            if (Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.O)
             {
                 CreateNotificationChannels();
             }
@@ -367,7 +367,7 @@ namespace PelmeRia.General
         {
             NotificationCompat.Builder notificationBuilder;
 
-            if ((int) Android.OS.Build.VERSION.SdkInt >= 26)
+            if (Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.O)
             {
                 if(string.IsNullOrEmpty(channel))
                 {
