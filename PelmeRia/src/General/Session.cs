@@ -1634,7 +1634,7 @@ namespace PelmeRia.General
             if (timerVerifyPushNotificationEnabled == null)
             {
                 TimerCallback timerCallback = new TimerCallback(PushNotificationEnabledVerificationCallback);
-                timerVerifyPushNotificationEnabled = new System.Threading.Timer(timerCallback, null, 10000, -1);
+                timerVerifyPushNotificationEnabled = new System.Threading.Timer(timerCallback, null, 10000, Timeout.Infinite);
             }
         }
 
@@ -1677,7 +1677,7 @@ namespace PelmeRia.General
                 {
                     // Until the driver is validated, the check is retried every 10 s as a one-shot
                     // timer.
-                    timerVerifyPushNotificationEnabled.Change(10000, -1);
+                    timerVerifyPushNotificationEnabled.Change(10000, Timeout.Infinite);
                 }
             }
         }
