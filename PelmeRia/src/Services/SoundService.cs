@@ -84,14 +84,14 @@ namespace PelmeRia.Services
 
 			// Target is 60% of the stream's maximum, rounded; with a maximum of 7 that is
 			// round(4.2) = 4, with 15 it is round(9.0) = 9.
-			int maxVolume = (int)Math.Round (mAudioManager.GetStreamMaxVolume (Stream.Notification) * 0.6);
+			int targetVolume = (int)Math.Round (mAudioManager.GetStreamMaxVolume (Stream.Notification) * 0.6);
 
 			// Volume is only ever raised, never lowered, so a driver who already has it above 60%
 			// keeps their level.
-			if (maxVolume > originalNotificationVolume)
+			if (targetVolume > originalNotificationVolume)
 			{
-                Session.LogInfo ($"Setting notification volume to 60% of max which is: {maxVolume}. User had volume {originalNotificationVolume} before");
-                mAudioManager.SetStreamVolume (Stream.Notification, maxVolume, VolumeNotificationFlags.PlaySound);
+                Session.LogInfo ($"Setting notification volume to 60% of max which is: {targetVolume}. User had volume {originalNotificationVolume} before");
+                mAudioManager.SetStreamVolume (Stream.Notification, targetVolume, VolumeNotificationFlags.PlaySound);
             }
 
 			soundPlayerNewAssignment.Start ();
