@@ -14,7 +14,7 @@ namespace PelmeRia.Data {
 
         public abstract Assignment GetActiveAssignment();
 
-        public abstract Assignment GetAssignment(int iAssignmentId, string ResponseCode, bool bActive);
+        public abstract Assignment GetAssignment(int iAssignmentId, string strResponseCode, bool bActive);
 
         public abstract List<Assignment> GetFiveLatestAssignment();
 
