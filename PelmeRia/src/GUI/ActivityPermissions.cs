@@ -204,8 +204,9 @@ namespace PelmeRia.GUI
 
             // Removal of unused
             IListenableFuture future = PackageManagerCompat.GetUnusedAppRestrictionsStatus(this);
-            // The listener runs once the status is known and hands it to cb on the main thread.
-            future.AddListener(new UnusedPermissionsListener(future, cb), ContextCompat.GetMainExecutor(this));
+            // The listener runs once the status is known and hands it to ShowUnusedAppRestrictionsStatus
+            // on the main thread.
+            future.AddListener(new UnusedPermissionsListener(future, ShowUnusedAppRestrictionsStatus), ContextCompat.GetMainExecutor(this));
 
             // Battery
             PowerManager powerManager = (PowerManager)GetSystemService(PowerService);
@@ -230,7 +231,7 @@ namespace PelmeRia.GUI
         /// Receives the unused-app-restrictions status on the main executor; feature-not-available
         /// hides the row and disabled counts as allowed.
         /// </summary>
-        private void cb(int appRestrictionsStatus)
+        private void ShowUnusedAppRestrictionsStatus(int appRestrictionsStatus)
         {
             if (appRestrictionsStatus == UnusedAppRestrictionsFeatureNotAvailable)
             {
