@@ -418,12 +418,12 @@ namespace PelmeRia.GUI
 
                 // A mismatch with the pushed job gets its own message; any other failure gets the
                 // generic one.
-                var messageID = mismatchWithPushedAssignment ?
+                var message = mismatchWithPushedAssignment ?
                     Strings.AssignmentOnServerDidntMatchPushedAssignment :
                     Strings.FailedToGetCurrentAssignment;
 
                 Session.PlatformHandler.ShowMessageNonBlocking(
-                    null, messageID, Strings.ButtonOK,
+                    null, message, Strings.ButtonOK,
                     null, null, true, FenreTor.Apps.PlatformHandler.eDialogIcons.ALERT,
                     (FenreTor.Apps.PlatformHandler.eDialogResponse r) =>
                     {
