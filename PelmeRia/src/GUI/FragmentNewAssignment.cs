@@ -522,7 +522,7 @@ namespace PelmeRia.GUI
                 // timers running.
                 StopDriverLoginRetryTimer();
                 // Try again after 30 seconds
-                timerLoginDriver = new Timer(new TimerCallback(DriverLoginCallback), null, 30 * 1000, -1);
+                timerLoginDriver = new Timer(new TimerCallback(DriverLoginCallback), null, 30 * 1000, Timeout.Infinite);
             }
         }
 
