@@ -318,7 +318,7 @@ namespace PelmeRia.GUI
 
             // Notification policy access exists only from API 23, so older devices skip this
             // check.
-            if ((int)Android.OS.Build.VERSION.SdkInt >= 23 &&
+            if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.M &&
                 !notificationManager.IsNotificationPolicyAccessGranted &&
                 !currentlyDisplayingDoNotDisturbPermissionDialog &&
                 !Session.PlatformHandler.GetBoolConfig("IgnoreDoNotDisturbQuestion", false))
@@ -366,7 +366,7 @@ namespace PelmeRia.GUI
 
             // Channels exist only from API 26. A channel that has not been created yet cannot
             // bypass do not disturb either.
-            if ((int)Android.OS.Build.VERSION.SdkInt >= 26 &&
+            if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.O &&
                 notificationManager.GetNotificationChannel("ZalvenexNotificationChannel")?.CanBypassDnd() != true &&
                 !currentlyDisplayingDoNotDisturbNotificationExclusionPermissionDialog &&
                 !Session.PlatformHandler.GetBoolConfig("IgnoreDoNotDisturbNotificationQuestion", false))

@@ -179,7 +179,7 @@ namespace PelmeRia.GUI
 					if ( notificationManager.AreNotificationsEnabled() )
 					{
 						// Can send notification on specific channel
-						if ( (int)Android.OS.Build.VERSION.SdkInt >= 26 )
+						if ( Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.O )
 						{
 							var channel = notificationManager.GetNotificationChannel( "ZalvenexNotificationChannel" );
 							// A channel that has not been created yet is treated as allowed. Only
@@ -201,7 +201,7 @@ namespace PelmeRia.GUI
 					Session.LogInfo( $"Can send notifications: {canSendNotification}" );
 
 					// Override DND ( Can turn off DND even if the user has manually enabled it to bypass )
-					if ( (int)Android.OS.Build.VERSION.SdkInt >= 23 )
+					if ( Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.M )
 					{
 						allPermissionsOk = allPermissionsOk && notificationManager.IsNotificationPolicyAccessGranted;
 
@@ -209,7 +209,7 @@ namespace PelmeRia.GUI
 					}
 
 					// Notifications can bypass DND (a channel not created yet cannot)
-					if ( (int)Android.OS.Build.VERSION.SdkInt >= 26 )
+					if ( Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.O )
 					{
 						allPermissionsOk = allPermissionsOk && notificationManager.GetNotificationChannel( "ZalvenexNotificationChannel" )?.CanBypassDnd() == true;
 
@@ -221,7 +221,7 @@ namespace PelmeRia.GUI
 				// check is skipped and does not affect the result.
 				if ( GetSystemService( Context.PowerService ) is PowerManager powerManager )
 				{
-					if ( (int)Android.OS.Build.VERSION.SdkInt >= 23 )
+					if ( Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.M )
 					{
 						allPermissionsOk = allPermissionsOk && powerManager.IsIgnoringBatteryOptimizations( Session.ApplicationPackageName );
 
@@ -254,14 +254,14 @@ namespace PelmeRia.GUI
 						{
 							menuItemPermissions.SetIcon( Resource.Drawable.qmark );
 
-							if ( (int)Android.OS.Build.VERSION.SdkInt >= 26 )
+							if ( Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.O )
 								menuItemPermissions.SetIconTintList( ColorStateList.ValueOf( Android.Graphics.Color.Green ) );
 						}
 						else
 						{
 							menuItemPermissions.SetIcon( Resource.Drawable.warning );
 
-							if ( (int)Android.OS.Build.VERSION.SdkInt >= 26 )
+							if ( Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.O )
 								menuItemPermissions.SetIconTintList( ColorStateList.ValueOf( Android.Graphics.Color.Yellow ) );
 						}
 					} );
