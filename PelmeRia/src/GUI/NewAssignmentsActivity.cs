@@ -188,7 +188,7 @@ namespace PelmeRia.GUI
 							if ( channel == null ) // not found think it's okay
 								canSendNotification = true;
 							else
-								canSendNotification = channel.Importance == NotificationImportance.None ? false : true;
+								canSendNotification = channel.Importance != NotificationImportance.None;
 						}
 					}
 					else
@@ -586,7 +586,7 @@ namespace PelmeRia.GUI
                                 int[] itemValues = Resources.GetIntArray( Resource.Array.SimulationDelaysValues );
                                 int delay = itemValues[selectedValue];
                                 NotificationManager.Instance.ScheduleSimulationNotification( delay );
-                                string str = ( (Context)this ).GetString( Resource.String.SimulationScheduledNotification ) + " " + selectedString + ".";
+                                string str = GetString( Resource.String.SimulationScheduledNotification ) + " " + selectedString + ".";
                                 Toast.MakeText( ApplicationContext, str, ToastLength.Short ).Show();
                                 HasSetSimulation = true;
                                 Session.LogInfo( "Simulation was scheduled." );
