@@ -36,8 +36,8 @@ namespace PelmeRia.GUI
         /// Status codes compared against the value returned by
         /// PackageManagerCompat.GetUnusedAppRestrictionsStatus.
         /// </summary>
-        const int UnusedAppRestrictionsFeatureNotAvailable = 1;
-        const int UnusedAppRestrictionsDisabled = 2;
+        internal const int UnusedAppRestrictionsFeatureNotAvailable = 1;
+        internal const int UnusedAppRestrictionsDisabled = 2;
 
         TextView tvPermissionNotifications;
         ImageView ivPermissionNotifications;

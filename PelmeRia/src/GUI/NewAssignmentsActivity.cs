@@ -237,10 +237,11 @@ namespace PelmeRia.GUI
 				// result.
 				status.AddListener( new UnusedPermissionsListener( status, appRestrictionsStatus =>
 				{
-					// Only status values 1 and 2 count as acceptable here, which matches the value
-					// logged below. Any other status turns the permissions icon into a warning.
-					var res = appRestrictionsStatus == 2
-					|| appRestrictionsStatus == 1;
+					// Only restrictions disabled (2) or not available (1) count as acceptable here,
+					// which matches the value logged below. Any other status turns the permissions
+					// icon into a warning.
+					var res = appRestrictionsStatus == ActivityPermissions.UnusedAppRestrictionsDisabled
+					|| appRestrictionsStatus == ActivityPermissions.UnusedAppRestrictionsFeatureNotAvailable;
 
 					allPermissionsOk = allPermissionsOk && res;
 
