@@ -9,6 +9,7 @@ using Android.OS;
 using Android.Views;
 using Android.Content;
 using AndroidX.RecyclerView.Widget;
+using ZalvenexWin.Droid;
 
 namespace PelmeRia.GUI
 {
@@ -133,7 +134,7 @@ namespace PelmeRia.GUI
 
                             Session.UpdateAndSendCurrentAssignment();
 
-                            ((NewAssignmentsActivity)Activity).SetActiveTab(0);
+                            ((NewAssignmentsActivity)Activity).SetActiveTab(TabPosition.Assignment);
                         }
                     }
                 );
@@ -151,7 +152,7 @@ namespace PelmeRia.GUI
                     FenreTor.Apps.PlatformHandler.eDialogIcons.QUESTION,
                     (response) =>
                     {
-                        ((NewAssignmentsActivity)Activity).SetActiveTab(0);
+                        ((NewAssignmentsActivity)Activity).SetActiveTab(TabPosition.Assignment);
                     }
                 );
             }

@@ -403,10 +403,10 @@ namespace PelmeRia.GUI
 			} );
 		}
 
-		public void SetActiveTab( int i )
+		public void SetActiveTab( int position )
 		{
-            if (i >= 0 && i < pager.ChildCount)
-                pager.CurrentItem = i;
+            if (position >= 0 && position < pager.ChildCount)
+                pager.CurrentItem = position;
 		}
 
 		public void InitializeQueueFragment()
