@@ -1,4 +1,5 @@
 using Android.App;
+using Android.Content;
 using AndroidX.AppCompat.App;
 using Com.Google.Android.Play.Core.Appupdate;
 using Com.Google.Android.Play.Core.Tasks;
@@ -49,13 +50,13 @@ namespace MobiWinActionTreeApp.GUI
                 var alert = new AlertDialog.Builder(mainActivity).Create();
                 alert.SetMessage(Strings.NewUpdateAvailableQuestion);
                 alert.SetCancelable(false);
-                alert.SetButton(-1, Strings.Update, (o, args) =>
+                alert.SetButton((int)DialogButtonType.Positive, Strings.Update, (o, args) =>
                 {
                     // The outcome comes back to mainActivity's OnActivityResult under
                     // updateRequest.
                     appUpdateManager.StartUpdateFlowForResult(info, appUpdateType, mainActivity, updateRequest);
                 });
-                alert.SetButton(-2, Strings.NoThanks, (o, args) =>
+                alert.SetButton((int)DialogButtonType.Negative, Strings.NoThanks, (o, args) =>
                 {
                     // Declining starts the stored intent with request code 600; the host activity
                     // must handle that code to continue.
@@ -84,7 +85,7 @@ namespace MobiWinActionTreeApp.GUI
             var alert = new AlertDialog.Builder(mainActivity).Create();
             alert.SetMessage("Application successfully updated! You need to restart the app in order to use this new features");
             alert.SetCancelable(false);
-            alert.SetButton(-1, "Restart", (o, args) =>
+            alert.SetButton((int)DialogButtonType.Positive, "Restart", (o, args) =>
             {
                 // CompleteUpdate installs a downloaded flexible update and restarts the app.
                 appUpdateManager.CompleteUpdate();
