@@ -14,8 +14,6 @@ using Com.Google.Android.Play.Core.Appupdate;
 
 using FenreTor.Apps.PlatformHandler;
 
-using MobiWinActionTreeApp.GUI;
-
 using PelmeRia;
 using PelmeRia.GUI;
 using PelmeRia.General;
