@@ -27,7 +27,7 @@ namespace PelmeRia.GUI
       Background = itemView.FindViewById<LinearLayout>( Resource.Id.llSearchResult );
       // AdapterPosition is read when the click happens, not when the holder is built, so the
       // listener gets the row's current position even after items have moved.
-      Background.Click += ( sender, i ) => listener( base.AdapterPosition );
+      Background.Click += ( sender, e ) => listener( base.AdapterPosition );
       ActivateAssignment = itemView.FindViewById<Button>( Resource.Id.btnSearchResultCount );
       Route = itemView.FindViewById<TextView>( Resource.Id.tvRoute );
       Time = itemView.FindViewById<TextView>( Resource.Id.tvTime );

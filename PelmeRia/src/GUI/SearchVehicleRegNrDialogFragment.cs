@@ -30,12 +30,12 @@ namespace PelmeRia.GUI
 
     public static void Show ( Activity activity, VehicleFoundEventHandler vehicleFoundHandler )
     {
-      SearchVehicleRegNrDialogFragment single = new SearchVehicleRegNrDialogFragment( vehicleFoundHandler );
+      SearchVehicleRegNrDialogFragment dialog = new SearchVehicleRegNrDialogFragment( vehicleFoundHandler );
       // RetainInstance keeps this fragment across configuration changes such as rotation, and with
       // it the handler passed to the constructor.
-      single.RetainInstance = true;
+      dialog.RetainInstance = true;
 
-      single.Show( activity.FragmentManager, "SearchVehicleRegNrDialog" );
+      dialog.Show( activity.FragmentManager, "SearchVehicleRegNrDialog" );
     }
 
     public override void OnCreate( Bundle savedInstanceState )
