@@ -83,7 +83,7 @@ namespace PelmeRia.GUI
 
 				tempLogDispatcher = new LogDispatcher ();
 				Directory.CreateDirectory (logDirectoryPath);
-				// The second argument is passed through to the file listener as given.
+				// The file listener keeps 14 days of log files.
 				tempListener = new LogFileLogDispatcherListener (logDirectoryPath, 14);
 				tempLogDispatcher.AddListener (tempListener, new LogDispatcherListenerPreferences (LogSeverity.Info));
 
