@@ -12,19 +12,19 @@ namespace FenreTor.Apps.LoggingServiceConsumer
     {
         private string filePath;
 
-        public UnhandledCrashLogger(string crashFilePath)
+        public UnhandledCrashLogger(string crashFilesPath)
         {
-            if (!String.IsNullOrEmpty(crashFilePath) && !Directory.Exists(crashFilePath))
+            if (!String.IsNullOrEmpty(crashFilesPath) && !Directory.Exists(crashFilesPath))
             {
                 try
                 {
-                    Directory.CreateDirectory(crashFilePath);
+                    Directory.CreateDirectory(crashFilesPath);
                 }
                 catch { }
             }
 
             var fileName = "LatestCrash.log";
-            filePath = Path.Combine(crashFilePath, fileName);
+            filePath = Path.Combine(crashFilesPath, fileName);
         }
 
         public void LogUnhandledException(Exception exception)
