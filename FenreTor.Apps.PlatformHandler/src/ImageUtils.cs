@@ -124,7 +124,7 @@ namespace FenreTor.Apps.PlatformHandler
                 if (iJpegCompression < 1)
                     iJpegCompression = 1;
 
-                bitmap.Compress(Bitmap.CompressFormat.Jpeg, iJpegCompression, (System.IO.Stream)stream);
+                bitmap.Compress(Bitmap.CompressFormat.Jpeg, iJpegCompression, stream);
                 return true;
             }
             catch (Exception eException)
@@ -158,7 +158,7 @@ namespace FenreTor.Apps.PlatformHandler
             try
             {
                 // PNG is lossless, so the quality argument of 100 has no effect.
-                bitmap.Compress(Bitmap.CompressFormat.Png, 100, (System.IO.Stream)stream);
+                bitmap.Compress(Bitmap.CompressFormat.Png, 100, stream);
                 return true;
             }
             catch (Exception eException)
