@@ -897,7 +897,7 @@ namespace FenreTor.Apps.PlatformHandler
             {
                 Intent intent = new Intent(Intent.ActionView);
 
-                if ((int)Build.VERSION.SdkInt >= 24)
+                if (Build.VERSION.SdkInt >= BuildVersionCodes.N)
                 {
                     // The authority is the package name plus ".provider". It must match a
                     // FileProvider declared in the app manifest, or GetUriForFile throws and the

@@ -180,7 +180,7 @@ namespace FenreTor.Apps.PlatformHandler
 
         public static Android.Net.Uri UriFromFile(Context context, Java.IO.File file)
         {
-            if ((int)Build.VERSION.SdkInt >= 24)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.N)
             {
                 return FileProvider.GetUriForFile(context, (Android.App.Application.Context.ApplicationInfo.PackageName + ".provider"), file);
             }
