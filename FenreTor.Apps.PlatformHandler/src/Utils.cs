@@ -32,8 +32,8 @@ namespace FenreTor.Apps.PlatformHandler
 
         public static void ShowSnackbar(string message, string buttonText, View parentView, SnackBarLength timeShown, Action<View> action = null)
         {
-            // -1 is Snackbar.LengthShort, so Short needs no case.
-            int length = -1;
+            // The length starts as Snackbar.LengthShort, so Short needs no case.
+            int length = Snackbar.LengthShort;
             switch (timeShown)
             {
                 case SnackBarLength.Long:

@@ -117,7 +117,7 @@ namespace Google.Android.Material.Snackbar
     {
         public const int LengthIndefinite = -2;
         public const int LengthLong = 0;
-        internal const int LengthShort = -1;
+        public const int LengthShort = -1;
 
         internal readonly string text;
         readonly int duration;
