@@ -583,8 +583,7 @@ namespace FenreTor.Apps.PlatformHandler
             // Setting Cancelable on the fragment, not on the dialog, is what stops back or an
             // outside tap from closing it.
             Cancelable = allowBackButton;
-            AlertDialog alertDialog = alertDialogBuilder.Create()!;
-            return alertDialog;
+            return alertDialogBuilder.Create()!;
         }
 
         private AlertDialog CreateEditBox()
@@ -709,8 +708,7 @@ namespace FenreTor.Apps.PlatformHandler
                 }
             });
 
-            AlertDialog alertDialog = alertDialogBuilder.Create()!;
-            return alertDialog;
+            return alertDialogBuilder.Create()!;
         }
 
         private AlertDialog CreateMultiChoice()
@@ -763,8 +761,7 @@ namespace FenreTor.Apps.PlatformHandler
                 }
             });
 
-            AlertDialog alertDialog = alertDialogBuilder.Create()!;
-            return alertDialog;
+            return alertDialogBuilder.Create()!;
         }
 
         private AlertDialog CreateListDialog()
@@ -806,8 +803,7 @@ namespace FenreTor.Apps.PlatformHandler
                 }
             });
 
-            AlertDialog alertDialog = alertDialogBuilder.Create()!;
-            return alertDialog;
+            return alertDialogBuilder.Create()!;
         }
 
         private DatePickerDialog CreateDatePicker()

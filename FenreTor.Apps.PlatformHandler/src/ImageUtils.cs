@@ -766,9 +766,7 @@ namespace FenreTor.Apps.PlatformHandler
             double second2 = System.Convert.ToDouble(secondParts[1]);
             double toSeconds = second1 / second2;
 
-            double toDecimalMinutes = (toDegrees + (toMinutes / 60)) + ((toSeconds / 3600));
-
-            return toDecimalMinutes;
+            return (toDegrees + (toMinutes / 60)) + ((toSeconds / 3600));
         }
 
         public Intent GetStartCameraIntent()

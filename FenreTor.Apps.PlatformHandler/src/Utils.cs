@@ -227,8 +227,7 @@ namespace FenreTor.Apps.PlatformHandler
         public static string GetMimeType(string extension)
         {
             // Expects the leading dot, as in ".pdf". Unknown extensions give null.
-            var type = MimeTypeMap.Singleton.GetMimeTypeFromExtension(extension.Substring(1));
-            return type;
+            return MimeTypeMap.Singleton.GetMimeTypeFromExtension(extension.Substring(1));
         }
     }
 
