@@ -695,9 +695,9 @@ namespace FenreTor.Apps.PlatformHandler
             }
 
             Cancelable = allowBackButton;
-            alertDialogBuilder.SetSingleChoiceItems(items, selectedIndex, (object? sender, DialogClickEventArgs o) =>
+            alertDialogBuilder.SetSingleChoiceItems(items, selectedIndex, (object? sender, DialogClickEventArgs e) =>
             {
-                selectedIndex = o.Which;
+                selectedIndex = e.Which;
 
                 if (selectionCausesClose == true)
                 {
@@ -747,17 +747,17 @@ namespace FenreTor.Apps.PlatformHandler
                 checks[checkIndex] = true;
             }
 
-            alertDialogBuilder.SetMultiChoiceItems(items, checks, (object? sender, DialogMultiChoiceClickEventArgs o) =>
+            alertDialogBuilder.SetMultiChoiceItems(items, checks, (object? sender, DialogMultiChoiceClickEventArgs e) =>
             {
-                if (o.IsChecked == true)
+                if (e.IsChecked == true)
                 {
                     // A given index is only checked again after being unchecked, so it never
                     // appears twice in the list; the list keeps tap order, not item order.
-                    selectedIndexes.Add(o.Which);
+                    selectedIndexes.Add(e.Which);
                 }
                 else
                 {
-                    selectedIndexes.Remove(o.Which);
+                    selectedIndexes.Remove(e.Which);
                 }
             });
 
@@ -792,9 +792,9 @@ namespace FenreTor.Apps.PlatformHandler
             Cancelable = allowBackButton;
             // A tap checks its item and leaves the dialog open for OK; no item is checked at
             // first, and selectedIndex stays 0 until an item is tapped, so OK without a tap reports 0.
-            alertDialogBuilder.SetSingleChoiceItems(items, -1, (object? sender, DialogClickEventArgs o) =>
+            alertDialogBuilder.SetSingleChoiceItems(items, -1, (object? sender, DialogClickEventArgs e) =>
             {
-                selectedIndex = o.Which;
+                selectedIndex = e.Which;
 
                 if (selectionCausesClose == true)
                 {
@@ -809,7 +809,7 @@ namespace FenreTor.Apps.PlatformHandler
         private DatePickerDialog CreateDatePicker()
         {
             DatePickerDialog datePickerDialog = new DatePickerDialog(Activity, CurrentThemeResId,
-                                                                    (object obj, DatePickerDialog.DateSetEventArgs e) =>
+                                                                    (object sender, DatePickerDialog.DateSetEventArgs e) =>
                                                                     {
                                                                         actionSelectedDate.Invoke(e.Date);
                                                                     },
@@ -821,7 +821,7 @@ namespace FenreTor.Apps.PlatformHandler
         private TimePickerDialog CreateTimePicker()
         {
             TimePickerDialog timePickerDialog = new TimePickerDialog(Activity, CurrentThemeResId,
-                                                                    (object obj, TimePickerDialog.TimeSetEventArgs e) =>
+                                                                    (object sender, TimePickerDialog.TimeSetEventArgs e) =>
                                                                     {
                                                                         // Only the hour and minute count; the date part is
                                                                         // fixed at 1 January 1900, so callers must ignore
