@@ -534,9 +534,9 @@ namespace FenreTor.Apps.PlatformHandler
                 paint.SetTypeface(typeface);
                 paint.AntiAlias = true;
 
-                Paint paint2 = new Paint();
-                paint2.Color = Color.Black;
-                paint2.SetStyle(Paint.Style.Fill);
+                Paint backgroundPaint = new Paint();
+                backgroundPaint.Color = Color.Black;
+                backgroundPaint.SetStyle(Paint.Style.Fill);
 
                 var canvas = new Canvas(bitmap);
                 // Each line is a black box 30 px high starting at x=20, with text drawn at y+25 on
@@ -547,13 +547,13 @@ namespace FenreTor.Apps.PlatformHandler
                 if (!string.IsNullOrEmpty(text))
                 {
                     lenght = paint.MeasureText(text);
-                    canvas.DrawRect(new Rect(20, y, (int)(20 + lenght), y + 30), paint2);
+                    canvas.DrawRect(new Rect(20, y, (int)(20 + lenght), y + 30), backgroundPaint);
                     canvas.DrawText(text, 20, y + 25, paint);
                     y = y + 30;
                 }
 
                 lenght = paint.MeasureText(strDateTime);
-                canvas.DrawRect(new Rect(20, y, (int)(20 + lenght), y + 30), paint2);
+                canvas.DrawRect(new Rect(20, y, (int)(20 + lenght), y + 30), backgroundPaint);
                 canvas.DrawText(strDateTime, 20, y + 25, paint);
                     
 
