@@ -327,7 +327,7 @@ namespace FenreTor.Apps.PlatformHandler
 
             // API 24 added DataNetworkType, which reports the data bearer. Older releases only
             // have the overall NetworkType.
-            Func<NetworkType> GetConnectivityType = () =>
+            Func<NetworkType> GetNetworkType = () =>
             {
                 return Build.VERSION.SdkInt >= BuildVersionCodes.N ? telephonyManager.DataNetworkType : telephonyManager.NetworkType;
             };
@@ -365,7 +365,7 @@ namespace FenreTor.Apps.PlatformHandler
                 {
                     // Any network type not listed, including newer ones such as 5G, is reported as
                     // "Unknown". The signal level is still read below.
-                    switch (GetConnectivityType())
+                    switch (GetNetworkType())
                     {
                         case NetworkType.Gprs:
                             connectionType = "Gprs";
