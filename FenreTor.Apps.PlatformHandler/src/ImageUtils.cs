@@ -444,13 +444,13 @@ namespace FenreTor.Apps.PlatformHandler
 
             return null;
         }
-        public Bitmap RotateBitmap(Bitmap bitmap, int orientation)
+        public Bitmap RotateBitmap(Bitmap bitmap, int rotation)
         { 
             try
             {
                 using (Matrix m = new Matrix())
                 {
-                    m.PostRotate(orientation);
+                    m.PostRotate(rotation);
 
                     Bitmap bitmapNew = Bitmap.CreateBitmap(bitmap, 0, 0, bitmap.Width, bitmap.Height, m, true);
 
