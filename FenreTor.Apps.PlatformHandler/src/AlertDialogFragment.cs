@@ -461,14 +461,14 @@ namespace FenreTor.Apps.PlatformHandler
         /// Only the callback the Show method set is non-null, so exactly one of these three fires,
         /// reporting BACK along with the current text or the last selected index.
         /// </summary>
-        public override void OnCancel(IDialogInterface p0)
+        public override void OnCancel(IDialogInterface dialog)
         {
             actionButtonClicked?.Invoke(eDialogResponse.BACK);
             // For an edit box, editText exists once the dialog has been created, and cancel can
             // only happen after that.
             actionTextInput?.Invoke(eDialogResponse.BACK, editText!.Text!);
             actionSelectedIndex?.Invoke(eDialogResponse.BACK, selectedIndex);
-            base.OnCancel(p0);
+            base.OnCancel(dialog);
         }
 
         public override void OnDestroyView()
