@@ -30,7 +30,7 @@ namespace CytaRix.GIS.GPS
             // Below Android N only the older GpsStatus listener is created, otherwise only the
             // GNSS callback, so exactly one of the two fields is non-null and every later use must
             // branch on the same SDK check.
-            if ((int) Build.VERSION.SdkInt < (int) BuildVersionCodes.N)
+            if (Build.VERSION.SdkInt < BuildVersionCodes.N)
 				this.gpsStatusListener = new GpsStatusListener(context);
 			else
 				this.gnssStatusListener = new GnssStatusListener(PositionTimeoutMilliseconds, context);
@@ -48,7 +48,7 @@ namespace CytaRix.GIS.GPS
             this.UseNetworkLocations = useNetworkLocations;
 
             #pragma warning disable 0618
-            if ((int) Build.VERSION.SdkInt < (int) BuildVersionCodes.N)
+            if (Build.VERSION.SdkInt < BuildVersionCodes.N)
 				this.gpsStatusListener = new GpsStatusListener(context);
 			else
 				this.gnssStatusListener = new GnssStatusListener(PositionTimeoutMilliseconds, context);
@@ -96,7 +96,7 @@ namespace CytaRix.GIS.GPS
                         locationManager.RequestLocationUpdates(LocationManager.GpsProvider, MaxPositionInterval, 0,
                             locationListener);
                         #pragma warning disable 0618
-                        if ((int) Build.VERSION.SdkInt < (int) BuildVersionCodes.N)
+                        if (Build.VERSION.SdkInt < BuildVersionCodes.N)
 							locationManager.AddGpsStatusListener(gpsStatusListener);
 						else
 						{
@@ -148,7 +148,7 @@ namespace CytaRix.GIS.GPS
 
                     // Loggers are handed to the status listeners only here, so their Logger use
                     // depends on Open having run.
-                    if ((int) Build.VERSION.SdkInt < (int) BuildVersionCodes.N)
+                    if (Build.VERSION.SdkInt < BuildVersionCodes.N)
                         gpsStatusListener.Logger = Logger;
                     else
                         gnssStatusListener.Logger = Logger;
@@ -176,7 +176,7 @@ namespace CytaRix.GIS.GPS
                     {
                         locationManager.RemoveUpdates(locationListener);
                         #pragma warning disable 0618
-                        if ((int) Build.VERSION.SdkInt < (int) BuildVersionCodes.N)
+                        if (Build.VERSION.SdkInt < BuildVersionCodes.N)
                             locationManager.RemoveGpsStatusListener(gpsStatusListener);
                         else
                         {
