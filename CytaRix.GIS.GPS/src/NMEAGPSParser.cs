@@ -62,7 +62,7 @@ namespace CytaRix.GIS.GPS {
             /// All bits except the sign bit are set, so any type added later is accepted by
             /// default.
             /// </summary>
-            ANY     = (int)0x7FFFFFFF
+            ANY     = 0x7FFFFFFF
         }
 
         /// <summary>
