@@ -172,7 +172,7 @@ namespace CytaRix.GIS.GPS
                 strReason = string.Format("dG: {0}deg & {1}", dfHeadingDiff.ToString("0.000"), strDebug);
                 // The reference comparison skips the second check when the reading at the last log
                 // is the current reading.
-                if (!bNeedToPosLog && ((object)this.gpsReadingHeadingCheck != (object)gpsReading && this.gpsReadingHeadingCheck.HeadingSpecified))
+                if (!bNeedToPosLog && (this.gpsReadingHeadingCheck != gpsReading && this.gpsReadingHeadingCheck.HeadingSpecified))
                 {
                     // This compares against the heading at the last log, which catches a gradual
                     // turn made in small steps.
