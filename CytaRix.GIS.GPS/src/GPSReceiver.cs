@@ -290,7 +290,7 @@ namespace CytaRix.GIS.GPS {
                 // Start timeout timer that detects when NO GPS signals are received for a while
                 if (PositionTimeoutMilliseconds > 0) {
                     timerNoGPSDataReceived?.Dispose();
-                    timerNoGPSDataReceived = new Timer(NoGPSDataTimerCallback, ++iCurrentTimerId, PositionTimeoutMilliseconds, -1);
+                    timerNoGPSDataReceived = new Timer(NoGPSDataTimerCallback, ++iCurrentTimerId, PositionTimeoutMilliseconds, Timeout.Infinite);
                 }
 
                 // Signals where the receiver uses a network based fallback method to detect where it is
@@ -312,7 +312,7 @@ namespace CytaRix.GIS.GPS {
                         // one-shot window of MinPositionInterval ms begins.
                         if (timerOkToSendNewGPSEvent == null) {
                             handlers(this, gpsReading);
-                            timerOkToSendNewGPSEvent = new Timer(OkToSendNewGPSEventCallback, null, MinPositionInterval, -1);
+                            timerOkToSendNewGPSEvent = new Timer(OkToSendNewGPSEventCallback, null, MinPositionInterval, Timeout.Infinite);
                         } else {
                             // Inside the window only the newest reading is kept; the callback
                             // sends it when the window ends.
@@ -335,7 +335,7 @@ namespace CytaRix.GIS.GPS {
                     if (gpsReadingQueuedEvent != null) {
                         handlers(this, gpsReadingQueuedEvent);
                         gpsReadingQueuedEvent = null;
-                        timerOkToSendNewGPSEvent.Change(MinPositionInterval, -1);
+                        timerOkToSendNewGPSEvent.Change(MinPositionInterval, Timeout.Infinite);
                     } else {
                         timerOkToSendNewGPSEvent.Dispose();
                         timerOkToSendNewGPSEvent = null;
