@@ -391,11 +391,11 @@ namespace CytaRix.GIS.GPS {
         /// data has been received within the expected time. Then set IsWorking to False
         /// to indicate that there is no GPS-signal available.
         /// </summary>
-        private void NoGPSDataTimerCallback(object obj) {
+        private void NoGPSDataTimerCallback(object objTimerId) {
             lock (objIsWorkingLock) {
                 // Ignores a callback from a timer that has been replaced since; only the id of the
                 // latest timer can turn coverage off.
-                if ((int)obj == iCurrentTimerId)
+                if ((int)objTimerId == iCurrentTimerId)
                     IsWorking = false;
             }
         }
