@@ -93,9 +93,7 @@ namespace CytaRix.GIS
             double y0P_2 = yDiff * yDiff;
             double xP1_2 = (pnt1.X - X) * (pnt1.X - X);
             double yP1_2 = (pnt1.Y - Y) * (pnt1.Y - Y);
-            bool bExtrapolateLineForwards2 = bExtrapolateLineForwards;
-            bool bExtrapolateLineBackwards2 = bExtrapolateLineBackwards;
-            return DistToLine2(x01_2, y01_2, x0P_2, y0P_2, xP1_2, yP1_2, bExtrapolateLineForwards2, bExtrapolateLineBackwards2, out dfWhereOnLine);
+            return DistToLine2(x01_2, y01_2, x0P_2, y0P_2, xP1_2, yP1_2, bExtrapolateLineForwards, bExtrapolateLineBackwards, out dfWhereOnLine);
         }
 
         /// <summary>
@@ -107,8 +105,6 @@ namespace CytaRix.GIS
             double avgLatAsRad = ((NS + pnt0.NS + pnt1.NS) / 3.0) * Math.PI / 180.0;
             double dfYMetersPerDeg = MetersPerDegree;
             double dfXMetersPerDeg = MetersPerDegree * Math.Cos(avgLatAsRad);
-            bool bExtrapolateLineForwards2 = bExtrapolateLineForwards;
-            bool bExtrapolateLineBackwards2 = bExtrapolateLineBackwards;
 
             // DistToLine2 takes squared components, so the scale factors are squared here as well.
             dfYMetersPerDeg *= dfYMetersPerDeg;
@@ -118,7 +114,7 @@ namespace CytaRix.GIS
                 (EW - pnt0.EW) * (EW - pnt0.EW) * dfXMetersPerDeg,
                 (NS - pnt0.NS) * (NS - pnt0.NS) * dfYMetersPerDeg,
                 (pnt1.EW - EW) * (pnt1.EW - EW) * dfXMetersPerDeg,
-                (pnt1.NS - NS) * (pnt1.NS - NS) * dfYMetersPerDeg, bExtrapolateLineForwards2, bExtrapolateLineBackwards2, out dfWhereOnLine);
+                (pnt1.NS - NS) * (pnt1.NS - NS) * dfYMetersPerDeg, bExtrapolateLineForwards, bExtrapolateLineBackwards, out dfWhereOnLine);
         }
 
         public static double GetApproxMetersPerLatitude()
@@ -151,7 +147,7 @@ namespace CytaRix.GIS
                 return len0P_2;
             }
 
-            double len01 = (double)Math.Sqrt(len01_2);
+            double len01 = Math.Sqrt(len01_2);
             double lenPProj1 = (len01_2 + lenP1_2 - len0P_2) / (2 * len01);
             // Check for projection on line
             if (lenPProj1 <= 0 && !bExtrapolateLineForwards)
