@@ -48,12 +48,12 @@ namespace CytaRix.GIS.Geometry
         /// <summary>
         /// Create new point instance from EW and NS
         /// </summary>
-        /// <param name="euclideanWestZ">Euclidean west coordinate</param>
-        /// <param name="northernSouth">Northern south coordinate</param>
-        public Point(double euclideanWestZ, double northernSouth): this()
+        /// <param name="ew">East-west coordinate</param>
+        /// <param name="ns">North-south coordinate</param>
+        public Point(double ew, double ns): this()
         {
-            this.EW = euclideanWestZ;
-            this.NS = northernSouth;
+            this.EW = ew;
+            this.NS = ns;
         }
 
         /// <summary>
