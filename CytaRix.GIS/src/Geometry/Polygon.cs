@@ -24,18 +24,18 @@ namespace CytaRix.GIS.Geometry
         /// </summary>
         public Polygon(IEnumerable<Point> points)
         {
-            List<Point> enumerable = points.ToList();
-            if (enumerable.Count < 3)
+            List<Point> pointList = points.ToList();
+            if (pointList.Count < 3)
             {
                 throw new ArgumentException("Not enough points to construct a polygon");
             }
-            Point firstPoint = enumerable.First();
-            Point lastPoint = enumerable.Last();
+            Point firstPoint = pointList.First();
+            Point lastPoint = pointList.Last();
             if (firstPoint.EW != lastPoint.EW || firstPoint.NS != lastPoint.NS)
             {
-                enumerable.Add(new Point() { EW = firstPoint.EW, NS = firstPoint.NS });
+                pointList.Add(new Point() { EW = firstPoint.EW, NS = firstPoint.NS });
             }
-            Points = enumerable.ToArray();
+            Points = pointList.ToArray();
         }
         /// <summary>
         /// Gets and sets the list of points in the polygon
