@@ -83,18 +83,18 @@ namespace CytaRix.GIS
 		{
 			for (int r = 0; r < TotalRoads; r++)
 			{
-				GraphRoad iRoad = GetRoad(r);
-				int coordindex = iRoad.iFirstCoordIndex;
-				int heightindex = iRoad.iFirstHeightIndex;
+				GraphRoad road = GetRoad(r);
+				int coordindex = road.iFirstCoordIndex;
+				int heightindex = road.iFirstHeightIndex;
 				if (heightindex >= 0)
 				{
 					// The first and last coordinates are skipped; only interior points are filled
 					// from their neighbours within the same road's height range.
 					coordindex++;
 					heightindex++;
-					while (coordindex < iRoad.LastCoordIndex)
+					while (coordindex < road.LastCoordIndex)
 					{
-						SetIntermediateHeight(heightindex++, coordindex++, iRoad.iFirstHeightIndex, iRoad.LastHeightIndex);
+						SetIntermediateHeight(heightindex++, coordindex++, road.iFirstHeightIndex, road.LastHeightIndex);
 					}
 				}
 			}
@@ -134,13 +134,13 @@ namespace CytaRix.GIS
 
 		protected void SetRoadExtremeCoords()
 		{
-			GraphRoad iRoad;
+			GraphRoad road;
 			for (int r = 0; r < TotalRoads; r++)
 			{
-				iRoad = GetRoad(r);
-				if (iRoad != null)
+				road = GetRoad(r);
+				if (road != null)
 				{
-					SetRoadExtremeCoords(iRoad);
+					SetRoadExtremeCoords(road);
 				}
 			}
 		}
@@ -198,77 +198,77 @@ namespace CytaRix.GIS
 		{
 			// The template road is cloned so that it is left unchanged; only the listed attributes
 			// are overridden.
-			GraphRoad iRoad = roadToCopyRemainingAttributesFrom.Clone();
+			GraphRoad road = roadToCopyRemainingAttributesFrom.Clone();
 
 			/* Update now-modified 'attributes' */
 
 			// Directional (double checking)
-			iRoad.iFromNode = iFromNode;
-			iRoad.iToNode = iToNode;
+			road.iFromNode = iFromNode;
+			road.iToNode = iToNode;
 
 			// Id and length
-			iRoad.iId = iId;
+			road.iId = iId;
 			/*set a minimum length for the road of 0.1 m because if road length is zero crashes in calculating navigation points or txt inst */
-			iRoad.fLength = Math.Max(fLength, 0.1f);
+			road.fLength = Math.Max(fLength, 0.1f);
 
 			// Flags
-			iRoad.wFlags1 = wFlags1;
+			road.wFlags1 = wFlags1;
 
 			// Coordinates
-			iRoad.iFirstCoordIndex = iFirstCoordIndex;
-			iRoad.LastCoordIndex = iLastCoordIndex;
+			road.iFirstCoordIndex = iFirstCoordIndex;
+			road.LastCoordIndex = iLastCoordIndex;
 
 			// Heights
-			iRoad.iFirstHeightIndex = iFirstHeightIndex;
+			road.iFirstHeightIndex = iFirstHeightIndex;
 
 			// Compute extremes
-			SetRoadExtremeCoords(iRoad);
+			SetRoadExtremeCoords(road);
 
-			SetRoad(TotalRoads++, iRoad);
+			SetRoad(TotalRoads++, road);
 		}
 
 		protected void AddRoadToGraph(int iRoad)
 		{
-			GraphNode iNode;
-			GraphRoad iRd = GetRoad(iRoad);
+			GraphNode node;
+			GraphRoad road = GetRoad(iRoad);
 
-			if (iRd.iFromNode < TotalNodes) iNode = GetNode(iRd.iFromNode);
-			else iNode = null;
+			if (road.iFromNode < TotalNodes) node = GetNode(road.iFromNode);
+			else node = null;
 
 			// A node slot that is empty or beyond the count is created here, and TotalNodes grows
 			// to cover the new index.
-			if (iNode == null)
+			if (node == null)
 			{
-				iNode = new GraphNode();
-				SetNode(iRd.iFromNode, iNode);
-				if (iRd.iFromNode >= TotalNodes) TotalNodes = iRd.iFromNode + 1;
+				node = new GraphNode();
+				SetNode(road.iFromNode, node);
+				if (road.iFromNode >= TotalNodes) TotalNodes = road.iFromNode + 1;
 			}
 			else
 			{
 				// Existing nodes are fetched through this call so that adding a connection touches
 				// a node in the current scope.
-				iNode = GetNodeFromOrCopyNodeToCurrentScope(iRd.iFromNode);
+				node = GetNodeFromOrCopyNodeToCurrentScope(road.iFromNode);
 			}
 
 			// Each endpoint records the road together with the node at its far end, so both nodes
 			// list the road.
-			iNode.ConnectedRoads.Add(new GraphNode.RoadEndpoint(iRoad, iRd.iToNode));
+			node.ConnectedRoads.Add(new GraphNode.RoadEndpoint(iRoad, road.iToNode));
 
-			if (iRd.iToNode < TotalNodes) iNode = GetNode(iRd.iToNode);
-			else iNode = null;
+			if (road.iToNode < TotalNodes) node = GetNode(road.iToNode);
+			else node = null;
 
-			if (iNode == null)
+			if (node == null)
 			{
-				iNode = new GraphNode();
-				SetNode(iRd.iToNode, iNode);
-				if (iRd.iToNode >= TotalNodes) TotalNodes = iRd.iToNode + 1;
+				node = new GraphNode();
+				SetNode(road.iToNode, node);
+				if (road.iToNode >= TotalNodes) TotalNodes = road.iToNode + 1;
 			}
 			else
 			{
-				iNode = GetNodeFromOrCopyNodeToCurrentScope(iRd.iToNode);
+				node = GetNodeFromOrCopyNodeToCurrentScope(road.iToNode);
 			}
 
-			iNode.ConnectedRoads.Add(new GraphNode.RoadEndpoint(iRoad, iRd.iFromNode));
+			node.ConnectedRoads.Add(new GraphNode.RoadEndpoint(iRoad, road.iFromNode));
 		}
 
 		/// <summary>
