@@ -28,10 +28,10 @@ namespace CytaRix.GIS
 
             // Bytes from the current position to the end of the buffer are still unread; they are
             // copied to the front so the next file read appends after them.
-            var bytesLimit = _binaryReader.BaseStream.Position > 0 ? _memoryBytes.Skip((int)_binaryReader.BaseStream.Position).ToArray() : Enumerable.Empty<byte>();
+            var unreadBytes = _binaryReader.BaseStream.Position > 0 ? _memoryBytes.Skip((int)_binaryReader.BaseStream.Position).ToArray() : Enumerable.Empty<byte>();
 
             var i = -1;
-            foreach (var b in bytesLimit)
+            foreach (var b in unreadBytes)
             {
                 i++;
                 _memoryBytes[i] = b;
@@ -39,13 +39,13 @@ namespace CytaRix.GIS
 
             var position = i + 1;
             var leftCount = _memoryBytes.Length - position;
-            var readByte = _fileStream.Read(_memoryBytes, position, leftCount);
+            var bytesRead = _fileStream.Read(_memoryBytes, position, leftCount);
 
-            if (readByte < leftCount)
+            if (bytesRead < leftCount)
             {
                 // On a short read the buffer is shrunk to the valid bytes, so Length marks the end
                 // of the data.
-                _memoryBytes = readByte > 0 ? _memoryBytes.Take(position + readByte).ToArray() : bytesLimit.ToArray();
+                _memoryBytes = bytesRead > 0 ? _memoryBytes.Take(position + bytesRead).ToArray() : unreadBytes.ToArray();
 
                 _memoryStream.Dispose();
                 _memoryStream = new MemoryStream(_memoryBytes);
