@@ -15,7 +15,7 @@ namespace CytaRix.GIS
 		public bool GetDirectionBitsBetweenRoads(int fromRoad, int toRoad, out byte directionBits)
 		{
 			directionBits = 0;
-			return dict.TryGetValue(fromRoad, out IDictionary<int, byte> x) && x.TryGetValue(toRoad, out directionBits);
+			return dict.TryGetValue(fromRoad, out IDictionary<int, byte> directionBitsByToRoad) && directionBitsByToRoad.TryGetValue(toRoad, out directionBits);
 		}
 
 		/// <summary>
@@ -28,12 +28,12 @@ namespace CytaRix.GIS
 				(fromIsForward ? 0b10 : 0) |
 				(toIsForward ? 0b01 : 0)
 				);
-			if (!dict.TryGetValue(fromRoad, out var x))
+			if (!dict.TryGetValue(fromRoad, out var directionBitsByToRoad))
 			{
-				x = new ConcurrentDictionary<int, byte>();
-				dict[fromRoad] = x;
+				directionBitsByToRoad = new ConcurrentDictionary<int, byte>();
+				dict[fromRoad] = directionBitsByToRoad;
 			}
-			x[toRoad] = directionBits;
+			directionBitsByToRoad[toRoad] = directionBits;
 		}
 
 		public bool TurnIsAllowed(GraphRoad fromRoad, GraphRoad toRoad, int sharedNode)
