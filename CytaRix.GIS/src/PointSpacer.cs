@@ -55,10 +55,10 @@ namespace CytaRix.GIS
 
 			summ /= points.Length;
 
-			// The names are crossed: xLonSpacer holds meters per latitude degree and scales Y, and
-			// yLatSpacer holds meters per longitude degree at the mean latitude and scales X.
-			double xLonSpacer = pointsAreLatLong ? Point2D.GetApproxMetersPerLatitude() : 1.0; // Approxim
-			double yLatSpacer = pointsAreLatLong ? Point2D.GetApproxMetersPerLongitude(summ) : 1.0;  // // Approxim
+			// yLatSpacer holds meters per latitude degree and scales Y, and xLonSpacer holds meters
+			// per longitude degree at the mean latitude and scales X.
+			double yLatSpacer = pointsAreLatLong ? Point2D.GetApproxMetersPerLatitude() : 1.0; // Approxim
+			double xLonSpacer = pointsAreLatLong ? Point2D.GetApproxMetersPerLongitude(summ) : 1.0;  // // Approxim
 
 			double maxDistanceSquared = minDistance * minDistance;
 
@@ -74,8 +74,8 @@ namespace CytaRix.GIS
 				{
 					for (int j = i + 1; j < pntInfos.Length; ++j)
 					{
-						double iToJDistanceLonX = (pntInfos[i].pntNew.X - pntInfos[j].pntNew.X) * yLatSpacer; // Approxim
-						double iToJDistanceLatY = (pntInfos[i].pntNew.Y - pntInfos[j].pntNew.Y) * xLonSpacer; // Approxim
+						double iToJDistanceLonX = (pntInfos[i].pntNew.X - pntInfos[j].pntNew.X) * xLonSpacer; // Approxim
+						double iToJDistanceLatY = (pntInfos[i].pntNew.Y - pntInfos[j].pntNew.Y) * yLatSpacer; // Approxim
 
 						double iToJDistanceSquared = iToJDistanceLonX * iToJDistanceLonX + iToJDistanceLatY * iToJDistanceLatY;
 
@@ -146,8 +146,8 @@ namespace CytaRix.GIS
 						var pntInfo = pntInfos[pntIdx];
 						// Spacing is 1% over minDistance so points on the grid do not fall just
 						// under the threshold again.
-						pntInfo.pntNew.X = newPntCenter.pntNew.X + curX * minDistance * 1.01 / yLatSpacer; // Approxim
-						pntInfo.pntNew.Y = newPntCenter.pntNew.Y - curY * minDistance * 1.01 / xLonSpacer; // Approxim
+						pntInfo.pntNew.X = newPntCenter.pntNew.X + curX * minDistance * 1.01 / xLonSpacer; // Approxim
+						pntInfo.pntNew.Y = newPntCenter.pntNew.Y - curY * minDistance * 1.01 / yLatSpacer; // Approxim
 						newGroupCenter.X += pntInfo.pntNew.X;
 						newGroupCenter.Y += pntInfo.pntNew.Y;
 
