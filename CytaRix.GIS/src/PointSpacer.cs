@@ -140,14 +140,14 @@ namespace CytaRix.GIS
 
 					var newGroupCenter = new Point2D();
 
-					var newPntCenter = pntInfos[iPntIndexes[0]];
+					var firstPntInfo = pntInfos[iPntIndexes[0]];
 					foreach (var pntIdx in iPntIndexes)
 					{
 						var pntInfo = pntInfos[pntIdx];
 						// Spacing is 1% over minDistance so points on the grid do not fall just
 						// under the threshold again.
-						pntInfo.pntNew.X = newPntCenter.pntNew.X + curX * minDistance * 1.01 / xLonSpacer; // Approxim
-						pntInfo.pntNew.Y = newPntCenter.pntNew.Y - curY * minDistance * 1.01 / yLatSpacer; // Approxim
+						pntInfo.pntNew.X = firstPntInfo.pntNew.X + curX * minDistance * 1.01 / xLonSpacer; // Approxim
+						pntInfo.pntNew.Y = firstPntInfo.pntNew.Y - curY * minDistance * 1.01 / yLatSpacer; // Approxim
 						newGroupCenter.X += pntInfo.pntNew.X;
 						newGroupCenter.Y += pntInfo.pntNew.Y;
 
