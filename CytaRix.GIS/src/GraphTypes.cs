@@ -121,7 +121,7 @@ namespace CytaRix.GIS
 		/// </summary>
 		internal GraphRoad.Flags1 Flags1ForReverseDirection
 		{
-			get { return (GraphRoad.Flags1)(ClearDirectionFlags(this.wFlags1) | (this.ForwardDirectionIsForbidden ? GraphRoad.Flags1.BackwardDirectionIsForbidden : 0) | (this.BackwardDirectionIsForbidden ? GraphRoad.Flags1.ForwardDirectionIsForbidden : (GraphRoad.Flags1)0)); }
+			get { return ClearDirectionFlags(this.wFlags1) | (this.ForwardDirectionIsForbidden ? GraphRoad.Flags1.BackwardDirectionIsForbidden : 0) | (this.BackwardDirectionIsForbidden ? GraphRoad.Flags1.ForwardDirectionIsForbidden : 0); }
 		}
 
 		internal static GraphRoad.Flags1 ClearDirectionFlags(GraphRoad.Flags1 wFlags1)
