@@ -125,9 +125,10 @@ namespace PelmeRia.General
                     ValidateDriverResponse response;
                     try
                     {
-                        // Each literal true that follows a value-type argument marks that argument
-                        // as specified, so the generated proxy serializes it. Without it the
-                        // service would not receive the group id or the three flags.
+                        // The true after the group id and the last true mark the group id and
+                        // bUpdateName as specified, so the generated proxy serializes them; the
+                        // true between them is bUpdateName itself. Without them the service would
+                        // not receive the group id or the flag.
                         response = calloutService.ValidateDriver(strCustomerCode, driverInfoValidated.DriverName, driverInfoValidated.MobilePhoneNo, driverInfoValidated.DriverGroup.Id, true, true, true);
                     }
                     catch (Exception e)
@@ -631,8 +632,8 @@ namespace PelmeRia.General
             {
                 using (CalloutService calloutService = GetCallOutServiceReference())
                 {
-                    // forceTakeOverAssignment is sent without a specified flag, while the driver
-                    // id and the trailing value do have one.
+                    // The true after the driver id and the trailing true mark the driver id and
+                    // forceTakeOverAssignment as specified for serialization.
                     var response = calloutService.PutDriverOnCall(strCustomerCode, iDriverId, true, strVehicleRegNr, forceTakeOverAssignment, true);
                     if (response.Status.Code == ServiceResponseCode.Ok)
                     {
