@@ -185,7 +185,7 @@ namespace PelmeRia.General
 
             Directory.CreateDirectory(logFilesPath);
 
-            // The log file listener is created with 14 as its second argument.
+            // The log file listener keeps 14 days of log files.
             logFileLogDispatcherListener = new LogFileLogDispatcherListener(logFilesPath, 14);
 
             logDispatcher.AddListener(logFileLogDispatcherListener, new LogDispatcherListenerPreferences(LogSeverity.Info));
