@@ -759,7 +759,7 @@ namespace PelmeRia.General
                     SetUpLoggingService();
 
                     HandleFirebaseRegistration();
-                }//if (driverInfo != null)
+                }//if (bValidated)
                 else
                 {
                     // When validation fails, driverInfo is still read for the message, so the
