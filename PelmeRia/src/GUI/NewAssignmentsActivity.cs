@@ -581,11 +581,11 @@ namespace PelmeRia.GUI
                                 // SimulationDelaysStrings and SimulationDelaysValues must have the
                                 // same order and length. For example, position 2 shows the third
                                 // label and schedules the third delay.
-                                int selectedValue = ( (Spinner)layout.FindViewById( Resource.Id.simulationSpinner ) ).SelectedItemPosition;
+                                int selectedPosition = ( (Spinner)layout.FindViewById( Resource.Id.simulationSpinner ) ).SelectedItemPosition;
                                 string[] items = Resources.GetStringArray( Resource.Array.SimulationDelaysStrings );
-                                string selectedString = items[selectedValue];
+                                string selectedString = items[selectedPosition];
                                 int[] itemValues = Resources.GetIntArray( Resource.Array.SimulationDelaysValues );
-                                int delay = itemValues[selectedValue];
+                                int delay = itemValues[selectedPosition];
                                 NotificationManager.Instance.ScheduleSimulationNotification( delay );
                                 string str = GetString( Resource.String.SimulationScheduledNotification ) + " " + selectedString + ".";
                                 Toast.MakeText( ApplicationContext, str, ToastLength.Short ).Show();
