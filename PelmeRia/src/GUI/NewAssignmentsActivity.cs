@@ -587,8 +587,7 @@ namespace PelmeRia.GUI
                                 int[] itemValues = Resources.GetIntArray( Resource.Array.SimulationDelaysValues );
                                 int delay = itemValues[selectedPosition];
                                 NotificationManager.Instance.ScheduleSimulationNotification( delay );
-                                string str = GetString( Resource.String.SimulationScheduledNotification ) + " " + selectedString + ".";
-                                Toast.MakeText( ApplicationContext, str, ToastLength.Short ).Show();
+                                Toast.MakeText( ApplicationContext, GetString( Resource.String.SimulationScheduledNotification ) + " " + selectedString + ".", ToastLength.Short ).Show();
                                 HasSetSimulation = true;
                                 Session.LogInfo( "Simulation was scheduled." );
                             } )
@@ -607,8 +606,7 @@ namespace PelmeRia.GUI
                     if (NotificationManager.Instance.HasScheduledSimulationNotification)
                     {
 						NotificationManager.Instance.CancelScheduledSimulationNotification();
-						string cancel = GetString( Resource.String.SimulationCanceled );
-						Toast.MakeText( ApplicationContext, cancel, ToastLength.Short ).Show();
+						Toast.MakeText( ApplicationContext, GetString( Resource.String.SimulationCanceled ), ToastLength.Short ).Show();
 						HasSetSimulation = false;
 						Session.LogInfo( "Simulation was canceled." );
                     }
