@@ -240,10 +240,10 @@ namespace PelmeRia.GUI
 					// Only restrictions disabled (2) or not available (1) count as acceptable here,
 					// which matches the value logged below. Any other status turns the permissions
 					// icon into a warning.
-					var res = appRestrictionsStatus == ActivityPermissions.UnusedAppRestrictionsDisabled
+					var appRestrictionsOk = appRestrictionsStatus == ActivityPermissions.UnusedAppRestrictionsDisabled
 					|| appRestrictionsStatus == ActivityPermissions.UnusedAppRestrictionsFeatureNotAvailable;
 
-					allPermissionsOk = allPermissionsOk && res;
+					allPermissionsOk = allPermissionsOk && appRestrictionsOk;
 
 					Session.LogInfo( $"Unused app restrictions status: { appRestrictionsStatus }, should be 1 or 2" );
 
