@@ -30,6 +30,7 @@ using AlertDialog = AndroidX.AppCompat.App.AlertDialog;
 using Fragment = AndroidX.Fragment.App.Fragment;
 using FragmentManager = AndroidX.Fragment.App.FragmentManager;
 using NotificationManager = PelmeRia.General.NotificationManager;
+using ZalvenexWin.Droid;
 
 namespace PelmeRia.GUI
 {
@@ -110,7 +111,7 @@ namespace PelmeRia.GUI
                 }
 				
 				pager.Adapter = pagerAdapter;
-				pager.CurrentItem = 0;
+				pager.CurrentItem = TabPosition.Assignment;
                 // A high limit keeps both tab fragments alive, so the pager never destroys and
                 // rebuilds them while the driver switches tabs.
                 pager.OffscreenPageLimit = 99;
