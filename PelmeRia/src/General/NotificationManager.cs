@@ -285,7 +285,7 @@ namespace PelmeRia.General
 
             var pContext = Application.Context;
             Intent notifIntent = new Intent(pContext, typeof(NewAssignmentsActivity));
-            // The original extras are carried over so the activity can run the same payload
+            // The incoming extras are carried over so the activity can run the same payload
             // through HandleNotification when the notification is tapped. NewTask|ClearTask starts
             // a fresh task for that activity.
             notifIntent.PutExtras(intent);
