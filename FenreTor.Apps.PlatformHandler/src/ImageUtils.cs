@@ -750,21 +750,21 @@ namespace FenreTor.Apps.PlatformHandler
             // "52/1,30/1,3600/100" gives 52 + 30/60 + 36/3600 = 52.51. Fewer parts throw. No
             // hemisphere sign is applied, so the result is never negative unless a numerator is. A
             // zero denominator yields infinity or NaN.
-            string[] degree = stringDMS.Split(',');
-            string[] degreeParts = degree[0].Split('/');
-            double degree1 = System.Convert.ToDouble(degreeParts[0]);
-            double degree2 = System.Convert.ToDouble(degreeParts[1]);
-            double toDegrees = degree1 / degree2;
+            string[] dmsParts = stringDMS.Split(',');
+            string[] degreeParts = dmsParts[0].Split('/');
+            double degreeNumerator = System.Convert.ToDouble(degreeParts[0]);
+            double degreeDenominator = System.Convert.ToDouble(degreeParts[1]);
+            double toDegrees = degreeNumerator / degreeDenominator;
 
-            string[] minuteParts = degree[1].Split('/');
-            double minute1 = System.Convert.ToDouble(minuteParts[0]);
-            double minute2 = System.Convert.ToDouble(minuteParts[1]);
-            double toMinutes = minute1 / minute2;
+            string[] minuteParts = dmsParts[1].Split('/');
+            double minuteNumerator = System.Convert.ToDouble(minuteParts[0]);
+            double minuteDenominator = System.Convert.ToDouble(minuteParts[1]);
+            double toMinutes = minuteNumerator / minuteDenominator;
 
-            string[] secondParts = degree[2].Split('/');
-            double second1 = System.Convert.ToDouble(secondParts[0]);
-            double second2 = System.Convert.ToDouble(secondParts[1]);
-            double toSeconds = second1 / second2;
+            string[] secondParts = dmsParts[2].Split('/');
+            double secondNumerator = System.Convert.ToDouble(secondParts[0]);
+            double secondDenominator = System.Convert.ToDouble(secondParts[1]);
+            double toSeconds = secondNumerator / secondDenominator;
 
             return (toDegrees + (toMinutes / 60)) + ((toSeconds / 3600));
         }
