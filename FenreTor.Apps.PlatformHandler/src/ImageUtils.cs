@@ -285,13 +285,13 @@ namespace FenreTor.Apps.PlatformHandler
                     // Alpha runs from 1 to 255, so fromColor matches at any alpha and the pixel
                     // keeps its own alpha. Fully transparent pixels are never replaced. This costs
                     // 255 compares per pixel.
-                    for (int index = 1; index < 256; index++)
+                    for (int alpha = 1; alpha < 256; alpha++)
                     {
                         // Color is a struct, so changing A only alters the local copies.
-                        fromColor.A = (byte)index;
+                        fromColor.A = (byte)alpha;
                         if (pixels[i] == fromColor.ToArgb())
                         {
-                            toColor.A = (byte)index;
+                            toColor.A = (byte)alpha;
                             pixels[i] = toColor.ToArgb();
                         }
                     } 
