@@ -700,21 +700,21 @@ namespace FenreTor.Apps.PlatformHandler
                 var source = new ExifInterface(strSourceFilepath);
                 var output = new ExifInterface(strTargetFilepath);
 
-                string plAttribute = source.GetAttribute(ExifInterface.TagDateTime);
-                if (plAttribute != null)
-                    output.SetAttribute(ExifInterface.TagDateTime, plAttribute);
+                string strAttribute = source.GetAttribute(ExifInterface.TagDateTime);
+                if (strAttribute != null)
+                    output.SetAttribute(ExifInterface.TagDateTime, strAttribute);
 
-                plAttribute = source.GetAttribute(ExifInterface.TagOrientation);
-                if (plAttribute != null)
-                    output.SetAttribute(ExifInterface.TagOrientation, plAttribute);
+                strAttribute = source.GetAttribute(ExifInterface.TagOrientation);
+                if (strAttribute != null)
+                    output.SetAttribute(ExifInterface.TagOrientation, strAttribute);
 
-                plAttribute = source.GetAttribute(ExifInterface.TagGpsLatitude);
-                if (plAttribute != null)
-                    output.SetAttribute(ExifInterface.TagGpsLatitude, plAttribute);
+                strAttribute = source.GetAttribute(ExifInterface.TagGpsLatitude);
+                if (strAttribute != null)
+                    output.SetAttribute(ExifInterface.TagGpsLatitude, strAttribute);
 
-                plAttribute = source.GetAttribute(ExifInterface.TagGpsLongitude);
-                if (plAttribute != null)
-                    output.SetAttribute(ExifInterface.TagGpsLongitude, plAttribute);
+                strAttribute = source.GetAttribute(ExifInterface.TagGpsLongitude);
+                if (strAttribute != null)
+                    output.SetAttribute(ExifInterface.TagGpsLongitude, strAttribute);
 
                 output.SaveAttributes();
             }
