@@ -209,7 +209,7 @@ namespace FenreTor.Apps.PlatformHandler
                         // Divides by the size estimated from the halving loop rather than the
                         // decoded size, so the two must stay in step. In the 3000x2000 case this
                         // gives 1000/1500, about 0.667.
-                        float scaleFactor = (float)iMaxDestinationSize / (float)Java.Lang.Math.Max(srcWidth, srcHeight);
+                        float scaleFactor = (float)iMaxDestinationSize / Java.Lang.Math.Max(srcWidth, srcHeight);
                         m.PostScale(scaleFactor, scaleFactor);
                     }
 
@@ -416,7 +416,7 @@ namespace FenreTor.Apps.PlatformHandler
                     {
                         // Unlike the file variant, the factor comes from the decoded size, and no
                         // EXIF rotation is applied.
-                        float scaleFactor = (float)iMaxDestinationSize / (float)Java.Lang.Math.Max(bitmap.Width, bitmap.Height);
+                        float scaleFactor = (float)iMaxDestinationSize / Java.Lang.Math.Max(bitmap.Width, bitmap.Height);
                         m.PostScale(scaleFactor, scaleFactor);
                     }
 
