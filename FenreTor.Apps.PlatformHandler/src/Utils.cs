@@ -265,7 +265,7 @@ namespace FenreTor.Apps.PlatformHandler
 
             // Maps Monday to 0 through Saturday to 5. Sunday comes out as -1 and is wrapped to 6
             // below.
-            int dayOfWeek = (int)(firstDayOfFirstWeekOfYear.DayOfWeek == DayOfWeek.Sunday ? DayOfWeek.Sunday : firstDayOfFirstWeekOfYear.DayOfWeek) - 1;
+            int dayOfWeek = (int)firstDayOfFirstWeekOfYear.DayOfWeek - 1;
 
             if (dayOfWeek < 0)
                 dayOfWeek += 7;
