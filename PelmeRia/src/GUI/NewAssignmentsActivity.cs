@@ -212,9 +212,10 @@ namespace PelmeRia.GUI
 					// Notifications can bypass DND (a channel not created yet cannot)
 					if ( Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.O )
 					{
-						allPermissionsOk = allPermissionsOk && notificationManager.GetNotificationChannel( "ZalvenexNotificationChannel" )?.CanBypassDnd() == true;
+						bool canBypassDnd = notificationManager.GetNotificationChannel( "ZalvenexNotificationChannel" )?.CanBypassDnd() == true;
+						allPermissionsOk = allPermissionsOk && canBypassDnd;
 
-						Session.LogInfo( $"Can bypass DND: { notificationManager.GetNotificationChannel( "ZalvenexNotificationChannel" )?.CanBypassDnd() == true }" );
+						Session.LogInfo( $"Can bypass DND: { canBypassDnd }" );
 					}
 				}
 
